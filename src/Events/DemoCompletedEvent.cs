@@ -1,0 +1,9 @@
+namespace Ixmezo.Events
+{
+    /// <summary>
+    /// Carries no data; opens the demo-completed screen.
+    /// </summary>
+    public class DemoCompletedEvent : GameEvent
+    {
+    }
+}

@@ -1,0 +1,4 @@
+namespace Ixmezo.Events
+{
+	public class UnlockGameInputEvent : GameEvent {}
+}
