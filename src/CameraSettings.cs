@@ -1,4 +1,3 @@
-using Ixmezo.Input;
 using Ixmezo.Events;
 using Ixmezo.Managers;
 using UnityEngine;

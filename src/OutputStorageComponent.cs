@@ -32,7 +32,7 @@ namespace Ixmezo
                 }
                 else
                 {
-                    if (transportRequest.Value._transporterComponent.GetStorage().IsStorageEmpty())
+                    if (ResourceUtilities.IsStorageEmpty(transportRequest.Value._transporterComponent.GetStorage()))
                     {
                         transportRequest.Value._transporterComponent.CancelTransport();
                     }
@@ -41,7 +41,7 @@ namespace Ixmezo
                         // Assumes the planet has at least one town centre and that it has a
                         // StorageProxyComponent.
                         BuildingComponent nearestDestinationBuildingComponent =
-                            transportRequest.Value._transporterComponent.transform.localPosition.GetNearestBuilding(currentPlanet.GetCityCenters());
+                            MiscUtilities.GetNearestBuilding(transportRequest.Value._transporterComponent.transform.localPosition, currentPlanet.GetCityCenters());
 
                         StorageProxyComponent nearestStorageBuildingComponent =
                             nearestDestinationBuildingComponent.GetComponent<StorageProxyComponent>();

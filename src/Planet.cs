@@ -8,9 +8,8 @@ using Ixmezo.Data;
 using Ixmezo.Events;
 using Ixmezo.Managers;
 using Ixmezo.Types;
-using Ixmezo.UI;
 using Ixmezo.Utilities;
-using SaveData;
+using static Ixmezo.SaveData;
 using UnityEngine;
 using UnityEngine.Assertions;
 using UnityEngine.Localization;
@@ -473,12 +472,12 @@ namespace Ixmezo
 
                 // Find the transporter providers next to the building requiring transport
                 var buildingLocalPosition = requireTransport.transform.localPosition;
-                foreach (var transporterProvider in _transporterProviders)
+                foreach (var nearbyTransporterProvider in _transporterProviders)
                 {
-                    var distance = Vector3.Distance(buildingLocalPosition, transporterProvider.transform.localPosition);
-                    if (distance <= transporterProvider.GetMaxServiceRange())
+                    var distance = Vector3.Distance(buildingLocalPosition, nearbyTransporterProvider.transform.localPosition);
+                    if (distance <= nearbyTransporterProvider.GetMaxServiceRange())
                     {
-                        transporterProvidersInMaxRange.Add(transporterProvider);
+                        transporterProvidersInMaxRange.Add(nearbyTransporterProvider);
                     }
                 }
             }

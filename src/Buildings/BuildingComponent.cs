@@ -13,7 +13,7 @@ using Ixmezo.Types;
 using Ixmezo.Utilities;
 using Sirenix.Serialization;
 using System;
-using SaveData;
+using static Ixmezo.SaveData;
 
 namespace Ixmezo.Buildings
 {

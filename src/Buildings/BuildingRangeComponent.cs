@@ -44,7 +44,7 @@ namespace Ixmezo.Buildings
 		/// Full range is used for the city center, for unbuilt buildings (placement preview), for
 		/// transporters or when asked; otherwise it is scaled by efficiency.
 		/// </summary>
-		public float GetServiceRange(bool doesShowFullRange)
+		public float GetServiceRange(bool doesShowFullRange = false)
 		{
 			float nonProportionalEfficiency = _buildingComponent.GetBuildingEfficiency();
 			if ((
@@ -68,7 +68,7 @@ namespace Ixmezo.Buildings
 			}
 		}
 
-		public void ShowRange(bool doesShowFullRange)
+		public void ShowRange(bool doesShowFullRange = false)
 		{
 			_doesShowFullRange = doesShowFullRange;
 			_rangeHighlight.gameObject.SetActive(true);

@@ -4,7 +4,7 @@ using UnityEngine.Assertions;
 using Ixmezo.Buildings;
 using Ixmezo.States;
 using Ixmezo.Types;
-using Ixmezo.SaveData;
+using static Ixmezo.SaveData;
 using Ixmezo.Utilities;
 
 namespace Ixmezo.Citizens

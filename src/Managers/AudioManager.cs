@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using DG.Tweening;
 using Ixmezo.Events;
 using Ixmezo.Managers;
-using Ixmezo.SaveData;
+using static Ixmezo.SaveData;
 using Ixmezo.Types;
 using Sirenix.OdinInspector;
 using UnityEngine;

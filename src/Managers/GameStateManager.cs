@@ -54,7 +54,7 @@ namespace Ixmezo.Managers
             _pendingSaveData = loadGameEvent._saveData;
             // The save is only stored here; the loading icon and a fade from 0 to 1 are requested,
             // and applying the data is left to whoever reads GetPendingSaveData.
-            _eventManager.TriggerEvent(new LoadingIconDisplayEvent(isActive: true));
+            _eventManager.TriggerEvent(new LoadingIconDisplayEvent(doesDisplayScreen: true));
             _eventManager.TriggerEvent(new FadeScreenEvent(0f, 1f));
         }
 

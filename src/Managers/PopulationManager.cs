@@ -7,7 +7,7 @@ using Ixmezo.Types;
 using Ixmezo.Utilities;
 using UnityEngine;
 using UnityEngine.Assertions;
-using static EventManager;
+using static Ixmezo.Managers.EventManager;
 
 namespace Ixmezo.Managers
 {
@@ -141,7 +141,7 @@ namespace Ixmezo.Managers
                             // Only house service needs waiting on this service type are switched
                             // to not fulfilled. UpdateService then re-evaluates them against the
                             // new service.
-                            if (houseServiceNeedData._needStatus == NeedStatus.NEED_NOT_FULILLED_CAN_BE_AVAILABLE
+                            if (houseServiceNeedData._needStatus == NeedStatus.LOCKED
                                 && houseServiceNeedData._serviceType == serviceNeedData._serviceType)
                             {
                                 houseServiceNeedData._needStatus = NeedStatus.NOT_FULFILLED;

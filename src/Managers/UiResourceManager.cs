@@ -274,7 +274,7 @@ namespace Ixmezo.Managers
 			DisplayConfirmationMessageScreenEvent messageScreenEvent = gameEvent as DisplayConfirmationMessageScreenEvent;
 			MessageBoxLayout messageBoxLayout = Instantiate(_messageBoxScreenPrefab);
 
-			messageBoxLayout.InitialiseDependencies(this);
+			messageBoxLayout.InitialiseDependencies(this, null);
 			messageBoxLayout.DisplayMessage(new MessageBoxEvent(messageScreenEvent._confirmationMessage, messageScreenEvent._onOkAction));
 		}
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Ixmezo.Citizens;
 using Ixmezo.Events;
 using Ixmezo.Managers;
-using Ixmezo.Services;
 using Ixmezo.Utilities;
 using UnityEngine;
 using UnityEngine.Assertions;

@@ -50,7 +50,7 @@ namespace Ixmezo.States
                 else if (Mouse.current.rightButton.isPressed)
                 {
                     // Raises the orbit target by 1 unit.
-                    _mousePosition = owner.HandleRotationAroundTarget(_mousePosition, cameraTargetUp: 1f);
+                    _mousePosition = owner.HandleRotationAroundTarget(_mousePosition);
                 }
 
                 if (Mouse.current.rightButton.wasReleasedThisFrame)

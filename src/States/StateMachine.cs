@@ -24,7 +24,7 @@ namespace Ixmezo.States
             _eventManager = eventManager;
         }
 
-        public void RegisterState<TYPE_STATE>(State<TYPE_OWNER> state)
+        public void RegisterState<TYPE_STATE>(TYPE_STATE state) where TYPE_STATE : State<TYPE_OWNER>
         {
             // Registering the same type twice throws.
             _states.Add(typeof(TYPE_STATE), state);

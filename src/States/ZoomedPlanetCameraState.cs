@@ -48,7 +48,7 @@ namespace Ixmezo.States
 
             _gameManager = owner.GetGameManager();
             _selectedPlanet = _gameManager.GetSelectedPlanet();
-            Config.CameraSetting savedCameraSetting = _selectedPlanet.GetSavedCameraSetting();
+            CameraSettings savedCameraSetting = _selectedPlanet.GetSavedCameraSetting();
             owner.SetCameraSetting(savedCameraSetting);
         }
 

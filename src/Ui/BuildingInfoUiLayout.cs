@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Ixmezo.Buildings;
 using Ixmezo.Events;
 using Ixmezo.Managers;
-using Ixmezo.Misc;
 using Ixmezo.States;
 using Ixmezo.Types;
 using Ixmezo.Utilities;

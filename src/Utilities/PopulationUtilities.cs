@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Ixmezo.Buildings;
-using Ixmezo.Components;
 using Ixmezo.Data;
 using Ixmezo.Enums;
 using Ixmezo.Events;
@@ -409,7 +408,7 @@ namespace Ixmezo.Utilities
             {
                 ConsumptionNeedData consumptionNeedData = consumptionNeedDatas[i];
                 
-                if (consumptionNeedData._needStatus == NeedStatus.NOT_UNLOCKED)
+                if (consumptionNeedData._needStatus == NeedStatus.LOCKED)
                 {
                     continue;
                 }
@@ -440,7 +439,7 @@ namespace Ixmezo.Utilities
         }
         public static void UpdateNeedSatisfaction(ConsumptionNeedData consumptionNeedData ,bool isNeedSatisfied, float timeStep, float timeToReachFulfilledState, float timeToReachNotFulfilledState)
         {
-            if (consumptionNeedData._needStatus == NeedStatus.NOT_UNLOCKED)
+            if (consumptionNeedData._needStatus == NeedStatus.LOCKED)
             {
                 return;
             }
@@ -476,7 +475,7 @@ namespace Ixmezo.Utilities
             {
                 foreach (PopulationNeedData populationNeedData in populationNeedDatas)
                 {
-                    if (populationNeedData._needStatus == NeedStatus.NOT_UNLOCKED)
+                    if (populationNeedData._needStatus == NeedStatus.LOCKED)
                     {
                         continue;
                     }

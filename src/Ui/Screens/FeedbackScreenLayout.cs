@@ -12,7 +12,6 @@ using UnityEngine.Networking;
 using UnityEngine.UI;
 using System;
 using Ixmezo.Ui;
-using Ixmezo.Utils;
 using Object = UnityEngine.Object;
 using UnityEngine.Assertions;
 using UnityEngine.Localization.Components;

@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using Ixmezo.Events;
 using Ixmezo.Events.Ui;
 using Ixmezo.Managers;
-using Ixmezo.Utils;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.InputSystem;
@@ -76,7 +75,7 @@ namespace Ixmezo.Ui.Screens
     
         void OnLoadGameButton()
         {
-            _eventManager.TriggerEvent(new DisplaySaveLoadMenuEvent(SaveLoadUiLayout.Mode.LOAD));
+            _eventManager.TriggerEvent(new DisplaySaveLoadMenuEvent(SaveLoadUiLayout.Mode.LOAD, null));
         }
     
         void OnOptionsButton()

@@ -289,7 +289,7 @@ namespace Ixmezo.Ui.Screens
                                 { "_savegameVersion", new StringVariable() { Value = savegame._gameVersion } },
                                 { "_gameVersion", new StringVariable() { Value = "v" + Application.version } }
                             };
-                            _eventManager.TriggerEvent(new DisplayConfirmationMessageScreenEvent(loadIncompatibleSaveGameMessage));
+                            _eventManager.TriggerEvent(new DisplayConfirmationMessageScreenEvent(loadIncompatibleSaveGameMessage, null));
                         }
                         else
                         {

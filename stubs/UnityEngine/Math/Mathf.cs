@@ -1,0 +1,49 @@
+// Stand-in for UnityEngine.Mathf: the float maths helpers and constants the game calls, over System.Math.
+using System;
+
+namespace UnityEngine
+{
+    public static class Mathf
+    {
+        public const float PI = (float) Math.PI;
+        public const float Infinity = float.PositiveInfinity;
+        public const float Deg2Rad = PI / 180f;
+        public const float Rad2Deg = 180f / PI;
+        public static readonly float Epsilon = float.Epsilon;
+
+        public static float Min(float a, float b) => a < b ? a : b;
+        public static int Min(int a, int b) => a < b ? a : b;
+        public static int Min(params int[] values)
+        {
+            if (values.Length == 0) return 0;
+            int min = values[0];
+            for (int i = 1; i < values.Length; i++) if (values[i] < min) min = values[i];
+            return min;
+        }
+
+        public static float Max(float a, float b) => a > b ? a : b;
+        public static int Max(int a, int b) => a > b ? a : b;
+
+        public static float Abs(float f) => Math.Abs(f);
+        public static int Abs(int i) => Math.Abs(i);
+        public static float Sign(float f) => f >= 0f ? 1f : -1f;
+
+        public static float Clamp(float value, float min, float max) => value < min ? min : value > max ? max : value;
+        public static int Clamp(int value, int min, int max) => value < min ? min : value > max ? max : value;
+        public static float Clamp01(float value) => Clamp(value, 0f, 1f);
+        public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
+
+        public static float Floor(float f) => (float) Math.Floor(f);
+        public static int FloorToInt(float f) => (int) Math.Floor(f);
+        public static int CeilToInt(float f) => (int) Math.Ceiling(f);
+        public static int RoundToInt(float f) => (int) Math.Round(f);
+
+        public static float Sqrt(float f) => (float) Math.Sqrt(f);
+        public static float Pow(float f, float p) => (float) Math.Pow(f, p);
+        public static float Log(float f) => (float) Math.Log(f);
+        public static float Log10(float f) => (float) Math.Log10(f);
+        public static float Sin(float f) => (float) Math.Sin(f);
+        public static float Cos(float f) => (float) Math.Cos(f);
+        public static float Acos(float f) => (float) Math.Acos(f);
+    }
+}
