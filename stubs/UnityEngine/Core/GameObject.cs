@@ -47,7 +47,12 @@ namespace UnityEngine
 
         public bool activeSelf => _activeSelf;
 
-        public bool activeInHierarchy => !_isDestroyed && _activeSelf && (_transform.parent == null || _transform.parent.gameObject.activeInHierarchy);
+        public bool activeInHierarchy => !_isDestroyed && _activeSelf && (_transform.parent == null ? !_isAsset : _transform.parent.gameObject.activeInHierarchy);
+
+        /// <summary>A prefab asset: never active, updated or found, and kept across scene loads; Instantiate clones it.</summary>
+        internal bool _isAsset;
+
+        internal bool IsAsset => _transform.root.gameObject._isAsset;
 
         public string tag { get; set; } = "Untagged";
 

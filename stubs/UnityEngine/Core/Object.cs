@@ -134,7 +134,7 @@ namespace UnityEngine
             var result = new List<T>();
             foreach (GameObject gameObject in GameObject.s_allGameObjects.ToArray())
             {
-                if (gameObject._isDestroyed || (!includeInactive && !gameObject.activeInHierarchy)) continue;
+                if (gameObject._isDestroyed || gameObject.IsAsset || (!includeInactive && !gameObject.activeInHierarchy)) continue;
                 if (gameObject is T asObject) result.Add(asObject);
                 foreach (Component component in gameObject._components)
                 {

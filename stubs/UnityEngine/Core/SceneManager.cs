@@ -24,7 +24,7 @@ namespace UnityEngine.SceneManagement
         public GameObject[] GetRootGameObjects()
         {
             string sceneName = name;
-            return GameObject.s_allGameObjects.Where(g => !g._isDestroyed && g.transform.parent == null && g._sceneName == sceneName).ToArray();
+            return GameObject.s_allGameObjects.Where(g => !g._isDestroyed && !g._isAsset && g.transform.parent == null && g._sceneName == sceneName).ToArray();
         }
     }
 
@@ -50,7 +50,7 @@ namespace UnityEngine.SceneManagement
             {
                 foreach (GameObject root in GameObject.s_allGameObjects.ToArray())
                 {
-                    if (!root._isDestroyed && root.transform.parent == null && root._sceneName != DontDestroyOnLoadSceneName) root.DestroyNow();
+                    if (!root._isDestroyed && !root._isAsset && root.transform.parent == null && root._sceneName != DontDestroyOnLoadSceneName) root.DestroyNow();
                 }
                 s_activeSceneName = sceneName;
             }
