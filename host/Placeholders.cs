@@ -7,11 +7,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.Localization.Components;
+using UnityEngine.Localization.SmartFormat.PersistentVariables;
 using Object = UnityEngine.Object;
 
 namespace Ixmezo.Host
 {
-    public static class Placeholders
+    public static partial class Placeholders
     {
         private static readonly Dictionary<Type, Component> s_prefabs = new Dictionary<Type, Component>();
 
@@ -58,6 +60,10 @@ namespace Ixmezo.Host
                     if (value is Object unityObject ? unityObject : value != null) continue;
                     object placeholder = Create(field.FieldType, field.Name, owner, depth);
                     if (placeholder != null) field.SetValue(target, placeholder);
+                    if (placeholder is LocalizeStringEvent label && s_labelVariables.TryGetValue(field.Name, out var variables))
+                    {
+                        foreach (var (name, variableType) in variables) label.StringReference.Add(name, (IVariable) Activator.CreateInstance(variableType));
+                    }
                 }
             }
         }

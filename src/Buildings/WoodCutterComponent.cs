@@ -192,9 +192,9 @@ namespace Ixmezo.Buildings
                         if (treeComponent.IsAdult())
                         {
                             // A grown tree is cut only after the cooldown and only when output
-                            // storage is at least at its maximum.
+                            // storage is below its maximum.
                             if (_timeSinceLastTreeCut >= MIN_TIME_BETWEEN_TREE_CUT
-                                && ResourceUtilities.GetStorageCount(_resourceProducerComponent.GetOutputStorage()) >= _resourceProducerComponent.GetMaxStorage())
+                                && ResourceUtilities.GetStorageCount(_resourceProducerComponent.GetOutputStorage()) < _resourceProducerComponent.GetMaxStorage())
                             {
                                 _grownTreeCount--;
                                 treeComponent.ChopDown();

@@ -632,6 +632,11 @@ public void SetSelectedResourceLocation(ResourceLocation selectedResourceLocatio
             _inputManager.Update();
             _empireProgressionState.Update(GetEmpirePopulation(), this, _resourceManager, _eventManager);
 
+            if (_lastLogResourceTime >= Config.RESOURCES_LOGGING_RATE)
+            {
+                _lastLogResourceTime -= Config.RESOURCES_LOGGING_RATE;
+                File.AppendAllText(_resourceExportCsvFilePath, _gameElapsedTime + ResourceUtilities.GetSpreadsheetResourcesText(_startingPlanet.GetStoredResources()) + "\n");
+            }
             _lastLogResourceTime += Time.deltaTime;
             _gameElapsedTime += Time.deltaTime;
 

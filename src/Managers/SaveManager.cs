@@ -360,6 +360,7 @@ namespace Ixmezo.Managers
 				Debug.LogWarning(args.ErrorContext.Error.Message);;
 				args.ErrorContext.Handled = true;
 			};
+			settings.Converters.Add(new PopulationNeedDataConverter());
 
 			var fullPath = _saveDirectoryPath + fileName;
 			var stringFileContent = File.ReadAllText(fullPath);

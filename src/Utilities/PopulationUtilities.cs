@@ -107,16 +107,13 @@ namespace Ixmezo.Utilities
                     {
                         if (possibleHouses.Count > 0)
                         {
+                            int oldHouseLevel = peopleTooMuch._houseBuilding.GetHouseData()._houseLevel;
                             // The citizen leaves the old house before joining the new one, because
                             // moving them while the old house still holds them would count them
                             // twice.
                             peopleTooMuch._houseBuilding.RemoveInhabitant(peopleTooMuch);
                             possibleHouses[0].AddInhabitant(peopleTooMuch);
                             peopleTooMuchInHome.RemoveAt(j);
-                            // The level is read after reassignment, so it comes from the citizen's
-                            // current house reference, whatever RemoveInhabitant and AddInhabitant
-                            // leave in _houseBuilding.
-                            int oldHouseLevel = peopleTooMuch._houseBuilding.GetHouseData()._houseLevel;
                             populationStats[oldHouseLevel] -= 1;
                             int newHouseLevel = possibleHouses[0].GetHouseData()._houseLevel;
                             populationStats[newHouseLevel] += 1;
@@ -429,6 +426,7 @@ namespace Ixmezo.Utilities
                     if (consumptionNeedData._needStatus == NeedStatus.NOT_FULFILLED)
                     {
                         eventManager.TriggerEvent(new NewUnsatisfiedConsumptionNeedEvent(consumptionNeedData._resourceType, planet));
+                        eventManager.TriggerEvent(new NeedNotSatisfiedAnymoreEvent(consumptionNeedData._resourceType, consumptionNeedData._populationLevel, planet.GetPlanetName()));
                     }
                     else if(consumptionNeedData._needStatus == NeedStatus.FULFILLED)
                     {
