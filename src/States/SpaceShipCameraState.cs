@@ -49,7 +49,6 @@ namespace Ixmezo.States
                 }
                 else if (Mouse.current.rightButton.isPressed)
                 {
-                    // Raises the orbit target by 1 unit.
                     _mousePosition = owner.HandleRotationAroundTarget(_mousePosition);
                 }
 
