@@ -154,7 +154,7 @@ namespace Ixmezo.Managers
 					// LoadSave may move corrupted or old files away, so those files drop out of
 					// the rebuilt index.
 					var saveData = LoadSave(saveMetaData);
-					if(saveData != null)
+					if(saveData != null && File.Exists(fileName))
 					{// If the file wasn't corrupeted, save it erasing the meta file
 						saveData._fileName = saveMetaData._fileName;
 						// Re-saving writes a fresh file named from the save date, deletes the old

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Localization.Settings and Locale (Unity's Localization package): initialisation done at once,
+// Stand-in for UnityEngine.Localization.Settings and Locale (Unity's Localization package): initialisation done by the next frame,
 // a fixed list of available locales (English, French) with the first selected, and a change event for the selection.
 using System;
 using System.Collections.Generic;
@@ -33,10 +33,11 @@ namespace UnityEngine.Localization.Settings
             {
                 s_SelectedLocale = s_AvailableLocales.Locales[0];
                 SelectedLocaleChanged = null;
+                InitializationOperation._requestFrame = -1;
             };
         }
 
-        /// <summary>Nothing is loaded: the operation is done from the start.</summary>
+        /// <summary>Nothing is loaded, but as in Unity the operation completes asynchronously: done from the frame after the first request.</summary>
         public static InitializationHandle InitializationOperation { get; } = new InitializationHandle();
 
         public static LocalesProvider AvailableLocales => s_AvailableLocales;
@@ -71,6 +72,15 @@ namespace UnityEngine.Localization.Settings
         {
         }
 
-        public bool IsDone => true;
+        internal int _requestFrame = -1;
+
+        public bool IsDone
+        {
+            get
+            {
+                if (_requestFrame < 0) _requestFrame = Time.frameCount;
+                return Time.frameCount > _requestFrame;
+            }
+        }
     }
 }

@@ -57,7 +57,19 @@ namespace UnityEngine
 
         internal static void RaiseLogMessage(string condition, string stackTrace, LogType type)
         {
-            logMessageReceived?.Invoke(condition, stackTrace, type);
+            if (logMessageReceived == null) return;
+            foreach (LogCallback callback in logMessageReceived.GetInvocationList())
+            {
+                // As in Unity, a failing log handler doesn't reach the code that logged: it is only printed.
+                try
+                {
+                    callback(condition, stackTrace, type);
+                }
+                catch (Exception exception)
+                {
+                    Console.WriteLine($"[Exception in a log handler] {exception}");
+                }
+            }
         }
 
         internal static void Reset()

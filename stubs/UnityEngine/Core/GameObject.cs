@@ -69,7 +69,7 @@ namespace UnityEngine
             newTransform._gameObject = this;
             if (_transform != null)
             {
-                newTransform.CopyFrom(_transform);
+                newTransform.TakePlaceOf(_transform);
                 _components.Remove(_transform);
                 _transform._isDestroyed = true;
             }

@@ -28,6 +28,21 @@ namespace UnityEngine
             _localScale = other._localScale;
         }
 
+        /// <summary>Takes the place of the object's previous transform in the hierarchy (a RectTransform added in place of a Transform).</summary>
+        internal void TakePlaceOf(Transform other)
+        {
+            CopyFrom(other);
+            _parent = other._parent;
+            if (_parent != null) _parent._children[_parent._children.IndexOf(other)] = this;
+            foreach (Transform child in other._children)
+            {
+                child._parent = this;
+                _children.Add(child);
+            }
+            other._children.Clear();
+            other._parent = null;
+        }
+
         public Transform parent
         {
             get => _parent;
