@@ -40,11 +40,18 @@ namespace Ixmezo.Host
 
         private static Component Child(Type type, Transform parent, string name, int depth)
         {
-            var gameObject = new GameObject(name);
-            gameObject.transform.SetParent(parent, false);
+            GameObject gameObject = NewChild(name, parent);
             Component component = gameObject.AddComponent(type);
             Fill(component, depth);
             return component;
+        }
+
+        /// <summary>A new child object; below a UI element (a RectTransform) it is a UI element too.</summary>
+        private static GameObject NewChild(string name, Transform parent)
+        {
+            GameObject child = parent is RectTransform ? new GameObject(name, typeof(RectTransform)) : new GameObject(name);
+            child.transform.SetParent(parent, false);
+            return child;
         }
 
         /// <summary>Gives each empty serialized field of the component a placeholder.</summary>
@@ -73,19 +80,16 @@ namespace Ixmezo.Host
             if (type == typeof(GameObject))
             {
                 if (owner == null) return null;
-                var child = new GameObject(name);
-                child.transform.SetParent(owner, false);
-                return child;
+                return NewChild(name, owner);
             }
             if (typeof(Component).IsAssignableFrom(type))
             {
                 if (type.IsAbstract || depth > 6) return null;
-                bool isTemplate = name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 || name.IndexOf("prototype", StringComparison.OrdinalIgnoreCase) >= 0;
-                if (isTemplate || owner == null) return Prefab(type);
+                // A prefab is a shared asset; a prototype is the layout's own template child, as in the scenes.
+                if (name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 || owner == null) return Prefab(type);
                 if (type == typeof(Transform) || type == typeof(RectTransform))
                 {
-                    var child = new GameObject(name);
-                    child.transform.SetParent(owner, false);
+                    GameObject child = NewChild(name, owner);
                     return type == typeof(RectTransform) ? child.AddComponent<RectTransform>() : child.transform;
                 }
                 return Child(type, owner, name, depth + 1);

@@ -21,6 +21,10 @@ namespace Ixmezo.Tests
         {
             Environment.SetEnvironmentVariable("IXMEZO_PERSISTENT_DATA_PATH", DataPath);
             FrameDriver.Reset();
+            // What earlier tests left behind is finalized now, before this test listens to the log (the game's
+            // event helpers assert in their finalizer when never destroyed, as a dropped "process" leaves them).
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
             Application.logMessageReceived += (condition, stackTrace, type) => Log.Add((condition + "\n" + stackTrace, type));
         }
 

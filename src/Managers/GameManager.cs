@@ -232,9 +232,6 @@ namespace Ixmezo.Managers
             {
                 _lockedConditions = _resourceManager.GetPlanetUnlockConditions("GENERIC")
             };
-            // This replaces the helper created in InitialiseDependencies, so OnDestroy only tears
-            // down the helper made here and the ones registered later.
-            _eventLifecycleManagerHelper = new EventManager.EventLifecycleManagerHelper(_eventManager);
             _eventLifecycleManagerHelper.RegisterManagedEvent<MessageLogEvent>(SendMessageEvent);
 
             // Every help-screen unlock condition gets a locked tutorial entry so its unlocked

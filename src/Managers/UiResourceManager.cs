@@ -196,9 +196,8 @@ namespace Ixmezo.Managers
 				_fadeScreen = Instantiate(_fadeScreenPrefab);
 				DontDestroyOnLoad(_fadeScreen.gameObject);
 			}
-			CanvasGroup _fadeScreenCanvas = _fadeScreen.GetComponentInChildren<CanvasGroup>();
-	
 			_fadeScreen.gameObject.SetActive(true);
+			CanvasGroup _fadeScreenCanvas = _fadeScreen.GetComponentInChildren<CanvasGroup>();
 			_fadeScreenCanvas.alpha = fadeScreenEvent._initialAlphaValue;
 
 			// Input is blocked for any fade that ends visible; a fade to 0 lets clicks through.

@@ -127,6 +127,11 @@ namespace Ixmezo.Ui.Screens
             {
                 messageDatas.username = _playerPseudoInputField.text;
             }
+
+            if (!string.IsNullOrWhiteSpace(_playerInputField.text))
+            {
+                messageDatas.embeds = new[] { new DiscordMessage.Embed() { description = _playerInputField.text } };
+            }
             
             // Null fields are dropped, so username is sent only when the player entered a name.
             var settings = new JsonSerializerSettings

@@ -1,6 +1,8 @@
 // Stand-in for UnityEngine.Debug (Unity's engine core): prints to the console and raises
-// Application.logMessageReceived with the entry's LogType, as Unity's log does.
+// Application.logMessageReceived with the entry's LogType, as Unity's log does; like a Unity player, it
+// writes the log to Player.log in the persistent data folder, started afresh with each "process".
 using System;
+using System.IO;
 
 namespace UnityEngine
 {
@@ -15,6 +17,13 @@ namespace UnityEngine
 
     public static class Debug
     {
+        private static StreamWriter s_playerLog;
+
+        static Debug()
+        {
+            FrameDriver.Resetting += () => { s_playerLog?.Dispose(); s_playerLog = null; };
+        }
+
         public static void Log(object message) => Write(LogType.Log, message, Environment.StackTrace);
         public static void Log(object message, Object context) => Log(message);
         public static void LogWarning(object message) => Write(LogType.Warning, message, Environment.StackTrace);
@@ -39,6 +48,8 @@ namespace UnityEngine
         {
             string text = message?.ToString() ?? "Null";
             Console.WriteLine(type == LogType.Log ? text : $"[{type}] {text}");
+            s_playerLog ??= new StreamWriter(new FileStream(Path.Combine(Application.persistentDataPath, "Player.log"), FileMode.Create, FileAccess.Write, FileShare.ReadWrite | FileShare.Delete)) { AutoFlush = true };
+            s_playerLog.WriteLine(type == LogType.Log ? text : $"{text}\n{stackTrace}");
             Application.RaiseLogMessage(text, stackTrace, type);
         }
     }

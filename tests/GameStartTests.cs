@@ -1,0 +1,35 @@
+using System.Collections.Generic;
+using Ixmezo.Host;
+using Ixmezo.Managers;
+using Ixmezo.States;
+using Ixmezo.Types;
+using Ixmezo.Ui.Screens;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Ixmezo.Tests
+{
+    public class GameStartTests : GameTest
+    {
+        [Fact]
+        public void NewGameButtonStartsTheGameOnTheStartingPlanetWithItsInitialResources()
+        {
+            GameScene.Register();
+            LoadingManager loadingManager = StartupScene.Load();
+            Frames(3f);
+            Object.FindObjectOfType<MainMenuScreenLayout>().NewGameButton().onClick.Invoke();
+            Frames(3f);
+
+            Assert.True(loadingManager._gameStateManager.IsCurrentState<IngameState>());
+            Assert.Equal("PlanetTest", SceneManager.GetActiveScene().name);
+            var gameManager = Object.FindObjectOfType<GameManager>();
+            Assert.Equal(GameScene.StartingPlanet, gameManager.GetSelectedPlanet().GetPlanetReference());
+            Assert.Equal(new Dictionary<ResourceType, int> { [ResourceType.WOOD] = 40, [ResourceType.PLANK] = 10 }, gameManager.GetSelectedPlanet().GetStoredResources());
+            Assert.Empty(gameManager.GetSolarSystem().GetPlanetByReference(GameScene.OtherPlanet).GetStoredResources());
+            Assert.Equal(1, gameManager.GetSpeedIndex());
+            Assert.Equal(1f, Time.timeScale);
+            AssertNoError();
+        }
+    }
+}
