@@ -11,19 +11,20 @@ namespace UnityEngine.Localization.SmartFormat.PersistentVariables
         event Action<IVariable> ValueChanged;
     }
 
+    /// <summary>A variable holding a value of type T.</summary>
     [Serializable]
-    public class IntVariable : IVariable
+    public class Variable<T> : IVariable
     {
-        [SerializeField] private int m_Value;
+        [SerializeField] private T m_Value;
 
         public event Action<IVariable> ValueChanged;
 
-        public int Value
+        public T Value
         {
             get => m_Value;
             set
             {
-                if (m_Value == value) return;
+                if (Equals(m_Value, value)) return;
                 m_Value = value;
                 PersistentVariablesSource.OnValueChanged(this, () => ValueChanged?.Invoke(this));
             }
@@ -31,40 +32,17 @@ namespace UnityEngine.Localization.SmartFormat.PersistentVariables
     }
 
     [Serializable]
-    public class FloatVariable : IVariable
+    public class IntVariable : Variable<int>
     {
-        [SerializeField] private float m_Value;
-
-        public event Action<IVariable> ValueChanged;
-
-        public float Value
-        {
-            get => m_Value;
-            set
-            {
-                if (m_Value == value) return;
-                m_Value = value;
-                PersistentVariablesSource.OnValueChanged(this, () => ValueChanged?.Invoke(this));
-            }
-        }
     }
 
     [Serializable]
-    public class StringVariable : IVariable
+    public class FloatVariable : Variable<float>
     {
-        [SerializeField] private string m_Value;
+    }
 
-        public event Action<IVariable> ValueChanged;
-
-        public string Value
-        {
-            get => m_Value;
-            set
-            {
-                if (m_Value == value) return;
-                m_Value = value;
-                PersistentVariablesSource.OnValueChanged(this, () => ValueChanged?.Invoke(this));
-            }
-        }
+    [Serializable]
+    public class StringVariable : Variable<string>
+    {
     }
 }
