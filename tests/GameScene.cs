@@ -44,11 +44,11 @@ namespace Ixmezo.Tests
             ("HOUSE_LEVEL_3", new Type[0]),
             ("WOODCUTTER", new[] { typeof(ResourceProducerComponent), typeof(BuildingRangeComponent), typeof(WoodcutterComponent), typeof(RequireTransportComponent) }),
             ("FISHERMAN", new[] { typeof(ResourceProducerComponent), typeof(RequireTransportComponent) }),
-            ("SAWMILL", new[] { typeof(ResourceProducerComponent), typeof(RequireTransportComponent) }),
+            ("SAWMILL", new[] { typeof(ResourceProducerComponent), typeof(RequireTransportComponent), typeof(LocalJobRequestComponent), typeof(LocalTransporterComponent) }),
             ("QUARRY", new[] { typeof(ResourceProducerComponent), typeof(RequireSpecificResourcesComponent), typeof(RequireTransportComponent) }),
             ("CHAPEL", new[] { typeof(BuildingRangeComponent), typeof(ServiceProviderComponent) }),
             ("SCRUBBER", new[] { typeof(PollutionCollectorComponent) }),
-            ("SPACESHIP_FACTORY", new[] { typeof(ResourceProducerComponent), typeof(RequireTransportComponent) }),
+            ("SPACESHIP_FACTORY", new[] { typeof(ResourceProducerComponent), typeof(RequireTransportComponent), typeof(LocalJobRequestComponent), typeof(LocalTransporterComponent) }),
             ("LAUNCH_PAD", new[] { typeof(MissionLauncherComponent), typeof(LaunchPadComponent), typeof(LocalTransporterComponent), typeof(LocalJobRequestComponent) }),
             ("LANDING_PAD", new[] { typeof(LandingPadComponent) }),
             ("SPACE_MISSION_PLANNER", new[] { typeof(MissionPlannerComponent) }),
@@ -205,9 +205,22 @@ namespace Ixmezo.Tests
             var nextMilestone = (LocalizedString) ((LocalizeStringEvent) Field(ingameUi, "_milestoneText")).StringReference["_nextMilestone"];
             nextMilestone.Add("_populationCount", new IntVariable());
             nextMilestone.Add("_populationLevel", new IntVariable());
+            // The speed buttons, in speed index order (0 is pause)
+            StartupScene.SetField(ingameUi, "_speedButtons", Enumerable.Range(0, 4).Select(i => Placeholders.Child<Button>(ingameUi.transform, "SpeedButton" + i)).ToList());
+            // The general tooltip holds its localised label
+            Placeholders.Child<LocalizeStringEvent>(((Component) Field(ingameUi, "_tooltip")).transform, "Label");
+            foreach (MissionPlannerUiLayout planner in canvas.GetComponentsInChildren<MissionPlannerUiLayout>(true))
+            {
+                ButtonLabel(planner, "_editMissionQueueButton").StringReference.Add("_missionQueueSize", new IntVariable());
+            }
             CompleteUi(canvas);
+            // The trade route screens (prefabs of the startup scene's UiResourceManager) are UI too.
+            UiResourceManager screens = Object.FindObjectOfType<UiResourceManager>();
+            ButtonLabel(Field(screens, "_tradeRoutePlanningPrefab"), "_shipButtonPrototype");
+            foreach (string screen in new[] { "_tradeRoutePlanningPrefab", "_tradeRouteQueuePrefab", "_tradeRouteOverviewPrefab" }) CompleteUi(((Component) Field(screens, screen)).gameObject);
             ((Component) Field(ingameUi, "_neighborEfficiencyTooltipPanel")).gameObject.AddComponent<Canvas>();
             foreach (BuildingInfoUiLayout info in canvas.GetComponentsInChildren<BuildingInfoUiLayout>(true)) CustomTooltip<UpgradeButtonTooltip>(info, "_upgradeBuildingButton");
+            foreach (ResourceProducerUiLayout producer in canvas.GetComponentsInChildren<ResourceProducerUiLayout>(true)) CustomTooltip<ProductionTooltipLayout>(producer, "_customTooltipable");
             foreach (BuildingInfoIconsUiLayout icons in canvas.GetComponentsInChildren<BuildingInfoIconsUiLayout>(true))
             {
                 CustomTooltip<BuildingPollutionTooltip>(icons, "_pollutionValueText");
@@ -255,6 +268,13 @@ namespace Ixmezo.Tests
             }
         }
 
+        /// <summary>The label (a localised text) on the button the field names; made once on a shared prefab.</summary>
+        private static LocalizeStringEvent ButtonLabel(object owner, string button)
+        {
+            Transform buttonTransform = ((Component) Field(owner, button)).transform;
+            return buttonTransform.GetComponentInChildren<LocalizeStringEvent>(true) ?? Placeholders.Child<LocalizeStringEvent>(buttonTransform, "Label");
+        }
+
         /// <summary>The UI element named by the field shows a custom tooltip holding a T.</summary>
         private static void CustomTooltip<T>(Component owner, string field) where T : Component
         {
@@ -277,6 +297,7 @@ namespace Ixmezo.Tests
             StartupScene.SetField(planet, "_specificResourcesData", groundResources);
             planet._radius = PlanetRadius;
             Placeholders.Fill(planet, 0);
+            ((Transform) Field(planet, "_planetScaleNode")).gameObject.AddComponent<PlanetSelector>(); // a click on the planet selects it
             return planet;
         }
 
@@ -292,6 +313,7 @@ namespace Ixmezo.Tests
             resourceManager._buildingPrefabs = s_buildings.Select(b => BuildingPrefab(b.reference, b.components)).ToList();
             StartupScene.SetField(resourceManager, "_roadSegmentPrefab", RoadSegmentPrefab());
             resourceManager._citizenComponentPrefab = CitizenPrefab();
+            resourceManager._vehiclePrefabs = new List<VehicleComponent> { SpaceshipPrefab() };
             // A tree (the planets' and the woodcutters' prefab) has its box and is occluded as a whole.
             TreeComponent tree = Placeholders.Prefab<TreeComponent>();
             if (!tree.TryGetComponent(out OcclusionComponent _))
@@ -303,11 +325,22 @@ namespace Ixmezo.Tests
             return resourceManager;
         }
 
+        /// <summary>The small spaceship (the spaceship factory's output): a cargo of 10, its sound, trail and take-off particles.</summary>
+        private static VehicleComponent SpaceshipPrefab()
+        {
+            VehicleComponent ship = PrefabAsset.Create("SmallSpaceship").AddComponent<VehicleComponent>();
+            StartupScene.SetField(ship, "_vehicleType", ResourceType.SMALL_SPACESHIP);
+            StartupScene.SetField(ship, "_cargoSize", 10);
+            Placeholders.Fill(ship, 0);
+            return ship;
+        }
+
         /// <summary>A citizen: occluded as a whole, its renders are the plain citizen, the transporter and the local transporter.</summary>
         private static CitizenComponent CitizenPrefab()
         {
             GameObject root = PrefabAsset.Create("Citizen");
             CitizenComponent citizen = root.AddComponent<CitizenComponent>();
+            root.AddComponent<CitizenSelector>();
             Placeholders.Fill(root.AddComponent<OcclusionComponent>(), 1);
             StartupScene.SetField(citizen, "_citizenRenders", new List<CitizenRenderComponent> { CitizenRender("CitizenRender", false), CitizenRender("TransporterRender", true), CitizenRender("LocalTransporterRender", true) });
             Placeholders.Fill(citizen, 0);
@@ -361,6 +394,7 @@ namespace Ixmezo.Tests
             box.localScale = new Vector3(2f, 1f, 2f);
             box.gameObject.AddComponent<MeshRenderer>();
             StartupScene.SetField(overlay, "_buildingCollider", box.gameObject.AddComponent<BoxCollider>());
+            box.gameObject.AddComponent<BuildingSelector>(); // a click on the building's box selects it
             Transform pollution = NewChild(overlay.transform, "Pollution");
             NewChild(pollution, "Smoke").gameObject.AddComponent<MeshRenderer>();
             StartupScene.SetField(overlay, "_buildingPollution", pollution);
