@@ -48,7 +48,12 @@ namespace UnityEngine
             });
             CoroutineRunner.ResumeAll(false);
             AfterUpdate?.Invoke();
-            ForEachActive(b => Lifecycle.Call(b, "LateUpdate"));
+            // As in Unity, a behaviour gets its Start before its first LateUpdate (one activated by a coroutine this frame).
+            ForEachActive(b =>
+            {
+                Lifecycle.StartIfNeeded(b);
+                if (b.isActiveAndEnabled) Lifecycle.Call(b, "LateUpdate");
+            });
             CoroutineRunner.ResumeAll(true);
             ProcessDestroys();
         }
