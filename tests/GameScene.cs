@@ -214,13 +214,34 @@ namespace Ixmezo.Tests
                 ButtonLabel(planner, "_editMissionQueueButton").StringReference.Add("_missionQueueSize", new IntVariable());
             }
             CompleteUi(canvas);
-            // The trade route screens (prefabs of the startup scene's UiResourceManager) are UI too.
+            // The trade route screens (prefabs of the startup scene's UiResourceManager) are UI canvases too.
             UiResourceManager screens = Object.FindObjectOfType<UiResourceManager>();
             ButtonLabel(Field(screens, "_tradeRoutePlanningPrefab"), "_shipButtonPrototype");
-            foreach (string screen in new[] { "_tradeRoutePlanningPrefab", "_tradeRouteQueuePrefab", "_tradeRouteOverviewPrefab" }) CompleteUi(((Component) Field(screens, screen)).gameObject);
+            GameObject stopoverSummary = ((Component) Field(Field(Field(screens, "_tradeRouteOverviewPrefab"), "_overviewMissionSummaryPrototype"), "_stopoverSummaryPrototype")).gameObject;
+            if (stopoverSummary.GetComponent<Image>() == null) stopoverSummary.AddComponent<Image>(); // its background shows the current stopover
+            foreach (string screen in new[] { "_tradeRoutePlanningPrefab", "_tradeRouteQueuePrefab", "_tradeRouteOverviewPrefab" })
+            {
+                GameObject screenRoot = ((Component) Field(screens, screen)).gameObject;
+                if (screenRoot.GetComponent<Canvas>() == null) screenRoot.AddComponent<Canvas>();
+                foreach (Transform element in screenRoot.GetComponentsInChildren<Transform>(true)) element.gameObject.AddComponent<RectTransform>();
+                CompleteUi(screenRoot);
+            }
             ((Component) Field(ingameUi, "_neighborEfficiencyTooltipPanel")).gameObject.AddComponent<Canvas>();
-            foreach (BuildingInfoUiLayout info in canvas.GetComponentsInChildren<BuildingInfoUiLayout>(true)) CustomTooltip<UpgradeButtonTooltip>(info, "_upgradeBuildingButton");
+            foreach (BuildingInfoUiLayout info in canvas.GetComponentsInChildren<BuildingInfoUiLayout>(true))
+            {
+                CustomTooltip<UpgradeButtonTooltip>(info, "_upgradeBuildingButton");
+                // The worker, output and input tooltips are hidden until the pointer is over the element holding them.
+                foreach (string tooltip in new[] { "_workerStatusTooltipLayout", "_outputStorageTooltipLayout", "_inputStorageTooltipLayout" })
+                {
+                    Transform tooltipTransform = ((Component) Field(info, tooltip)).transform;
+                    tooltipTransform.parent.gameObject.AddComponent<CustomTooltipable>()._customTooltip = (RectTransform) tooltipTransform;
+                }
+            }
             foreach (ResourceProducerUiLayout producer in canvas.GetComponentsInChildren<ResourceProducerUiLayout>(true)) CustomTooltip<ProductionTooltipLayout>(producer, "_customTooltipable");
+            foreach (CitizenInfoUiLayout citizenInfo in canvas.GetComponentsInChildren<CitizenInfoUiLayout>(true))
+            {
+                StartupScene.SetField(citizenInfo, "_citizenTypeSprites", Enumerable.Range(1, 3).Select(level => new Sprite { name = "CitizenLevel" + level }).ToList()); // an icon a population level
+            }
             foreach (BuildingInfoIconsUiLayout icons in canvas.GetComponentsInChildren<BuildingInfoIconsUiLayout>(true))
             {
                 CustomTooltip<BuildingPollutionTooltip>(icons, "_pollutionValueText");

@@ -1,0 +1,264 @@
+using System.Collections.Generic;
+using System.Linq;
+using Ixmezo.Buildings;
+using Ixmezo.Events;
+using Ixmezo.Managers;
+using Ixmezo.Types;
+using Ixmezo.Ui;
+using Ixmezo.Utilities;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Ixmezo.Tests
+{
+    public class TradeRouteTests : GameTest
+    {
+        /// <summary>
+        /// The mission planner's plan button opens the planning screen (the game pauses); a destination planet and a
+        /// cargo of wood are chosen there and the plan button queues the route on the planner's planet.
+        /// </summary>
+        [Fact]
+        public void PlanningScreenQueuesTheRouteOnThePlannersPlanet()
+        {
+            BuildingComponent planner = BuildPlanner();
+            Planet planet = planner.GetCurrentPlanet();
+
+            SpaceRouteData route = PlanRoute(planner, ResourceType.WOOD, 3);
+
+            Assert.Equal(new[] { route }, planet.GetMissionQueue());
+            Assert.Equal(new[] { GameScene.StartingPlanet, GameScene.OtherPlanet }, route._stopovers.Select(s => s._planet.GetPlanetReference()));
+            Assert.Equal(new Dictionary<ResourceType, int> { [ResourceType.WOOD] = 3 }, route._stopovers[0]._loadedResources);
+            Assert.Equal(new Dictionary<ResourceType, int> { [ResourceType.WOOD] = 3 }, route._stopovers[1]._unloadedResources);
+            Assert.Equal(ResourceType.SMALL_SPACESHIP, route._spaceshipType);
+            Assert.Null(Object.FindObjectOfType<TradeRoutePlanningLayout>());
+            Assert.Equal(1f, Time.timeScale);
+            AssertNoError();
+        }
+
+        /// <summary>
+        /// The planner's queue button opens the queue: a row dragged above another moves its route ahead, a route's
+        /// edit button reopens the planning screen on it, a cancel button takes the route out of the queue.
+        /// </summary>
+        [Fact]
+        public void QueueScreenReordersEditsAndCancelsRoutes()
+        {
+            BuildingComponent planner = BuildPlanner();
+            Planet planet = planner.GetCurrentPlanet();
+            SpaceRouteData wood = PlanRoute(planner, ResourceType.WOOD, 3);
+            SpaceRouteData second = PlanRoute(planner, ResourceType.WOOD, 2);
+
+            planner.Select();
+            Frames(0.1f);
+            Click(Object.FindObjectOfType<MissionPlannerUiLayout>(), "_editMissionQueueButton");
+            Frames(0.1f);
+            var queue = Object.FindObjectOfType<TradeRouteQueueLayout>();
+            var rows = (List<MissionSummaryLayout>) GameScene.Field(queue, "_missionSummaryLayouts");
+            Assert.Equal(2, rows.Count);
+            MissionSummaryLayout secondRow = rows[1];
+            var drag = new PointerEventData { pressPosition = Vector2.zero, position = new Vector2(0, 100) };
+            secondRow.OnBeginDrag(drag);
+            secondRow.OnDrag(drag);
+            secondRow.OnEndDrag(drag);
+            Assert.Equal(new[] { second, wood }, planet.GetMissionQueue());
+
+            Click(rows[1], "_editButton");
+            Frames(0.1f);
+            var planning = Object.FindObjectOfType<TradeRoutePlanningLayout>();
+            var stopovers = (List<StopoverUiLayout>) GameScene.Field(planning, "_stopoverUiLayouts");
+            Click(((List<CargoBayLayout>) GameScene.Field(stopovers[0], "_loadedResourcesLayouts")).Single(), "_increaseQuantityButton");
+            Click(planning, "_planMissionButton");
+            Frames(0.1f);
+            Assert.Equal(new Dictionary<ResourceType, int> { [ResourceType.WOOD] = 4 }, wood._stopovers[0]._loadedResources);
+
+            Click(secondRow, "_cancelButton");
+            Frames(0.1f);
+            Assert.Equal(new[] { wood }, planet.GetMissionQueue());
+            Assert.False(wood._isEdited);
+            AssertNoError();
+        }
+
+        /// <summary>
+        /// Issue 5. A route from the starting planet to the other one: the launch pad takes it, its worker brings the
+        /// ship and the cargo from the planet's stock, it counts down and launches the ship; the ship flies to the other
+        /// planet and unloads the cargo there. With a landing pad there it lands and the (looping) route is queued
+        /// again on that planet; without one it stays in orbit.
+        /// </summary>
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void LaunchPadLaunchesTheRouteAndTheShipDeliversTheCargo(bool landingPadThere)
+        {
+            GameManager gameManager = GameScene.StartNewGame();
+            Planet planet = gameManager.GetSelectedPlanet();
+            Planet other = gameManager.GetSolarSystem().GetPlanetByReference(GameScene.OtherPlanet);
+            var (planner, launchPad, landingPad) = BuildSpaceports(gameManager, landingPadThere);
+            int wood = planet.GetStoredResources()[ResourceType.WOOD], otherWood = other.GetStoredResources()[ResourceType.WOOD];
+            var launches = new List<int>();
+            var events = new EventManager.EventLifecycleManagerHelper((EventManager) GameScene.Field(gameManager, "_eventManager"));
+            events.RegisterManagedEvent<LaunchSpaceshipEvent>(e => launches.Add(((LaunchSpaceshipEvent) e)._takeOffCount));
+
+            SpaceRouteData route = PlanRoute(planner, ResourceType.WOOD, 3, landingPadThere);
+            var launcher = launchPad.GetComponent<MissionLauncherComponent>();
+            GameScene.RunUntil(() => launcher.GetVehicle() != null, 120f);
+            VehicleComponent ship = launcher.GetVehicle();
+            Assert.Equal(SpaceRouteData.StopoverStatus.IS_LAUNCHING, route.GetStatus());
+            Assert.Equal(0, planet.GetStoredResources()[ResourceType.SMALL_SPACESHIP]);
+            Assert.Equal(wood - 3, planet.GetStoredResources()[ResourceType.WOOD]);
+            Assert.Equal(new Dictionary<ResourceType, int> { [ResourceType.WOOD] = 3 }, route._transportedResources);
+            GameScene.RunUntil(() => gameManager.GetSpaceships().Contains(ship), 10f);
+            Assert.Equal(SpaceRouteData.StopoverStatus.IS_FLYING, route.GetStatus());
+            Assert.Equal(new[] { 0 }, launches);
+            Assert.Equal(1, gameManager.GetTakeOffCount());
+            Assert.Null(launcher.GetProcessedSpaceRoute());
+            GameScene.RunUntil(() => gameManager.GetSpaceships().Count == 0, 120f);
+            events.Destroy();
+
+            Assert.Equal(otherWood + 3, other.GetStoredResources()[ResourceType.WOOD]);
+            Assert.Equal(1, route._currentStopoverIndex);
+            Assert.Equal(SpaceRouteData.StopoverStatus.ASSIGNED, route.GetStatus());
+            if (landingPadThere)
+            {
+                Assert.True(ship == null);
+                Assert.Equal(new[] { ResourceType.SMALL_SPACESHIP }, landingPad.GetComponent<LandingPadComponent>().GetSpaceshipsToRecover());
+                Assert.Equal(new[] { route }, other.GetMissionQueue());
+            }
+            else
+            {
+                Assert.NotNull(ship.GetComponent<OrbitComponent>());
+                Assert.Empty(other.GetMissionQueue());
+            }
+            AssertNoError();
+        }
+
+        /// <summary>
+        /// The launch pad's panel cancels the route counting down: the ship is taken apart, ship and cargo go back to
+        /// storage and the pad takes the next route. The overview (galaxy view) lists the flying route and the one the
+        /// pad prepares; cancelled from there, the flying route still delivers but is not queued again.
+        /// </summary>
+        [Fact]
+        public void RunningRoutesAreListedAndCancelled()
+        {
+            GameManager gameManager = GameScene.StartNewGame();
+            Planet planet = gameManager.GetSelectedPlanet();
+            Planet other = gameManager.GetSolarSystem().GetPlanetByReference(GameScene.OtherPlanet);
+            var (planner, launchPad, _) = BuildSpaceports(gameManager);
+            var launcher = launchPad.GetComponent<MissionLauncherComponent>();
+            planet.GetStoredResources()[ResourceType.SMALL_SPACESHIP] = 2;
+            gameManager.AddTakeOff(); // ships have flown before: the first take-off's cinematic does not hide the UI
+            SpaceRouteData flying = PlanRoute(planner, ResourceType.WOOD, 3, true);
+            GameScene.RunUntil(() => gameManager.GetSpaceships().Count == 1, 120f);
+            SpaceRouteData launching = PlanRoute(planner, ResourceType.WOOD, 2);
+            SpaceRouteData queued = PlanRoute(planner, ResourceType.BASIC_FOOD, 1); // none in stock: it waits on the pad
+            GameScene.RunUntil(() => launcher.GetVehicle() != null, 120f);
+            VehicleComponent ship = launcher.GetVehicle();
+            int wood = Wood(planet.GetStoredResources()) + Wood(launcher.GetInputStorage().GetStoredResources()) + Wood(launching._transportedResources);
+
+            launchPad.Select();
+            Frames(0.1f);
+            Click(Object.FindObjectOfType<MissionLauncherUiLayout>(), "_cancelButton");
+            Frames(1f / 30f);
+            Assert.True(ship == null);
+            Assert.Equal(queued, launcher.GetProcessedSpaceRoute());
+            Assert.Equal(wood, Wood(planet.GetStoredResources()) + Wood(launcher.GetInputStorage().GetStoredResources()) + Wood(launcher.GetOutputStorage().GetStoredResources()));
+            GameScene.RunUntil(() => launcher.GetInputStorage().GetStoredResources().GetValueOrDefault(ResourceType.SMALL_SPACESHIP) == 1, 30f); // brought again for the next route
+            int otherWood = other.GetStoredResources()[ResourceType.WOOD];
+
+            for (int frame = 0; frame < 300 && Object.FindObjectOfType<GalaxyUiLayout>() == null; frame++)
+            {
+                Mouse.current.AddScroll(new Vector2(0, -1)); // zoom out to the galaxy view
+                Frames(1f / 30f);
+            }
+            Click(Object.FindObjectOfType<GalaxyUiLayout>(), "_globalSpaceRoutesViewButton");
+            Frames(0.1f);
+            var overview = Object.FindObjectOfType<TradeRouteOverviewLayout>();
+            var rows = ((List<OverviewMissionSummaryLayout>) GameScene.Field(overview, "_overviewMissionSummaryLayouts")).Where(r => r.gameObject.activeSelf).ToList();
+            Assert.Equal(new[] { flying, queued }, rows.Select(r => (SpaceRouteData) GameScene.Field(r, "_spaceRouteData")));
+            Click(rows[0], "_cancelButton");
+            GameScene.RunUntil(() => gameManager.GetSpaceships().Count == 0, 120f);
+
+            Assert.Equal(otherWood + 3, other.GetStoredResources()[ResourceType.WOOD]); // the cancelled flight still delivers
+            Assert.Equal(SpaceRouteData.StopoverStatus.CANCELLED, flying.GetStatus());
+            Assert.Empty(other.GetMissionQueue());
+            AssertNoError();
+        }
+
+        /// <summary>A city center and a mission planner on the starting planet.</summary>
+        private static BuildingComponent BuildPlanner()
+        {
+            GameManager gameManager = GameScene.StartNewGame();
+            Frames(0.5f);
+            gameManager.GetSelectedPlanet().GetStoredResources()[ResourceType.PLANK] = 20;
+            GameScene.Place(gameManager, "CITY_CENTER", Vector2.zero);
+            BuildingComponent planner = GameScene.Place(gameManager, "SPACE_MISSION_PLANNER", new Vector2(120, 0));
+            Frames(0.5f);
+            return planner;
+        }
+
+        /// <summary>
+        /// Both planets get a city center, a mission planner and (unless told otherwise) a landing pad, so routes may
+        /// loop; the starting planet also a launch pad, a house whose inhabitants work the pads, a warehouse keeping
+        /// the planet's stock and one small spaceship in stock.
+        /// </summary>
+        private static (BuildingComponent planner, BuildingComponent launchPad, BuildingComponent landingPad) BuildSpaceports(GameManager gameManager, bool landingPadThere = true)
+        {
+            Planet planet = gameManager.GetSelectedPlanet();
+            Planet other = gameManager.GetSolarSystem().GetPlanetByReference(GameScene.OtherPlanet);
+            Frames(0.5f);
+            planet.GetStoredResources()[ResourceType.PLANK] = 30;
+            GameScene.Place(gameManager, "CITY_CENTER", Vector2.zero);
+            BuildingComponent launchPad = GameScene.Place(gameManager, "LAUNCH_PAD", new Vector2(0, 120));
+            BuildingComponent planner = GameScene.Place(gameManager, "SPACE_MISSION_PLANNER", new Vector2(120, 0));
+            GameScene.Place(gameManager, "WOODEN_HOUSE", new Vector2(-120, 0));
+            GameScene.Place(gameManager, "WAREHOUSE", new Vector2(-120, 120));
+            GameScene.Place(gameManager, "LANDING_PAD", new Vector2(0, -120));
+            gameManager.SetSelectedPlanet(other);
+            Frames(3f);
+            ResourceUtilities.AddResources(other.GetStoredResources(), new Dictionary<ResourceType, int> { [ResourceType.WOOD] = 10, [ResourceType.PLANK] = 10 });
+            GameScene.Place(gameManager, "CITY_CENTER", Vector2.zero);
+            GameScene.Place(gameManager, "SPACE_MISSION_PLANNER", new Vector2(120, 0));
+            BuildingComponent landingPad = landingPadThere ? GameScene.Place(gameManager, "LANDING_PAD", new Vector2(0, -120)) : null;
+            gameManager.SetSelectedPlanet(planet);
+            Frames(3f);
+            planet.GetStoredResources()[ResourceType.SMALL_SPACESHIP] = 1;
+            return (planner, launchPad, landingPad);
+        }
+
+        /// <summary>
+        /// Selects the planner, presses its plan button, picks the other planet as destination, loads the cargo at the
+        /// first stopover (quantity lowered from the full bay), sets the repeat toggle and presses the plan button.
+        /// Returns the planned route.
+        /// </summary>
+        private static SpaceRouteData PlanRoute(BuildingComponent planner, ResourceType cargo, int quantity, bool loop = false)
+        {
+            planner.Select();
+            Frames(0.1f);
+            Click(Object.FindObjectOfType<MissionPlannerUiLayout>(), "_spaceMissionButton");
+            Frames(0.1f);
+            var planning = Object.FindObjectOfType<TradeRoutePlanningLayout>();
+            var planetButtons = (List<TextIconButtonLayout>) GameScene.Field(planning, "_planetButtons");
+            planetButtons.Single(b => b._text.text == "Red planet")._button.onClick.Invoke();
+            var stopovers = (List<StopoverUiLayout>) GameScene.Field(planning, "_stopoverUiLayouts");
+            var bay = ((List<CargoBayLayout>) GameScene.Field(stopovers[0], "_loadedResourcesLayouts")).Single();
+            Frames(0.1f);
+            Click(GameScene.Field(bay, "_selectedResourceButton"), "_button");
+            var resourceButtons = (List<ResourceButtonLayout>) GameScene.Field(planning, "_selectableResourceButtons");
+            resourceButtons.Single(b => b._resourceType == cargo)._button.onClick.Invoke();
+            Assert.Equal(cargo, bay.GetSelectedResourceType());
+            for (int count = bay.GetQuantity(); count > quantity; count--) Click(bay, "_decreaseQuantityButton");
+            var repeat = (Toggle) GameScene.Field(planning, "_repeatToggle");
+            Assert.True(repeat.interactable || !loop); // a route may loop when every stopover has a landing pad
+            repeat.isOn = loop;
+            var route = (SpaceRouteData) GameScene.Field(planning, "_spaceRouteData");
+            Click(planning, "_planMissionButton");
+            Frames(0.1f);
+            return route;
+        }
+
+        private static int Wood(Dictionary<ResourceType, int> resources) => resources.GetValueOrDefault(ResourceType.WOOD);
+
+        private static void Click(object layout, string button) => ((Button) GameScene.Field(layout, button)).onClick.Invoke();
+    }
+}
