@@ -115,9 +115,6 @@ namespace Ixmezo.Ui
             gameObject.SetActive(false);
         }
 
-        /// <summary>
-        /// Cancel restores game speed but sends no unlock event, unlike OK.
-        /// </summary>
         private void OnCancelButton()
         {
             if (_onCancelButtonAction != null)
@@ -128,6 +125,7 @@ namespace Ixmezo.Ui
             if (_eventManager != null)
             {
                 _eventManager.TriggerEvent(new RestoreGameSpeedEvent());
+                _eventManager.TriggerEvent(new UnlockGameInputEvent());
             }
         }
     }
