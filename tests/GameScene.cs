@@ -33,6 +33,8 @@ namespace Ixmezo.Tests
         public const string OtherPlanet = "RED_PLANET";
         public const string InitialResources = "[WOOD:40][PLANK:10]";
         public const float PlanetRadius = 20f;
+        /// <summary>The starting planet's one STONE location: about 4 units beside the spot the camera first faces.</summary>
+        public static readonly Quaternion StoneLocationRotation = Quaternion.FromToRotation(Vector3.up, new Vector3(1f, 0f, 0.2f));
 
         /// <summary>The components each building prefab carries besides BuildingComponent and LightDetectorComponent.</summary>
         private static readonly (string reference, Type[] components)[] s_buildings =
@@ -173,6 +175,7 @@ namespace Ixmezo.Tests
             Planet sun = LayOutPlanet(system.transform, "SUN", "Sun", 0f, "");
             Planet startingPlanet = LayOutPlanet(system.transform, StartingPlanet, "Green planet", 100f, "[STONE:1]");
             Planet otherPlanet = LayOutPlanet(system.transform, OtherPlanet, "Red planet", 200f, "");
+            LayOutResourceLocation(startingPlanet, ResourceType.STONE, StoneLocationRotation);
             StartupScene.SetField(sun, "_doesCreateOcclusionSphere", false);
             StartupScene.SetField(solarSystem, "_sun", sun);
             StartupScene.SetField(solarSystem, "_planets", new List<Planet> { startingPlanet, otherPlanet });
@@ -320,6 +323,28 @@ namespace Ixmezo.Tests
             Placeholders.Fill(planet, 0);
             ((Transform) Field(planet, "_planetScaleNode")).gameObject.AddComponent<PlanetSelector>(); // a click on the planet selects it
             return planet;
+        }
+
+        /// <summary>
+        /// A resource location as the planet prefab holds it: pivoting at the planet's centre, turned to its spot
+        /// (its local rotation names it in saves), its model (first child, under which the info icon spawns) and
+        /// building dock at the surface, a clickable collider on the "ResourceLocation" layer.
+        /// </summary>
+        private static void LayOutResourceLocation(Planet planet, ResourceType type, Quaternion localRotation)
+        {
+            var locationObject = new GameObject("ResourceLocation_" + type) { layer = LayerMask.NameToLayer("ResourceLocation") };
+            locationObject.transform.SetParent(planet.transform, false);
+            locationObject.transform.localRotation = localRotation;
+            ResourceLocation location = locationObject.AddComponent<ResourceLocation>();
+            Transform model = NewChild(locationObject.transform, "Model");
+            model.localPosition = Vector3.up * PlanetRadius;
+            Transform dock = NewChild(locationObject.transform, "BuildingDock");
+            dock.localPosition = Vector3.up * PlanetRadius;
+            StartupScene.SetField(location, "_highlight", NewChild(model, "Highlight"));
+            StartupScene.SetField(location, "_buildingDock", dock);
+            StartupScene.SetField(location, "_resourceType", type);
+            locationObject.AddComponent<BoxCollider>();
+            locationObject.AddComponent<ResourceLocationSelector>();
         }
 
         private static ResourceManager LayOutResourceManager(Transform parent)

@@ -33,7 +33,7 @@ namespace Ixmezo.Tests
         }
 
         /// <summary>Pause menu → save → new save named as given (confirming the overwrite of a save of that name) → back at the pause menu.</summary>
-        private static void SaveThroughPauseMenu(string name, bool overwrite = false)
+        internal static void SaveThroughPauseMenu(string name, bool overwrite = false)
         {
             PauseMenuScreenLayout pauseMenu = Pause();
             Click(pauseMenu, "_saveGameButton");
@@ -96,7 +96,7 @@ namespace Ixmezo.Tests
                 string.Join(">", r._stopovers.Select(s => s._planet.GetPlanetReference() + string.Concat(s._loadedResources))))));
 
         /// <summary>Clicks the save list's only row, then runs frames until the game runs again on a new scene.</summary>
-        private static Planet LoadTheSave(Planet current)
+        internal static Planet LoadTheSave(Planet current)
         {
             Frames(0.2f);
             Object.FindObjectOfType<SaveLoadUiLayout>().GetComponentsInChildren<SaveLoadUiElementLayout>().Single()._elementButton.onClick.Invoke();
