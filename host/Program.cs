@@ -19,11 +19,15 @@ namespace Ixmezo.Host
             }
 
             UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) => Console.WriteLine($"Scene loaded: {scene.name}");
-            StartupScene.Load();
+            Managers.LoadingManager loadingManager = StartupScene.Load();
             const float frameDuration = 1f / 30f;
             for (float elapsed = 0f; elapsed < seconds && !Application.HasQuit; elapsed += frameDuration)
             {
                 FrameDriver.Step(frameDuration);
+            }
+            if (loadingManager && loadingManager._gameStateManager != null && loadingManager._gameStateManager.IsCurrentState<States.MainMenuState>())
+            {
+                Console.WriteLine("In the main menu (MainMenuState).");
             }
             Console.WriteLine(Application.HasQuit ? "Application quit." : $"Stopped after {seconds} s.");
             return 0;
