@@ -9,6 +9,7 @@ using Ixmezo.Utilities;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
+using UnityEngine.Localization.Components;
 using UnityEngine.UI;
 using Xunit;
 
@@ -90,6 +91,17 @@ namespace Ixmezo.Tests
             gameManager.SetSelectedPlanet(planet);
             Frames(3f);
             AssertFree(location, true);
+
+            // A click on the free location shows its panel: title, resource name and icon, and its highlight
+            location.GetComponent<ResourceLocationSelector>().OnPointerClick(new PointerEventData());
+            Frames(0.1f);
+            var panel = Object.FindObjectOfType<IngameUiLayout>().GetComponentInChildren<ResourceLocationInfoUiLayout>(true);
+            Assert.Same(location, gameManager.GetSelectedResourceLocation());
+            Assert.True(panel.isActiveAndEnabled);
+            Assert.Equal("RESOURCE_LOCATION_TITLE_BAR_TEXT", (string) ((LocalizeStringEvent) GameScene.Field(panel.GetComponentInParent<GameElementInfoUiLayout>(), "_titleText")).StringReference.TableEntryReference);
+            Assert.Equal((string) LocalisationManager.GetResourceLocalisationKey(ResourceType.STONE), (string) ((LocalizeStringEvent) GameScene.Field(panel, "_resourceNameText")).StringReference.TableEntryReference);
+            Assert.Equal("RESOURCE_STONE_128", ((Image) GameScene.Field(panel, "_resourceIcon")).sprite.name);
+            Assert.True(((Transform) GameScene.Field(location, "_highlight")).gameObject.activeSelf);
 
             // The ground rule: the starting planet's ground holds STONE, the other's none (both have a city center and the cost).
             BuildingComponent blueprint = TakeQuarryBlueprint(gameManager, location);

@@ -3,12 +3,15 @@ using System.Linq;
 using Ixmezo.Buildings;
 using Ixmezo.Events;
 using Ixmezo.Managers;
+using Ixmezo.States;
 using Ixmezo.Types;
 using Ixmezo.Ui;
 using Ixmezo.Utilities;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
+using UnityEngine.Localization.Components;
+using UnityEngine.Localization.SmartFormat.PersistentVariables;
 using UnityEngine.UI;
 using Xunit;
 
@@ -136,7 +139,8 @@ namespace Ixmezo.Tests
         /// <summary>
         /// The launch pad's panel cancels the route counting down: the ship is taken apart, ship and cargo go back to
         /// storage and the pad takes the next route. The overview (galaxy view) lists the flying route and the one the
-        /// pad prepares; cancelled from there, the flying route still delivers but is not queued again.
+        /// pad prepares; cancelled from there, the flying route still delivers but is not queued again. The flying ship's
+        /// galaxy icon shows its leg and, clicked, the camera follows the ship until zoomed out, and lands with it.
         /// </summary>
         [Fact]
         public void RunningRoutesAreListedAndCancelled()
@@ -166,11 +170,34 @@ namespace Ixmezo.Tests
             GameScene.RunUntil(() => launcher.GetInputStorage().GetStoredResources().GetValueOrDefault(ResourceType.SMALL_SPACESHIP) == 1, 30f); // brought again for the next route
             int otherWood = other.GetStoredResources()[ResourceType.WOOD];
 
-            for (int frame = 0; frame < 300 && Object.FindObjectOfType<GalaxyUiLayout>() == null; frame++)
+            void ZoomOutToGalaxy()
             {
-                Mouse.current.AddScroll(new Vector2(0, -1)); // zoom out to the galaxy view
-                Frames(1f / 30f);
+                for (int frame = 0; frame < 300 && Object.FindObjectOfType<GalaxyUiLayout>() == null; frame++)
+                {
+                    Mouse.current.AddScroll(new Vector2(0, -1));
+                    Frames(1f / 30f);
+                }
             }
+            ZoomOutToGalaxy();
+
+            // The flying ship's galaxy icon: hovered, it shows the ship's leg; clicked, the camera follows the ship
+            GalaxyCameraController camera = gameManager.GetCameraController();
+            SpaceshipIconLayout icon = ((List<SpaceshipIconLayout>) GameScene.Field(Object.FindObjectOfType<GalaxyUiLayout>(), "_spaceshipGalaxyIcons")).Single(i => i.gameObject.activeSelf);
+            icon.OnPointerEnter(new PointerEventData());
+            var info = Object.FindObjectOfType<SpaceshipInfoLayout>();
+            var infoText = (LocalizeStringEvent) GameScene.Field(info, "_spaceshipInfoText");
+            Assert.Equal(new[] { "Green planet", "Red planet" }, new[] { "_originPlanetName", "_destinationPlanetName" }.Select(v => ((StringVariable) infoText.StringReference[v]).Value));
+            VehicleComponent flyingShip = gameManager.GetSpaceships().Single();
+            Click(icon, "_spaceshipSelectionButton");
+            Frames(0.1f);
+            Assert.Same(flyingShip, gameManager.GetSelectedVehicle());
+            Assert.Null(gameManager.GetSelectedPlanet());
+            Assert.True(camera.IsCurrentState<SpaceShipCameraState>());
+            Assert.Same(flyingShip.transform, camera.transform.parent);
+            Assert.Null(Object.FindObjectOfType<GalaxyUiLayout>());
+            ZoomOutToGalaxy(); // zoomed out past the ship view: the galaxy view again
+            Assert.True(camera.IsCurrentState<GalaxyCameraState>());
+
             Click(Object.FindObjectOfType<GalaxyUiLayout>(), "_globalSpaceRoutesViewButton");
             Frames(0.1f);
             var overview = Object.FindObjectOfType<TradeRouteOverviewLayout>();
@@ -180,6 +207,8 @@ namespace Ixmezo.Tests
             GameScene.RunUntil(() => gameManager.GetSpaceships().Count == 0, 120f);
 
             Assert.Equal(otherWood + 3, other.GetStoredResources()[ResourceType.WOOD]); // the cancelled flight still delivers
+            Assert.Same(other, gameManager.GetSelectedPlanet()); // the followed ship arrived: the camera is on its planet
+            Assert.True(camera.IsCurrentState<PlanetCameraState>());
             Assert.Equal(SpaceRouteData.StopoverStatus.CANCELLED, flying.GetStatus());
             Assert.Empty(other.GetMissionQueue());
             AssertNoError();
