@@ -86,7 +86,6 @@ namespace UnityEngine.InputSystem
         }
 
         public bool IsPressed() => enabled && Controls().Any(control => control.isPressed);
-        public bool WasPressedThisFrame() => enabled && Controls().Any(control => control.wasPressedThisFrame);
         public bool WasReleasedThisFrame() => enabled && Controls().Any(control => control.wasReleasedThisFrame);
 
         /// <summary>The display names of the bound keys, e.g. "W".</summary>
@@ -156,7 +155,6 @@ namespace UnityEngine.InputSystem
         private readonly List<InputActionMap> _maps = new List<InputActionMap>();
         private InputControlScheme[] _controlSchemes = Array.Empty<InputControlScheme>();
 
-        public ReadOnlyArray<InputActionMap> actionMaps => new ReadOnlyArray<InputActionMap>(_maps.ToArray());
         public ReadOnlyArray<InputControlScheme> controlSchemes => new ReadOnlyArray<InputControlScheme>(_controlSchemes);
         public ReadOnlyArray<InputDevice>? devices { get; set; }
         public InputBinding? bindingMask { get; set; }

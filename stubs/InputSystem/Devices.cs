@@ -55,9 +55,6 @@ namespace UnityEngine.InputSystem
         public KeyControl escapeKey => this[Key.Escape];
         public KeyControl deleteKey => this[Key.Delete];
 
-        /// <summary>Host/test API: holds a key down or lets it go; seen by the game from the next frame on.</summary>
-        public void SetKeyPressed(Key key, bool pressed) => this[key].SetPressed(pressed);
-
         internal IEnumerable<KeyControl> keys => _keys.Values;
     }
 

@@ -97,10 +97,6 @@ namespace UnityEngine
 
         public float progress => isDone ? 1f : 0f;
 
-        public bool allowSceneActivation { get; set; } = true;
-
-        public int priority { get; set; }
-
         public event Action<AsyncOperation> completed;
 
         protected internal void Complete()

@@ -58,8 +58,6 @@ namespace UnityEngine
 
         public int layer { get; set; }
 
-        public bool isStatic { get; set; }
-
         public Scene scene => new Scene(_transform.root.gameObject._sceneName);
 
         public bool CompareTag(string otherTag) => tag == otherTag;

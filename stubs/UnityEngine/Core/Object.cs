@@ -19,10 +19,6 @@ namespace UnityEngine
             set => _name = value;
         }
 
-        public HideFlags hideFlags { get; set; }
-
-        public int GetInstanceID() => _instanceId;
-
         public override string ToString() => $"{name} ({GetType().FullName})";
 
         public override bool Equals(object other) => ReferenceEquals(this, other) || (other == null && _isDestroyed);
@@ -143,20 +139,6 @@ namespace UnityEngine
             }
             return result.ToArray();
         }
-    }
-
-    [Flags]
-    public enum HideFlags
-    {
-        None = 0,
-        HideInHierarchy = 1,
-        HideInInspector = 2,
-        DontSaveInEditor = 4,
-        NotEditable = 8,
-        DontSaveInBuild = 16,
-        DontUnloadUnusedAsset = 32,
-        DontSave = 52,
-        HideAndDontSave = 61
     }
 
     /// <summary>Stand-in for UnityEngine.ScriptableObject: a data asset object.</summary>

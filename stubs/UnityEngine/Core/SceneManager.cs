@@ -18,14 +18,6 @@ namespace UnityEngine.SceneManagement
         internal Scene(string sceneName) => name = sceneName;
 
         public string name { get; }
-
-        public bool isLoaded => name != null;
-
-        public GameObject[] GetRootGameObjects()
-        {
-            string sceneName = name;
-            return GameObject.s_allGameObjects.Where(g => !g._isDestroyed && !g._isAsset && g.transform.parent == null && g._sceneName == sceneName).ToArray();
-        }
     }
 
     public static class SceneManager
