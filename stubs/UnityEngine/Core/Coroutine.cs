@@ -1,5 +1,5 @@
 // Stand-in for Unity's coroutines and yield instructions (Unity's engine core), run by the frame driver:
-// null waits a frame, WaitForSeconds scaled time, WaitForSecondsRealtime unscaled time, WaitUntil/WaitWhile
+// null waits a frame, WaitForSeconds scaled time, WaitForSecondsRealtime unscaled time, WaitUntil
 // a condition, WaitForEndOfFrame the end of the frame, a nested IEnumerator or Coroutine its end, and an
 // AsyncOperation its completion.
 using System;
@@ -56,10 +56,6 @@ namespace UnityEngine
     {
     }
 
-    public sealed class WaitForFixedUpdate : YieldInstruction
-    {
-    }
-
     public abstract class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }
@@ -80,15 +76,6 @@ namespace UnityEngine
         public WaitUntil(Func<bool> predicate) => _predicate = predicate;
 
         public override bool keepWaiting => !_predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> _predicate;
-
-        public WaitWhile(Func<bool> predicate) => _predicate = predicate;
-
-        public override bool keepWaiting => _predicate();
     }
 
     public class AsyncOperation : YieldInstruction

@@ -277,7 +277,7 @@ namespace UnityEngine
         {
             if (field.IsInitOnly || field.IsLiteral || field.IsNotSerialized) return false;
             if (field.Name.Contains("k__BackingField")) return false;
-            return field.IsPublic || field.IsDefined(typeof(SerializeField), true) || field.IsDefined(typeof(SerializeReference), true)
+            return field.IsPublic || field.IsDefined(typeof(SerializeField), true)
                 || field.GetCustomAttributes(true).Any(a => a.GetType().Name == "OdinSerializeAttribute");
         }
 
