@@ -165,32 +165,28 @@ namespace UnityEngine
         }
 
         /// <summary>The object became active in the hierarchy: Awake and OnEnable for each component below it.</summary>
-        internal static void Activate(GameObject root)
-        {
-            var all = new List<GameObject>();
-            root.CollectSelfAndChildren(all);
-            foreach (GameObject gameObject in all)
-            {
-                if (gameObject._isDestroyed || !gameObject.activeInHierarchy) continue;
-                foreach (Component component in gameObject._components.ToArray())
-                {
-                    if (!component._isDestroyed && gameObject.activeInHierarchy) Awaken(component);
-                }
-            }
-        }
+        internal static void Activate(GameObject root) => ForEachActiveComponentBelow(root, Awaken);
 
         /// <summary>The object is leaving the active hierarchy: OnDisable for its enabled behaviours, coroutines stop.</summary>
         internal static void Deactivate(GameObject root)
         {
+            ForEachActiveComponentBelow(root, component =>
+            {
+                if (component is MonoBehaviour behaviour) behaviour.StopAllCoroutines();
+                if (component is Behaviour b && b._enabled && component._awoken) Call(component, "OnDisable");
+            });
+        }
+
+        /// <summary>Each live component of the root and its children while its object stays active in the hierarchy.</summary>
+        private static void ForEachActiveComponentBelow(GameObject root, Action<Component> action)
+        {
             var all = new List<GameObject>();
             root.CollectSelfAndChildren(all);
             foreach (GameObject gameObject in all)
             {
-                if (gameObject._isDestroyed || !gameObject.activeInHierarchy) continue;
                 foreach (Component component in gameObject._components.ToArray())
                 {
-                    if (component is MonoBehaviour behaviour) behaviour.StopAllCoroutines();
-                    if (component is Behaviour b && b._enabled && component._awoken) Call(component, "OnDisable");
+                    if (!gameObject._isDestroyed && !component._isDestroyed && gameObject.activeInHierarchy) action(component);
                 }
             }
         }
