@@ -211,7 +211,9 @@ namespace Ixmezo.Tests
             // The speed buttons, in speed index order (0 is pause)
             StartupScene.SetField(ingameUi, "_speedButtons", Enumerable.Range(0, 4).Select(i => Placeholders.Child<Button>(ingameUi.transform, "SpeedButton" + i)).ToList());
             // The general tooltip holds its localised label
-            Placeholders.Child<LocalizeStringEvent>(((Component) Field(ingameUi, "_tooltip")).transform, "Label");
+            GameObject generalTooltip = ((Component) Field(ingameUi, "_tooltip")).gameObject;
+            generalTooltip.AddComponent<TMP_Text>();
+            generalTooltip.AddComponent<LocalizeStringEvent>();
             foreach (MissionPlannerUiLayout planner in canvas.GetComponentsInChildren<MissionPlannerUiLayout>(true))
             {
                 ButtonLabel(planner, "_editMissionQueueButton").StringReference.Add("_missionQueueSize", new IntVariable());

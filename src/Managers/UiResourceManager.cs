@@ -196,8 +196,9 @@ namespace Ixmezo.Managers
 				_fadeScreen = Instantiate(_fadeScreenPrefab);
 				DontDestroyOnLoad(_fadeScreen.gameObject);
 			}
-			_fadeScreen.gameObject.SetActive(true);
 			CanvasGroup _fadeScreenCanvas = _fadeScreen.GetComponentInChildren<CanvasGroup>();
+	
+			_fadeScreen.gameObject.SetActive(true);
 			_fadeScreenCanvas.alpha = fadeScreenEvent._initialAlphaValue;
 
 			// Input is blocked for any fade that ends visible; a fade to 0 lets clicks through.
@@ -273,7 +274,7 @@ namespace Ixmezo.Managers
 			DisplayConfirmationMessageScreenEvent messageScreenEvent = gameEvent as DisplayConfirmationMessageScreenEvent;
 			MessageBoxLayout messageBoxLayout = Instantiate(_messageBoxScreenPrefab);
 
-			messageBoxLayout.InitialiseDependencies(this, null);
+			messageBoxLayout.InitialiseDependencies(this);
 			messageBoxLayout.DisplayMessage(new MessageBoxEvent(messageScreenEvent._confirmationMessage, messageScreenEvent._onOkAction));
 		}
 

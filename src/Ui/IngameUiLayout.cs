@@ -723,7 +723,7 @@ namespace Ixmezo.Ui
 
         public void ShowRawTooltip(string tooltipText, Vector3 tooltipPosition)
         {
-            var localizeStringEvent = _tooltip.GetComponentInChildren<LocalizeStringEvent>(true);
+            var localizeStringEvent = _tooltip.GetComponentInChildren<LocalizeStringEvent>();
             if (localizeStringEvent != null)
             {
                 // The localiser is disabled so it does not overwrite the raw text. ShowTooltip and
@@ -731,7 +731,7 @@ namespace Ixmezo.Ui
                 localizeStringEvent.enabled = false;
             }
 
-            _tooltip.GetComponentInChildren<TMP_Text>(true).SetText(tooltipText);
+            _tooltip.GetComponentInChildren<TMP_Text>().SetText(tooltipText);
             _tooltip.position = tooltipPosition;
             _tooltip.gameObject.SetActive(true);
             _buildingTooltip.gameObject.SetActive(false);
@@ -740,7 +740,7 @@ namespace Ixmezo.Ui
 
         public void ShowTooltip(LocalizedString tooltipLocalizedString, Vector3 tooltipPosition)
         {
-            var localizeStringEvent = _tooltip.GetComponentInChildren<LocalizeStringEvent>(true);
+            var localizeStringEvent = _tooltip.GetComponentInChildren<LocalizeStringEvent>();
             localizeStringEvent.StringReference = tooltipLocalizedString;
             localizeStringEvent.enabled = true;
             _tooltip.position = tooltipPosition;

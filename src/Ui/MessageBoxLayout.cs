@@ -31,7 +31,7 @@ namespace Ixmezo.Ui
         private EventManager _eventManager;
         private TutorialLayout _instancedTutorialLayout;
 
-        public void InitialiseDependencies(UiResourceManager uiResourceManager, EventManager eventManager)
+        public void InitialiseDependencies(UiResourceManager uiResourceManager, EventManager eventManager = null)
         {
             _uiResourceManager = uiResourceManager;
             _eventManager = eventManager;
