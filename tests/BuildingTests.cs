@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Ixmezo.Buildings;
 using Ixmezo.Citizens;
+using Ixmezo.Data;
 using Ixmezo.Managers;
 using Ixmezo.Types;
 using Ixmezo.Ui;
@@ -149,7 +150,8 @@ namespace Ixmezo.Tests
         [Fact]
         public void DestroyButtonAsksThenDemolishesTheBuildingRefundingHalfItsCost()
         {
-            BuildingComponent woodcutter = StartCity("WOODEN_HOUSE", "WOODCUTTER")[1];
+            BuildingComponent[] buildings = StartCity("WOODEN_HOUSE", "WOODCUTTER");
+            BuildingComponent woodcutter = buildings[1];
             Frames(1f);
             Click(woodcutter);
             Frames(0.1f);
@@ -174,6 +176,17 @@ namespace Ixmezo.Tests
             Assert.True(woodcutter == null); // destroyed
             Assert.Equal(wood + 1, _planet.GetStoredResources()[ResourceType.WOOD]); // cost [WOOD:2]
             Assert.False(Ui<GameElementInfoUiLayout>().gameObject.activeSelf);
+
+            // Demolishing the only city centre takes its service away from the house
+            var cityCenterAccess = buildings[0].GetComponent<HouseComponent>().GetHouseData()._serviceNeedDatas.OfType<ServiceNeedData>().Single(need => need._serviceType == ServiceType.CITY_CENTER_ACCESS);
+            Assert.Equal(NeedStatus.FULFILLED, cityCenterAccess._needStatus);
+            Click(_planet.GetBuildings().Single(building => building.GetBuildingType() == BuildingType.CITY_CENTER));
+            Frames(0.1f);
+            Keyboard.current[Key.Delete].Tap();
+            Frames(0.1f);
+            BoxButton("_okButton").onClick.Invoke();
+            Frames(0.1f);
+            Assert.Equal(NeedStatus.NOT_FULFILLED, cityCenterAccess._needStatus);
             Frames(2f);
             AssertNoError();
         }

@@ -49,8 +49,12 @@ namespace Ixmezo.Tests
             Assert.Equal(4f, Time.timeScale);
             Assert.True(hud.gameObject.activeSelf);
 
-            // Escape closes the menu too, as F10 does
+            // Escape closes the menu too, as F10 does, also after Options → Back
             pauseMenu = PressMenuKey();
+            Click(pauseMenu, "_optionsButton");
+            Assert.False(pauseMenu.gameObject.activeSelf);
+            Click(Object.FindObjectOfType<OptionsScreenLayout>(), "_backButton");
+            Assert.True(pauseMenu.gameObject.activeSelf);
             Keyboard.current[Key.Escape].Tap();
             Frames(0.2f);
             Assert.True(States.IsCurrentState<IngameState>());

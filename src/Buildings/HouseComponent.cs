@@ -131,8 +131,8 @@ namespace Ixmezo.Buildings {
         }
 
         /// <summary>
-        /// Needs that are already FULFILLED are skipped, so only unmet needs of the given type are
-        /// checked again. A type with no registered providers leaves its status unchanged.
+        /// Every need of the given type is checked again against the providers left. A type with no
+        /// registered providers leaves its status unchanged.
         /// </summary>
         public void UpdateService(Types.ServiceType serviceType) {
             for ( var index = 0; index < _houseData._serviceNeedDatas.Count; index++ ) {
@@ -140,7 +140,7 @@ namespace Ixmezo.Buildings {
                 if ( populationNeedData is ServiceNeedData serviceNeedData ) {
                     var buildingTransform = transform;
 
-                    if ( serviceNeedData._serviceType == serviceType && serviceNeedData._needStatus != Types.NeedStatus.FULFILLED ) {
+                    if ( serviceNeedData._serviceType == serviceType ) {
                         var isNecessaryStatusNew = false;
                         var previousNeedStatus = serviceNeedData._needStatus;
 

@@ -400,6 +400,7 @@ namespace Ixmezo.Ui.Screens {
         }
 
         private void OnBackButton() {
+            _eventManager.TriggerEvent(new DecreaseUiLayerIndex());
             _eventManager.TriggerEvent(new ShowPauseUiGameEvent());
             GameInputs currentControlScheme = _inputManager.GetGameInputs();
             // Binding overrides are saved as JSON under "rebinds" only when leaving through Back
