@@ -173,8 +173,8 @@ namespace Ixmezo.Tests
             system.SetActive(false);
             SolarSystem solarSystem = system.AddComponent<SolarSystem>();
             Planet sun = LayOutPlanet(system.transform, "SUN", "Sun", 0f, "");
-            Planet startingPlanet = LayOutPlanet(system.transform, StartingPlanet, "Green planet", 100f, "[STONE:1]");
-            Planet otherPlanet = LayOutPlanet(system.transform, OtherPlanet, "Red planet", 200f, "");
+            Planet startingPlanet = LayOutPlanet(system.transform, StartingPlanet, "Green planet", 200f, "[STONE:1]");
+            Planet otherPlanet = LayOutPlanet(system.transform, OtherPlanet, "Red planet", 400f, "");
             LayOutResourceLocation(startingPlanet, ResourceType.STONE, StoneLocationRotation);
             StartupScene.SetField(sun, "_doesCreateOcclusionSphere", false);
             StartupScene.SetField(solarSystem, "_sun", sun);

@@ -103,6 +103,11 @@ namespace Ixmezo.Tests
             var events = new EventManager.EventLifecycleManagerHelper((EventManager) GameScene.Field(gameManager, "_eventManager"));
             events.RegisterManagedEvent<LaunchSpaceshipEvent>(e => launches.Add(((LaunchSpaceshipEvent) e)._takeOffCount));
 
+            if (landingPadThere)
+            {
+                // The town reaches level 2 first, as a town with spaceports has, and its help screen is closed
+                Town.RunUntil(() => planet.GetPopulationManager().GetAvailablePopulationLevel() == 2 && Time.timeScale > 0, 300f);
+            }
             SpaceRouteData route = PlanRoute(planner, ResourceType.WOOD, 3, landingPadThere);
             var launcher = launchPad.GetComponent<MissionLauncherComponent>();
             GameScene.RunUntil(() => launcher.GetVehicle() != null, 120f);
@@ -127,6 +132,13 @@ namespace Ixmezo.Tests
                 Assert.True(ship == null);
                 Assert.Equal(new[] { ResourceType.SMALL_SPACESHIP }, landingPad.GetComponent<LandingPadComponent>().GetSpaceshipsToRecover());
                 Assert.Equal(new[] { route }, other.GetMissionQueue());
+
+                // The route loops: the other planet's landing pad recovers the ship, its launch pad sends it back, and it
+                // lands on the starting planet
+                Keyboard.current[Key.Digit3].Tap();
+                GameScene.RunUntil(() => route._currentStopoverIndex == 0, 600f);
+                Assert.Equal(new[] { ResourceType.SMALL_SPACESHIP }, planet.GetBuildingsOfType(BuildingType.SPACESHIP_LANDING_PAD).Single().GetComponent<LandingPadComponent>().GetSpaceshipsToRecover());
+                Assert.Empty(gameManager.GetSpaceships());
             }
             else
             {
@@ -227,9 +239,9 @@ namespace Ixmezo.Tests
         }
 
         /// <summary>
-        /// Both planets get a city center, a mission planner and (unless told otherwise) a landing pad, so routes may
-        /// loop; the starting planet also a launch pad, a house whose inhabitants work the pads, a warehouse keeping
-        /// the planet's stock and one small spaceship in stock.
+        /// Both planets get a city center, a mission planner and (unless told otherwise) a landing pad, a launch pad and a
+        /// house whose inhabitants work the pads, so routes may loop; the starting planet also a warehouse keeping the
+        /// planet's stock and one small spaceship in stock.
         /// </summary>
         private static (BuildingComponent planner, BuildingComponent launchPad, BuildingComponent landingPad) BuildSpaceports(GameManager gameManager, bool landingPadThere = true)
         {
@@ -245,10 +257,16 @@ namespace Ixmezo.Tests
             GameScene.Place(gameManager, "LANDING_PAD", new Vector2(0, -120));
             gameManager.SetSelectedPlanet(other);
             Frames(3f);
-            ResourceUtilities.AddResources(other.GetStoredResources(), new Dictionary<ResourceType, int> { [ResourceType.WOOD] = 10, [ResourceType.PLANK] = 10 });
+            ResourceUtilities.AddResources(other.GetStoredResources(), new Dictionary<ResourceType, int> { [ResourceType.WOOD] = 10, [ResourceType.PLANK] = 14 });
             GameScene.Place(gameManager, "CITY_CENTER", Vector2.zero);
             GameScene.Place(gameManager, "SPACE_MISSION_PLANNER", new Vector2(120, 0));
-            BuildingComponent landingPad = landingPadThere ? GameScene.Place(gameManager, "LANDING_PAD", new Vector2(0, -120)) : null;
+            BuildingComponent landingPad = null;
+            if (landingPadThere)
+            {
+                landingPad = GameScene.Place(gameManager, "LANDING_PAD", new Vector2(0, -120));
+                GameScene.Place(gameManager, "LAUNCH_PAD", new Vector2(0, 120));
+                GameScene.Place(gameManager, "WOODEN_HOUSE", new Vector2(-120, 0));
+            }
             gameManager.SetSelectedPlanet(planet);
             Frames(3f);
             planet.GetStoredResources()[ResourceType.SMALL_SPACESHIP] = 1;

@@ -226,8 +226,8 @@ namespace Ixmezo.Buildings
                 ResourceUtilities.ClearEmptyEntries(origin);
             }
 
+            // Entries at 0 stay: carriers' open jobs index the output storage by resource type.
             ResourceUtilities.AddResources(_outputStorage.GetStoredResources(), resources);
-            ResourceUtilities.ClearEmptyEntries(_outputStorage.GetStoredResources());
             _outputStorage.HandleTransportRequest(currentPlanet);
         }
 
