@@ -9,8 +9,7 @@ using UnityEngine.Localization.Tables;
 namespace UnityEngine.Localization
 {
     /// <summary>
-    /// Also a variable itself, so it can be nested in another string. Its ValueChanged is raised when its table or
-    /// entry reference changes or when one of its variables changes (listened to only while someone listens to it).
+    /// Also a variable itself, so it can be nested in another string.
     /// </summary>
     [Serializable]
     public class LocalizedString : IVariable, IEnumerable<KeyValuePair<string, IVariable>>
@@ -18,8 +17,6 @@ namespace UnityEngine.Localization
         [SerializeField] private TableReference m_TableReference;
         [SerializeField] private TableEntryReference m_TableEntryReference;
         [SerializeField] private Dictionary<string, IVariable> m_Variables = new Dictionary<string, IVariable>();
-
-        [NonSerialized] private Action<IVariable> m_ValueChanged;
 
         public LocalizedString()
         {
@@ -37,7 +34,6 @@ namespace UnityEngine.Localization
             set
             {
                 m_TableReference = value;
-                m_ValueChanged?.Invoke(this);
             }
         }
 
@@ -47,7 +43,6 @@ namespace UnityEngine.Localization
             set
             {
                 m_TableEntryReference = value;
-                m_ValueChanged?.Invoke(this);
             }
         }
 
@@ -59,38 +54,11 @@ namespace UnityEngine.Localization
         public LocalizedString Add(string name, IVariable variable)
         {
             m_Variables.Add(name, variable);
-            if (m_ValueChanged != null && variable != null)
-            {
-                variable.ValueChanged += OnVariableChanged;
-                m_ValueChanged(this);
-            }
             return this;
         }
 
         /// <summary>The entry key: no string table holds a translation.</summary>
         public string GetLocalizedString() => m_TableEntryReference.Key ?? "";
-
-        public event Action<IVariable> ValueChanged
-        {
-            add
-            {
-                bool wasListened = m_ValueChanged != null;
-                m_ValueChanged += value;
-                if (wasListened || m_ValueChanged == null) return;
-                foreach (IVariable variable in m_Variables.Values)
-                    if (variable != null) variable.ValueChanged += OnVariableChanged;
-            }
-            remove
-            {
-                if (m_ValueChanged == null) return;
-                m_ValueChanged -= value;
-                if (m_ValueChanged != null) return;
-                foreach (IVariable variable in m_Variables.Values)
-                    if (variable != null) variable.ValueChanged -= OnVariableChanged;
-            }
-        }
-
-        private void OnVariableChanged(IVariable variable) => m_ValueChanged?.Invoke(this);
 
         public IEnumerator<KeyValuePair<string, IVariable>> GetEnumerator() => m_Variables.GetEnumerator();
 

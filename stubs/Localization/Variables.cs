@@ -1,14 +1,12 @@
 // Stand-in for UnityEngine.Localization.SmartFormat.PersistentVariables (Unity's Localization package): variables that
-// hold a value for a localized string and tell it when the value changes.
+// hold a value for a localized string.
 using System;
-using UnityEngine.Localization.SmartFormat.Extensions;
 
 namespace UnityEngine.Localization.SmartFormat.PersistentVariables
 {
-    /// <summary>A named argument of a localized string; raises ValueChanged when its value changes.</summary>
+    /// <summary>A named argument of a localized string.</summary>
     public interface IVariable
     {
-        event Action<IVariable> ValueChanged;
     }
 
     /// <summary>A variable holding a value of type T.</summary>
@@ -17,16 +15,12 @@ namespace UnityEngine.Localization.SmartFormat.PersistentVariables
     {
         [SerializeField] private T m_Value;
 
-        public event Action<IVariable> ValueChanged;
-
         public T Value
         {
             get => m_Value;
             set
             {
-                if (Equals(m_Value, value)) return;
                 m_Value = value;
-                PersistentVariablesSource.OnValueChanged(this, () => ValueChanged?.Invoke(this));
             }
         }
     }
