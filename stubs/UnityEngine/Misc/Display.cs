@@ -1,11 +1,9 @@
 // Stand-in for Unity's display and quality settings (UnityEngine.Screen, Resolution, FullScreenMode,
 // QualitySettings), ScreenCapture and the system clipboard (GUIUtility.systemCopyBuffer). There is no
 // window: the settings keep the values set on them (back to their start values on FrameDriver.Reset),
-// and a screenshot is a blank image file of the screen's size.
+// and a screenshot is a blank 1x1 image file.
 using System;
 using System.IO;
-using System.IO.Compression;
-using System.Text;
 
 namespace UnityEngine
 {
@@ -124,63 +122,16 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Writes what the screen shows to a PNG file: nothing is drawn, so a black image of the
-    /// screen's size.</summary>
+    /// <summary>Writes what the screen shows to a PNG file: nothing is drawn, so a blank 1x1 image.</summary>
     public static class ScreenCapture
     {
+        private const string BlankPng = "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAIAAACQd1PeAAAADElEQVR42mNgYGAAAAAEAAHI6uv5AAAAAElFTkSuQmCC";
+
         public static void CaptureScreenshot(string filename)
         {
             string directory = Path.GetDirectoryName(Path.GetFullPath(filename));
             if (!string.IsNullOrEmpty(directory)) Directory.CreateDirectory(directory);
-            File.WriteAllBytes(filename, BlankPng(Math.Max(1, Screen.width), Math.Max(1, Screen.height)));
-        }
-
-        private static byte[] BlankPng(int width, int height)
-        {
-            using var output = new MemoryStream();
-            output.Write(new byte[] { 0x89, (byte) 'P', (byte) 'N', (byte) 'G', 0x0D, 0x0A, 0x1A, 0x0A });
-
-            var header = new byte[13];
-            WriteBigEndian(header, 0, width);
-            WriteBigEndian(header, 4, height);
-            header[8] = 8; // bit depth
-            header[9] = 2; // colour type: RGB
-            WriteChunk(output, "IHDR", header);
-
-            using (var raw = new MemoryStream())
-            {
-                using (var zlib = new ZLibStream(raw, CompressionLevel.Optimal, true))
-                {
-                    var row = new byte[1 + width * 3]; // filter byte 0, then black pixels
-                    for (int y = 0; y < height; y++) zlib.Write(row);
-                }
-                WriteChunk(output, "IDAT", raw.ToArray());
-            }
-
-            WriteChunk(output, "IEND", new byte[0]);
-            return output.ToArray();
-        }
-
-        private static void WriteChunk(Stream output, string type, byte[] data)
-        {
-            var length = new byte[4];
-            WriteBigEndian(length, 0, data.Length);
-            output.Write(length);
-            byte[] typeAndData = new byte[4 + data.Length];
-            Encoding.ASCII.GetBytes(type).CopyTo(typeAndData, 0);
-            data.CopyTo(typeAndData, 4);
-            output.Write(typeAndData);
-            var crc = new byte[4];
-            WriteBigEndian(crc, 0, unchecked((int) Crc32.Compute(typeAndData)));
-            output.Write(crc);
-        }
-
-        private static void WriteBigEndian(byte[] buffer, int offset, int value)
-        {
-            buffer[offset] = (byte) (value >> 24);
-            buffer[offset + 1] = (byte) (value >> 16);
-            buffer[offset + 2] = (byte) (value >> 8);
-            buffer[offset + 3] = (byte) value;
+            File.WriteAllBytes(filename, Convert.FromBase64String(BlankPng));
         }
     }
 
@@ -201,7 +152,7 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>The CRC-32 of PNG and zip, for the screenshot's chunks and Animator's parameter ids.</summary>
+    /// <summary>The CRC-32 of PNG and zip, for Animator's parameter ids.</summary>
     internal static class Crc32
     {
         private static readonly uint[] s_table = BuildTable();
