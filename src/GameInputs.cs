@@ -1,13 +1,11 @@
 // The wrapper class Unity's Input System generates from the game's input actions asset
 // (GameInputs.inputactions): the asset is rebuilt from its JSON, and each action of the
 // "Player" map is exposed as a property of PlayerActions.
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.InputSystem;
-using UnityEngine.InputSystem.Utilities;
 
-public partial class @GameInputs : IInputActionCollection2, IDisposable
+public partial class @GameInputs : IInputActionCollection2
 {
     public InputActionAsset asset { get; }
 
@@ -231,30 +229,6 @@ public partial class @GameInputs : IInputActionCollection2, IDisposable
         m_Player_PauseSpeed = m_Player.FindAction("PauseSpeed", throwIfNotFound: true);
     }
 
-    public void Dispose()
-    {
-        UnityEngine.Object.Destroy(asset);
-    }
-
-    public InputBinding? bindingMask
-    {
-        get => asset.bindingMask;
-        set => asset.bindingMask = value;
-    }
-
-    public ReadOnlyArray<InputDevice>? devices
-    {
-        get => asset.devices;
-        set => asset.devices = value;
-    }
-
-    public ReadOnlyArray<InputControlScheme> controlSchemes => asset.controlSchemes;
-
-    public bool Contains(InputAction action)
-    {
-        return asset.Contains(action);
-    }
-
     public IEnumerator<InputAction> GetEnumerator()
     {
         return asset.GetEnumerator();
@@ -270,21 +244,9 @@ public partial class @GameInputs : IInputActionCollection2, IDisposable
         asset.Enable();
     }
 
-    public void Disable()
-    {
-        asset.Disable();
-    }
-
-    public IEnumerable<InputBinding> bindings => asset.bindings;
-
     public InputAction FindAction(string actionNameOrId, bool throwIfNotFound = false)
     {
         return asset.FindAction(actionNameOrId, throwIfNotFound);
-    }
-
-    public int FindBinding(InputBinding bindingMask, out InputAction action)
-    {
-        return asset.FindBinding(bindingMask, out action);
     }
 
     // Player
@@ -313,10 +275,6 @@ public partial class @GameInputs : IInputActionCollection2, IDisposable
         public InputAction @RotateBuildingClockwise => m_Wrapper.m_Player_RotateBuildingClockwise;
         public InputAction @RotateBuildingCounterClockwise => m_Wrapper.m_Player_RotateBuildingCounterClockwise;
         public InputAction @PauseSpeed => m_Wrapper.m_Player_PauseSpeed;
-        public InputActionMap Get() { return m_Wrapper.m_Player; }
-        public void Enable() { Get().Enable(); }
-        public void Disable() { Get().Disable(); }
-        public bool enabled => Get().enabled;
     }
     public PlayerActions @Player => new PlayerActions(this);
 }

@@ -33,11 +33,7 @@ namespace UnityEngine.InputSystem
         public string path { get; }
     }
 
-    public class InputDevice
-    {
-    }
-
-    public class Keyboard : InputDevice
+    public class Keyboard
     {
         private readonly Dictionary<Key, KeyControl> _keys = new Dictionary<Key, KeyControl>();
 
@@ -58,7 +54,7 @@ namespace UnityEngine.InputSystem
         internal IEnumerable<KeyControl> keys => _keys.Values;
     }
 
-    public class Mouse : InputDevice
+    public class Mouse
     {
         private float _scrollX, _scrollY, _pendingScrollX, _pendingScrollY;
 
@@ -107,7 +103,7 @@ namespace UnityEngine.InputSystem
         }
     }
 
-    /// <summary>The devices and what runs once a frame: key transitions, rebinding operations, action callbacks.</summary>
+    /// <summary>The devices and what runs once a frame: key transitions, rebinding operations.</summary>
     internal static class InputFrame
     {
         internal static readonly Keyboard keyboard = new Keyboard();
@@ -156,7 +152,6 @@ namespace UnityEngine.InputSystem
             foreach (KeyControl key in keyboard.keys) key.Advance();
             mouse.Advance();
             foreach (var operation in rebindings.ToArray()) operation.Check();
-            foreach (InputAction action in enabledActions.ToArray()) action.RaiseCallbacks();
         }
 
         private static void Reset()
