@@ -7,8 +7,5 @@ namespace Ixmezo.Enums
     public enum PopulationLevel
     {
         HOMELESS = 0,
-        LEVEL_1 = 1,
-        LEVEL_2 = 2,
-        LEVEL_3 = 3,
     }
 }
