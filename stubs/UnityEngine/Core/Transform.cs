@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine.Transform and RectTransform (Unity's engine core): the hierarchy with local
 // and world position, rotation and scale.
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -11,15 +10,13 @@ namespace UnityEngine
         Self = 1
     }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal readonly List<Transform> _children = new List<Transform>();
         private Transform _parent;
         private Vector3 _localPosition = Vector3.zero;
         private Quaternion _localRotation = Quaternion.identity;
         private Vector3 _localScale = Vector3.one;
-
-        public bool hasChanged { get; set; }
 
         internal virtual void CopyFrom(Transform other)
         {
@@ -46,7 +43,6 @@ namespace UnityEngine
         public Transform parent
         {
             get => _parent;
-            set => SetParent(value, true);
         }
 
         public Transform root => _parent == null ? this : _parent.root;
@@ -54,8 +50,6 @@ namespace UnityEngine
         public int childCount => _children.Count;
 
         public Transform GetChild(int index) => _children[index];
-
-        public IEnumerator GetEnumerator() => _children.ToArray().GetEnumerator();
 
         public void SetParent(Transform newParent) => SetParent(newParent, true);
 
@@ -121,7 +115,6 @@ namespace UnityEngine
             set
             {
                 _localPosition = value;
-                hasChanged = true;
             }
         }
 
@@ -131,7 +124,6 @@ namespace UnityEngine
             set
             {
                 _localRotation = value;
-                hasChanged = true;
             }
         }
 
@@ -141,7 +133,6 @@ namespace UnityEngine
             set
             {
                 _localScale = value;
-                hasChanged = true;
             }
         }
 
@@ -159,16 +150,9 @@ namespace UnityEngine
             set => localRotation = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value;
         }
 
-        public Vector3 eulerAngles
-        {
-            get => rotation.eulerAngles;
-            set => rotation = Quaternion.Euler(value);
-        }
-
         public Vector3 forward
         {
             get => rotation * Vector3.forward;
-            set => rotation = Quaternion.LookRotation(value);
         }
 
         public Vector3 up
@@ -180,7 +164,6 @@ namespace UnityEngine
         public Vector3 right
         {
             get => rotation * Vector3.right;
-            set => rotation = Quaternion.FromToRotation(Vector3.right, value);
         }
 
         public Vector3 TransformPoint(Vector3 point) => position + rotation * Vector3.Scale(lossyScale, point);
@@ -203,14 +186,10 @@ namespace UnityEngine
             return new Vector3(Divide(local.x, scale.x), Divide(local.y, scale.y), Divide(local.z, scale.z));
         }
 
-        public void Translate(Vector3 translation) => Translate(translation, Space.Self);
-
         public void Translate(Vector3 translation, Space relativeTo)
         {
             position += relativeTo == Space.Self ? TransformDirection(translation) : translation;
         }
-
-        public void Rotate(Vector3 eulers) => Rotate(eulers, Space.Self);
 
         public void Rotate(Vector3 eulers, Space relativeTo)
         {
@@ -218,8 +197,6 @@ namespace UnityEngine
             if (relativeTo == Space.Self) localRotation = localRotation * delta;
             else rotation = delta * rotation;
         }
-
-        public void Rotate(float xAngle, float yAngle, float zAngle) => Rotate(new Vector3(xAngle, yAngle, zAngle), Space.Self);
 
         public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo) => Rotate(new Vector3(xAngle, yAngle, zAngle), relativeTo);
 
@@ -230,10 +207,6 @@ namespace UnityEngine
             if (relativeTo == Space.Self) localRotation = localRotation * Quaternion.AngleAxis(angle, axis);
             else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
         }
-
-        public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
-
-        public void LookAt(Transform target, Vector3 worldUp) => LookAt(target.position, worldUp);
 
         public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
 
