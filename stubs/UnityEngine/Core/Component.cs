@@ -110,19 +110,9 @@ namespace UnityEngine
             coroutine.Stop();
         }
 
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (Coroutine coroutine in _coroutines.ToArray())
-            {
-                if (coroutine._routine == routine) coroutine.Stop();
-            }
-        }
-
         public void StopAllCoroutines()
         {
             foreach (Coroutine coroutine in _coroutines.ToArray()) coroutine.Stop();
         }
-
-        public static void print(object message) => Debug.Log(message);
     }
 }

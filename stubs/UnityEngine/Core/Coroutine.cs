@@ -1,7 +1,6 @@
 // Stand-in for Unity's coroutines and yield instructions (Unity's engine core), run by the frame driver:
-// null waits a frame, WaitForSeconds scaled time, WaitForSecondsRealtime unscaled time, WaitUntil
-// a condition, WaitForEndOfFrame the end of the frame, a nested IEnumerator or Coroutine its end, and an
-// AsyncOperation its completion.
+// null waits a frame, WaitForSeconds scaled time, WaitForSecondsRealtime unscaled time, a nested
+// IEnumerator or Coroutine its end, and an AsyncOperation its completion.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -15,7 +14,6 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal readonly MonoBehaviour _owner;
-        internal readonly IEnumerator _routine;
         internal readonly Stack<IEnumerator> _stack = new Stack<IEnumerator>();
         internal object _waitingOn;
         internal float _waitUntil;
@@ -25,7 +23,6 @@ namespace UnityEngine
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             _owner = owner;
-            _routine = routine;
             _stack.Push(routine);
         }
 
@@ -52,10 +49,6 @@ namespace UnityEngine
         public override bool keepWaiting => Time.unscaledTime < _endTime;
     }
 
-    public sealed class WaitForEndOfFrame : YieldInstruction
-    {
-    }
-
     public abstract class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }
@@ -69,27 +62,13 @@ namespace UnityEngine
         }
     }
 
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        private readonly Func<bool> _predicate;
-
-        public WaitUntil(Func<bool> predicate) => _predicate = predicate;
-
-        public override bool keepWaiting => !_predicate();
-    }
-
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; protected internal set; }
 
-        public float progress => isDone ? 1f : 0f;
-
-        public event Action<AsyncOperation> completed;
-
         protected internal void Complete()
         {
             isDone = true;
-            completed?.Invoke(this);
         }
     }
 
@@ -105,7 +84,7 @@ namespace UnityEngine
             Advance(coroutine);
         }
 
-        /// <summary>Resumes every coroutine whose wait is over; endOfFrame resumes those waiting for the frame's end.</summary>
+        /// <summary>Resumes every coroutine whose wait is over; endOfFrame only stops those whose owner is gone.</summary>
         internal static void ResumeAll(bool endOfFrame)
         {
             foreach (Coroutine coroutine in s_running.ToArray())
@@ -116,8 +95,8 @@ namespace UnityEngine
                     s_running.Remove(coroutine);
                     continue;
                 }
-                if (coroutine._waitingOn is WaitForEndOfFrame != endOfFrame) continue;
-                if (!endOfFrame && coroutine._lastAdvanceFrame == Time.frameCount) continue;
+                if (endOfFrame) continue;
+                if (coroutine._lastAdvanceFrame == Time.frameCount) continue;
                 if (!IsWaitOver(coroutine)) continue;
                 Advance(coroutine);
                 if (coroutine._isDone) s_running.Remove(coroutine);

@@ -12,7 +12,7 @@ namespace UnityEngine
 {
     public static class FrameDriver
     {
-        private static readonly List<(Object target, float time)> s_pendingDestroys = new List<(Object, float)>();
+        private static readonly List<Object> s_pendingDestroys = new List<Object>();
         private static float s_fixedTimeAccumulator;
 
         /// <summary>Raised at the start of each frame once Time has advanced (the input stand-in uses it).</summary>
@@ -95,18 +95,17 @@ namespace UnityEngine
             }
         }
 
-        internal static void ScheduleDestroy(Object target, float delay)
+        internal static void ScheduleDestroy(Object target)
         {
-            s_pendingDestroys.Add((target, Time.time + delay));
+            s_pendingDestroys.Add(target);
         }
 
         private static void ProcessDestroys()
         {
-            foreach (var pending in s_pendingDestroys.ToArray())
+            foreach (Object target in s_pendingDestroys.ToArray())
             {
-                if (pending.time > Time.time) continue;
-                s_pendingDestroys.Remove(pending);
-                if (pending.target) pending.target.DestroyNow();
+                s_pendingDestroys.Remove(target);
+                if (target) target.DestroyNow();
             }
         }
     }

@@ -58,8 +58,6 @@ namespace UnityEngine
 
         public int layer { get; set; }
 
-        public Scene scene => new Scene(_transform.root.gameObject._sceneName);
-
         public bool CompareTag(string otherTag) => tag == otherTag;
 
         private void AttachTransform(Transform newTransform)
@@ -127,12 +125,6 @@ namespace UnityEngine
 
         public T[] GetComponents<T>() => _components.Where(c => !c._isDestroyed).OfType<T>().ToArray();
 
-        public void GetComponents<T>(List<T> results)
-        {
-            results.Clear();
-            results.AddRange(GetComponents<T>());
-        }
-
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
 
         // The object itself is always searched; includeInactive only decides about inactive children.
@@ -168,11 +160,6 @@ namespace UnityEngine
                 if (found != null) return found;
             }
             return default;
-        }
-
-        public static GameObject Find(string name)
-        {
-            return s_allGameObjects.FirstOrDefault(g => !g._isDestroyed && g.activeInHierarchy && g.name == name);
         }
 
         internal override void DestroyNow()

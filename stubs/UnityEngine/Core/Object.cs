@@ -38,20 +38,10 @@ namespace UnityEngine
 
         private static bool IsNull(Object obj) => ReferenceEquals(obj, null) || obj._isDestroyed;
 
-        public static void Destroy(Object obj) => Destroy(obj, 0f);
-
-        public static void Destroy(Object obj, float t)
+        public static void Destroy(Object obj)
         {
             if (IsNull(obj)) return;
-            FrameDriver.ScheduleDestroy(obj, t);
-        }
-
-        public static void DestroyImmediate(Object obj) => DestroyImmediate(obj, false);
-
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
-        {
-            if (IsNull(obj)) return;
-            obj.DestroyNow();
+            FrameDriver.ScheduleDestroy(obj);
         }
 
         /// <summary>Destroys this object at once, running OnDisable/OnDestroy where Unity would.</summary>
@@ -144,6 +134,5 @@ namespace UnityEngine
     /// <summary>Stand-in for UnityEngine.ScriptableObject: a data asset object.</summary>
     public class ScriptableObject : Object
     {
-        public static T CreateInstance<T>() where T : ScriptableObject, new() => new T();
     }
 }
