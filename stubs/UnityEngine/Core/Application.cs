@@ -20,8 +20,6 @@ namespace UnityEngine
 
         public static event LogCallback logMessageReceived;
 
-        public static event Action quitting;
-
         public static string version => "1.0.0";
 
         public static bool isEditor => false;
@@ -50,7 +48,6 @@ namespace UnityEngine
         public static void Quit()
         {
             HasQuit = true;
-            quitting?.Invoke();
         }
 
         public static void OpenURL(string url) => Debug.Log($"OpenURL: {url}");
@@ -75,7 +72,6 @@ namespace UnityEngine
         internal static void Reset()
         {
             logMessageReceived = null;
-            quitting = null;
             HasQuit = false;
             s_persistentDataPath = null;
         }

@@ -1,24 +1,14 @@
 // Stand-in for UnityEngine.Assertions (Unity's engine core): a failed assertion is logged as
-// LogType.Assert, and raises AssertionException when Assert.raiseExceptions is set.
-using System;
+// LogType.Assert.
 using System.Collections.Generic;
 
 namespace UnityEngine.Assertions
 {
-    public class AssertionException : Exception
-    {
-        public AssertionException(string message, string userMessage) : base(userMessage == null ? message : $"{message}\n{userMessage}") { }
-    }
-
     public static class Assert
     {
-        public static bool raiseExceptions = false;
-
         private static void Fail(string message, string userMessage)
         {
-            var exception = new AssertionException("Assertion failure. " + message, userMessage);
-            if (raiseExceptions) throw exception;
-            Debug.LogAssertion(exception.Message);
+            Debug.LogAssertion(userMessage == null ? "Assertion failure. " + message : $"Assertion failure. {message}\n{userMessage}");
         }
 
         public static void IsTrue(bool condition, string message = null)

@@ -25,23 +25,15 @@ namespace UnityEngine
         }
 
         public static void Log(object message) => Write(LogType.Log, message, Environment.StackTrace);
-        public static void Log(object message, Object context) => Log(message);
         public static void LogWarning(object message) => Write(LogType.Warning, message, Environment.StackTrace);
-        public static void LogWarning(object message, Object context) => LogWarning(message);
         public static void LogError(object message) => Write(LogType.Error, message, Environment.StackTrace);
-        public static void LogError(object message, Object context) => LogError(message);
         public static void LogException(Exception exception) => Write(LogType.Exception, $"{exception.GetType().Name}: {exception.Message}", exception.StackTrace ?? "");
         public static void LogException(Exception exception, Object context) => LogException(exception);
         internal static void LogAssertion(object message) => Write(LogType.Assert, message, Environment.StackTrace);
 
         // Drawing in the scene view and pausing the editor have nothing to act on outside Unity.
-        public static void DrawLine(Vector3 start, Vector3 end) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration, bool depthTest) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
         public static void Break() { }
 
         private static void Write(LogType type, object message, string stackTrace)

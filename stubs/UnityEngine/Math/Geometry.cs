@@ -14,10 +14,6 @@ namespace UnityEngine
 
         public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
 
-        [JsonIgnore] public float xMin => x;
-        [JsonIgnore] public float yMin => y;
-        [JsonIgnore] public float xMax => x + width;
-        [JsonIgnore] public float yMax => y + height;
         [JsonIgnore] public Vector2 center => new Vector2(x + width / 2f, y + height / 2f);
     }
 

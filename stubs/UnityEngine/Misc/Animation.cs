@@ -1,18 +1,18 @@
 // Stand-in for Unity's animation modules (UnityEngine.Animator, UnityEngine.Animations constraints):
-// nothing is animated; the components keep the parameters and settings given to them.
+// nothing is animated; the constraint keeps the settings given to it.
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    /// <summary>Keeps the parameters set on it; no state machine runs.</summary>
+    /// <summary>No state machine runs, so a trigger set on it starts nothing.</summary>
     public class Animator : Behaviour
     {
-        private readonly Dictionary<int, bool> _triggers = new Dictionary<int, bool>();
-
         /// <summary>The id of a parameter name: the same name always gives the same id.</summary>
         public static int StringToHash(string name) => unchecked((int) Crc32.Compute(System.Text.Encoding.UTF8.GetBytes(name)));
 
-        public void SetTrigger(int id) => _triggers[id] = true;
+        public void SetTrigger(int id)
+        {
+        }
     }
 }
 

@@ -140,14 +140,16 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>A particle effect: Play starts it and Stop ends it; no particle is simulated.</summary>
+    /// <summary>A particle effect: no particle is simulated, so Play and Stop have nothing to do.</summary>
     public class ParticleSystem : Component
     {
-        private bool _isPlaying;
+        public void Play()
+        {
+        }
 
-        public void Play() => _isPlaying = true;
-
-        public void Stop() => _isPlaying = false;
+        public void Stop()
+        {
+        }
     }
 
     /// <summary>Static batching merges meshes for drawing; nothing is drawn, so there is nothing to do.</summary>
