@@ -25,10 +25,8 @@ namespace Ixmezo.Tests
         /// <summary>A new game with a city center and the given buildings around it; the game runs at speed 3.</summary>
         private BuildingComponent[] StartCity(params string[] buildings)
         {
-            _gameManager = GameScene.StartNewGame();
+            _gameManager = GameScene.StartWithCityCenter();
             _planet = _gameManager.GetSelectedPlanet();
-            Frames(0.5f);
-            GameScene.Place(_gameManager, "CITY_CENTER", Vector2.zero);
             var offsets = new[] { new Vector2(120, 0), new Vector2(-120, 0), new Vector2(0, 120), new Vector2(0, -120) };
             BuildingComponent[] placed = buildings.Select((building, i) => GameScene.Place(_gameManager, building, offsets[i])).ToArray();
             Keyboard.current[Key.Digit3].Tap();

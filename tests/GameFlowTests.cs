@@ -16,19 +16,6 @@ namespace Ixmezo.Tests
     {
         private static GameStateManager States => Object.FindObjectOfType<LoadingManager>()._gameStateManager;
 
-        private static void Click(Component owner, string button)
-        {
-            ((Button) GameScene.Field(owner, button)).onClick.Invoke();
-            Frames(0.2f);
-        }
-
-        private static PauseMenuScreenLayout PressMenuKey()
-        {
-            Keyboard.current[Key.F10].Tap();
-            Frames(0.2f);
-            return Object.FindObjectOfType<PauseMenuScreenLayout>();
-        }
-
         [Fact]
         public void MenuKeyPausesTheGameAndResumeRestoresItsSpeed()
         {

@@ -79,6 +79,15 @@ namespace Ixmezo.Tests
             return Object.FindObjectOfType<GameManager>();
         }
 
+        /// <summary>A new game (StartNewGame) with a city center placed at the starting planet's centre, at speed 1.</summary>
+        public static GameManager StartWithCityCenter()
+        {
+            GameManager gameManager = StartNewGame();
+            FrameDriver.Run(0.5f);
+            Place(gameManager, "CITY_CENTER", Vector2.zero);
+            return gameManager;
+        }
+
         /// <summary>
         /// Places a building on the selected planet as the build menu and a click do: the blueprint follows the
         /// cursor, aimed at the given offset (pixels) from the planet's centre on screen, then the click places it.
@@ -150,6 +159,8 @@ namespace Ixmezo.Tests
             }
             throw new MissingFieldException(target.GetType().Name, name);
         }
+
+        public static T Field<T>(object target, string name) => (T) Field(target, name);
 
         private static void LayOutMainMenu()
         {

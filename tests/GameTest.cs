@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using Ixmezo.Ui.Screens;
 using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.UI;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -40,6 +43,21 @@ namespace Ixmezo.Tests
         protected void AssertNoError() => Assert.Empty(Errors());
 
         protected static void Frames(float seconds, float frameDuration = 1f / 30f) => FrameDriver.Run(seconds, frameDuration);
+
+        /// <summary>Clicks the button the owner's field holds, then runs frames for 0.2 s.</summary>
+        protected static void Click(object owner, string button)
+        {
+            GameScene.Field<Button>(owner, button).onClick.Invoke();
+            Frames(0.2f);
+        }
+
+        /// <summary>F10: the pause menu.</summary>
+        protected static PauseMenuScreenLayout PressMenuKey()
+        {
+            Keyboard.current[Key.F10].Tap();
+            Frames(0.2f);
+            return UnityEngine.Object.FindObjectOfType<PauseMenuScreenLayout>();
+        }
 
         public void Dispose()
         {

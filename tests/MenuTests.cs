@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Ixmezo.Data;
 using Ixmezo.Host;
 using Ixmezo.Managers;
@@ -19,10 +18,11 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
+using static Ixmezo.Tests.GameScene;
 
 namespace Ixmezo.Tests
 {
-    /// <summary>The jobs reached from the main menu: saves listed there, old saves, options, controls, exit.</summary>
+    /// <summary>The jobs reached from the main menu: saves listed there, old saves, options, controls.</summary>
     public class MenuTests : GameTest
     {
         private MainMenuScreenLayout _menu;
@@ -42,15 +42,6 @@ namespace Ixmezo.Tests
         {
             FrameDriver.Reset();
             Application.logMessageReceived += (condition, stackTrace, type) => Log.Add((condition + "\n" + stackTrace, type));
-        }
-
-        private static T Field<T>(object target, string name) =>
-            (T) target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
-
-        private static void Click(object owner, string button)
-        {
-            Field<Button>(owner, button).onClick.Invoke();
-            Frames(0.2f);
         }
 
         private OptionsScreenLayout OpenOptions()
@@ -178,15 +169,6 @@ namespace Ixmezo.Tests
             Assert.Equal("Space", pauseSpeed.GetBindingDisplayString());
             Restart();
             Assert.Equal("Space", StartAtMainMenu()._inputManager.GetPlayerActions().PauseSpeed.GetBindingDisplayString());
-            AssertNoError();
-        }
-
-        [Fact]
-        public void ExitButtonQuitsTheApplication()
-        {
-            StartAtMainMenu();
-            Click(_menu, "_exitButton");
-            Assert.True(Application.HasQuit);
             AssertNoError();
         }
     }

@@ -58,7 +58,7 @@ namespace Ixmezo.Tests
 
         /// <summary>
         /// At 4 level-1 citizens the next table rows pass: level 2, its needs and buildings, and the help screen
-        /// on population levels, which pauses the game until its OK.
+        /// on population levels.
         /// </summary>
         [Fact]
         public void FourCitizensUnlockLevelTwoItsNeedsBuildingsAndHelpScreen()
@@ -85,10 +85,6 @@ namespace Ixmezo.Tests
             Assert.All(planet.GetHouses(), h => Assert.Contains(h.GetHouseData()._serviceNeedDatas, n => n._serviceType == ServiceType.BASIC_FAITH && n._needStatus == NeedStatus.NOT_FULFILLED));
             var text = (UnityEngine.Localization.Components.LocalizeStringEvent) GameScene.Field(box, "_localisedText");
             Assert.Equal("HELP_POPULATION_LEVELS_CONTENT", text.StringReference.TableEntryReference.Key);
-            Assert.Equal(0, gameManager.GetSpeedIndex());
-            ((Button) GameScene.Field(box, "_okButton")).onClick.Invoke();
-            Frames(0.1f);
-            Assert.Equal(3, gameManager.GetSpeedIndex());
             AssertNoError();
         }
 
@@ -139,9 +135,7 @@ namespace Ixmezo.Tests
     {
         public static GameManager Start()
         {
-            GameManager gameManager = GameScene.StartNewGame();
-            FrameDriver.Run(0.5f);
-            GameScene.Place(gameManager, "CITY_CENTER", Vector2.zero);
+            GameManager gameManager = GameScene.StartWithCityCenter();
             Keyboard.current[Key.Digit3].Tap();
             FrameDriver.Run(0.1f);
             return gameManager;

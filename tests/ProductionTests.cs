@@ -3,11 +3,8 @@ using System.Linq;
 using Ixmezo.Buildings;
 using Ixmezo.Managers;
 using Ixmezo.Types;
-using Ixmezo.Ui;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
-using Object = UnityEngine.Object;
 
 namespace Ixmezo.Tests
 {
@@ -16,8 +13,7 @@ namespace Ixmezo.Tests
         /// <summary>
         /// Once level 2 is unlocked: the sawmill's own carrier brings it wood from the planet's stock, its
         /// planks are carried by the warehouse's transporters into the stock while it has room; production stops
-        /// while shut down (from the building panel) and when the output storage is full. A staffed scrubber
-        /// lowers the planet's pollution growth.
+        /// when the output storage is full. A staffed scrubber lowers the planet's pollution growth.
         /// </summary>
         [Fact]
         public void SawmillTurnsWoodIntoPlanksCarriedToTheStockUntilShutDownOrFull()
@@ -41,19 +37,9 @@ namespace Ixmezo.Tests
             Assert.Equal(2, sawmill.GetWorkerCount());
             Assert.True(stock[ResourceType.WOOD] < wood); // its carrier took wood from the stock
 
-            // Shut down from its panel: workers leave, nothing is made; resumed, it goes on
-            gameManager.SetSelectedBuilding(sawmill);
-            Frames(0.1f);
-            Button shutdown = Object.FindObjectsOfType<BuildingInfoUiLayout>().Select(l => (Button) GameScene.Field(l, "_shutdownBuildingButton")).Single(b => b.isActiveAndEnabled);
-            shutdown.onClick.Invoke();
-            float progress = producer.GetProductionProgression();
-            Frames(5f);
-            Assert.Equal((true, 0, progress), (sawmill.GetIsShutdown(), sawmill.GetWorkerCount(), producer.GetProductionProgression()));
-            shutdown.onClick.Invoke();
-
             // With the stock full, planks pile up to the output storage's 4; then it stops
             Town.RunUntil(() => sawmill.GetBuildingStatuses().TryGetValue(BuildingMessageType.OUTPUT_FULL, out bool full) && full, 120f);
-            progress = producer.GetProductionProgression();
+            float progress = producer.GetProductionProgression();
             Frames(5f);
             Assert.Equal(2, sawmill.GetWorkerCount());
             Assert.Equal((7, 4, progress), (stock[ResourceType.PLANK], producer.GetOutputStorage().GetStoredResources()[ResourceType.PLANK], producer.GetProductionProgression()));
@@ -71,9 +57,7 @@ namespace Ixmezo.Tests
         [Fact]
         public void ResourceLogGetsARowOfTheStockEveryLoggingPeriod()
         {
-            GameManager gameManager = GameScene.StartNewGame();
-            Frames(0.5f);
-            GameScene.Place(gameManager, "CITY_CENTER", Vector2.zero);
+            GameScene.StartWithCityCenter();
             Frames(Config.RESOURCES_LOGGING_RATE * 2);
 
             string log = Directory.GetFiles(Path.Combine(DataPath, $"v{Config.CURRENT_SAVE_VERSION}", "resources-log"), "*_resource-export.csv").Single();

@@ -6,10 +6,8 @@ using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
-using Ixmezo.Host;
 using Ixmezo.Managers;
 using Ixmezo.Ui;
 using Ixmezo.Ui.Screens;
@@ -21,6 +19,7 @@ using UnityEngine.Localization.SmartFormat.PersistentVariables;
 using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
+using static Ixmezo.Tests.GameScene;
 
 namespace Ixmezo.Tests
 {
@@ -127,16 +126,6 @@ namespace Ixmezo.Tests
             using var playerLog = new StreamReader(zip.GetEntry("Player.log").Open());
             Assert.Contains("broken part", playerLog.ReadToEnd());
             Assert.Single(Errors()); // saving and reporting raised no error of their own
-        }
-
-        private static T Field<T>(object target, string name)
-        {
-            for (Type type = target.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (field != null) return (T) field.GetValue(target);
-            }
-            throw new MissingFieldException(target.GetType().Name, name);
         }
 
         /// <summary>Gives a button its label, text and localised string, as the prefab's buttons hold.</summary>

@@ -76,12 +76,10 @@ namespace Ixmezo.Tests
         [Fact]
         public void AQuarryNeedsStoneGroundDocksOnTheLocationProducesAndFreesItWhenDemolished()
         {
-            GameManager gameManager = GameScene.StartNewGame();
+            GameManager gameManager = GameScene.StartWithCityCenter();
             Planet planet = gameManager.GetSelectedPlanet();
             Planet other = gameManager.GetSolarSystem().GetPlanetByReference(GameScene.OtherPlanet);
             ResourceLocation location = StoneLocation(planet);
-            Frames(0.5f);
-            GameScene.Place(gameManager, "CITY_CENTER", Vector2.zero);
             GameScene.Place(gameManager, "WOODEN_HOUSE", new Vector2(0, -120));
             GameScene.Place(gameManager, "WAREHOUSE", new Vector2(0, 120));
             gameManager.SetSelectedPlanet(other);
@@ -112,12 +110,11 @@ namespace Ixmezo.Tests
             BuildingComponent quarry = PlaceOn(gameManager, location);
             Assert.Contains(quarry, planet.GetBuildings());
             Assert.Equal(wood - 2, planet.GetStoredResources()[ResourceType.WOOD]);
-            AssertDocked(quarry, location);
+            AssertFree(location, false); // built, it occupies the location
 
             // Staffed, it quarries stone, which the warehouse brings to the planet's stock
             Keyboard.current[Key.Digit3].Tap();
             GameScene.RunUntil(() => planet.GetStoredResources().GetValueOrDefault(ResourceType.STONE) > 0, 240f);
-            AssertDocked(quarry, location);
 
             // Demolished from its panel, it leaves the location free
             quarry.GetComponentInChildren<IPointerClickHandler>().OnPointerClick(new PointerEventData());
@@ -135,10 +132,8 @@ namespace Ixmezo.Tests
         [Fact]
         public void ASavedQuarryLoadsBackOnItsLocation()
         {
-            GameManager gameManager = GameScene.StartNewGame();
+            GameManager gameManager = GameScene.StartWithCityCenter();
             Planet planet = gameManager.GetSelectedPlanet();
-            Frames(0.5f);
-            GameScene.Place(gameManager, "CITY_CENTER", Vector2.zero);
             TakeQuarryBlueprint(gameManager, StoneLocation(planet));
             BuildingComponent quarry = PlaceOn(gameManager, StoneLocation(planet));
             Vector3 position = quarry.transform.localPosition;

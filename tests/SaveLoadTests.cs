@@ -11,7 +11,6 @@ using Newtonsoft.Json;
 using TMPro;
 using UnityEngine;
 using UnityEngine.InputSystem;
-using UnityEngine.UI;
 using Xunit;
 
 namespace Ixmezo.Tests
@@ -19,23 +18,10 @@ namespace Ixmezo.Tests
     /// <summary>Saving a game from its pause menu, the autosave, and loading a save back.</summary>
     public class SaveLoadTests : GameTest
     {
-        private static void Click(Component owner, string button)
-        {
-            ((Button) GameScene.Field(owner, button)).onClick.Invoke();
-            Frames(0.2f);
-        }
-
-        private static PauseMenuScreenLayout Pause()
-        {
-            Keyboard.current[Key.F10].Tap();
-            Frames(0.2f);
-            return Object.FindObjectOfType<PauseMenuScreenLayout>();
-        }
-
         /// <summary>Pause menu → save → new save named as given (confirming the overwrite of a save of that name) → back at the pause menu.</summary>
         internal static void SaveThroughPauseMenu(string name, bool overwrite = false)
         {
-            PauseMenuScreenLayout pauseMenu = Pause();
+            PauseMenuScreenLayout pauseMenu = PressMenuKey();
             Click(pauseMenu, "_saveGameButton");
             SaveLoadUiLayout saveScreen = Object.FindObjectOfType<SaveLoadUiLayout>();
             Assert.False(pauseMenu.gameObject.activeSelf);
@@ -52,9 +38,7 @@ namespace Ixmezo.Tests
         [Fact]
         public void PauseMenuSavesTheGameAndTheGameAutosaves()
         {
-            GameManager gameManager = GameScene.StartNewGame();
-            Frames(0.5f);
-            GameScene.Place(gameManager, "CITY_CENTER", Vector2.zero);
+            GameManager gameManager = GameScene.StartWithCityCenter();
             SaveManager saveManager = Object.FindObjectOfType<LoadingManager>()._saveManager;
             string saves = saveManager.GetSaveDirectoryPath();
 
@@ -108,10 +92,8 @@ namespace Ixmezo.Tests
         [Fact]
         public void ASavedGameLoadsBackItsPlanetBuildingsRoadsPopulationAndRoutes()
         {
-            GameManager gameManager = GameScene.StartNewGame();
+            GameManager gameManager = GameScene.StartWithCityCenter();
             Planet planet = gameManager.GetSelectedPlanet();
-            Frames(0.5f);
-            GameScene.Place(gameManager, "CITY_CENTER", Vector2.zero);
             GameScene.Place(gameManager, "WOODEN_HOUSE", new Vector2(120, 0));
             GameScene.Place(gameManager, "WAREHOUSE", new Vector2(0, 120));
             GameScene.Place(gameManager, "WOODCUTTER", new Vector2(-120, 0));
@@ -137,7 +119,7 @@ namespace Ixmezo.Tests
             Assert.Equal(1f, Time.timeScale);
 
             // Loaded from the main menu
-            Click(Pause(), "_quitToMainMenuButton");
+            Click(PressMenuKey(), "_quitToMainMenuButton");
             GameScene.RunUntil(() => Object.FindObjectOfType<MainMenuScreenLayout>() != null, 10f);
             Frames(0.2f);
             Click(Object.FindObjectOfType<MainMenuScreenLayout>(), "_loadGameButton");

@@ -108,7 +108,7 @@ namespace Ixmezo.Tests
                 // The town reaches level 2 first, as a town with spaceports has, and its help screen is closed
                 Town.RunUntil(() => planet.GetPopulationManager().GetAvailablePopulationLevel() == 2 && Time.timeScale > 0, 300f);
             }
-            SpaceRouteData route = PlanRoute(planner, ResourceType.WOOD, 3, landingPadThere);
+            SpaceRouteData route = PlanRoute(planner, ResourceType.WOOD, 3, loop: landingPadThere, loopable: landingPadThere);
             var launcher = launchPad.GetComponent<MissionLauncherComponent>();
             GameScene.RunUntil(() => launcher.GetVehicle() != null, 120f);
             VehicleComponent ship = launcher.GetVehicle();
@@ -155,7 +155,7 @@ namespace Ixmezo.Tests
         /// galaxy icon shows its leg and, clicked, the camera follows the ship until zoomed out, and lands with it.
         /// </summary>
         [Fact]
-        public void RunningRoutesAreListedAndCancelled()
+        public void RunningRoutesAreCancelledOnThePadOrFromTheOverviewAndAFlyingShipIsFollowedFromItsGalaxyIcon()
         {
             GameManager gameManager = GameScene.StartNewGame();
             Planet planet = gameManager.GetSelectedPlanet();
@@ -164,10 +164,10 @@ namespace Ixmezo.Tests
             var launcher = launchPad.GetComponent<MissionLauncherComponent>();
             planet.GetStoredResources()[ResourceType.SMALL_SPACESHIP] = 2;
             gameManager.AddTakeOff(); // ships have flown before: the first take-off's cinematic does not hide the UI
-            SpaceRouteData flying = PlanRoute(planner, ResourceType.WOOD, 3, true);
+            SpaceRouteData flying = PlanRoute(planner, ResourceType.WOOD, 3, loop: true, loopable: true);
             GameScene.RunUntil(() => gameManager.GetSpaceships().Count == 1, 120f);
-            SpaceRouteData launching = PlanRoute(planner, ResourceType.WOOD, 2);
-            SpaceRouteData queued = PlanRoute(planner, ResourceType.BASIC_FOOD, 1); // none in stock: it waits on the pad
+            SpaceRouteData launching = PlanRoute(planner, ResourceType.WOOD, 2, loopable: true);
+            SpaceRouteData queued = PlanRoute(planner, ResourceType.BASIC_FOOD, 1, loopable: true); // none in stock: it waits on the pad
             GameScene.RunUntil(() => launcher.GetVehicle() != null, 120f);
             VehicleComponent ship = launcher.GetVehicle();
             int wood = Wood(planet.GetStoredResources()) + Wood(launcher.GetInputStorage().GetStoredResources()) + Wood(launching._transportedResources);
@@ -229,10 +229,8 @@ namespace Ixmezo.Tests
         /// <summary>A city center and a mission planner on the starting planet.</summary>
         private static BuildingComponent BuildPlanner()
         {
-            GameManager gameManager = GameScene.StartNewGame();
-            Frames(0.5f);
+            GameManager gameManager = GameScene.StartWithCityCenter();
             gameManager.GetSelectedPlanet().GetStoredResources()[ResourceType.PLANK] = 20;
-            GameScene.Place(gameManager, "CITY_CENTER", Vector2.zero);
             BuildingComponent planner = GameScene.Place(gameManager, "SPACE_MISSION_PLANNER", new Vector2(120, 0));
             Frames(0.5f);
             return planner;
@@ -276,9 +274,9 @@ namespace Ixmezo.Tests
         /// <summary>
         /// Selects the planner, presses its plan button, picks the other planet as destination, loads the cargo at the
         /// first stopover (quantity lowered from the full bay), sets the repeat toggle and presses the plan button.
-        /// Returns the planned route.
+        /// The toggle can be set (loopable) when both planets have a landing pad. Returns the planned route.
         /// </summary>
-        private static SpaceRouteData PlanRoute(BuildingComponent planner, ResourceType cargo, int quantity, bool loop = false)
+        private static SpaceRouteData PlanRoute(BuildingComponent planner, ResourceType cargo, int quantity, bool loop = false, bool loopable = false)
         {
             planner.Select();
             Frames(0.1f);
@@ -296,7 +294,7 @@ namespace Ixmezo.Tests
             Assert.Equal(cargo, bay.GetSelectedResourceType());
             for (int count = bay.GetQuantity(); count > quantity; count--) Click(bay, "_decreaseQuantityButton");
             var repeat = (Toggle) GameScene.Field(planning, "_repeatToggle");
-            Assert.True(repeat.interactable || !loop); // a route may loop when every stopover has a landing pad
+            Assert.Equal(loopable, repeat.interactable); // a route may loop when every stopover has a landing pad
             repeat.isOn = loop;
             var route = (SpaceRouteData) GameScene.Field(planning, "_spaceRouteData");
             Click(planning, "_planMissionButton");
@@ -305,7 +303,5 @@ namespace Ixmezo.Tests
         }
 
         private static int Wood(Dictionary<ResourceType, int> resources) => resources.GetValueOrDefault(ResourceType.WOOD);
-
-        private static void Click(object layout, string button) => ((Button) GameScene.Field(layout, button)).onClick.Invoke();
     }
 }

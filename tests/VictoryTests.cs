@@ -24,12 +24,10 @@ namespace Ixmezo.Tests
         [InlineData(false)]
         public void BuildingAWonderShowsTheVictoryScreenWhoseButtonsContinueOrQuit(bool continuePlaying)
         {
-            GameManager gameManager = GameScene.StartNewGame();
+            GameManager gameManager = GameScene.StartWithCityCenter();
             LoadingManager loadingManager = Object.FindObjectOfType<LoadingManager>();
             GameStateManager states = loadingManager._gameStateManager;
             Planet planet = gameManager.GetSelectedPlanet();
-            Frames(0.5f);
-            GameScene.Place(gameManager, "CITY_CENTER", Vector2.zero);
             planet.GetStoredResources()[ResourceType.STONE] = 10; // as a quarry would have gathered
             Frames(0.5f);
             Assert.Null(Object.FindObjectOfType<VictoryScreenLayout>());
