@@ -45,12 +45,13 @@ namespace Ixmezo.Citizens
                 if (citizenData == newCitizenData)
                 {
                     _buildingComponent.GetCurrentPlanet().GetCitizenManager().ReturnLocalTransporter(_transporterComponent);
+                    _transporterComponent = null;
 
-                    // Replaces the transporter while workers remain, reusing the fired worker's
-                    // data and not the data of a remaining worker.
+                    // Replaces the transporter while workers remain, using the data of a
+                    // remaining worker.
                     if (_buildingComponent.GetBuildingData() ._workers.Count > 0)
                     {
-                        _transporterComponent = _buildingComponent.GetCurrentPlanet().GetCitizenManager().CreateLocalTransporter(citizenData);
+                        _transporterComponent = _buildingComponent.GetCurrentPlanet().GetCitizenManager().CreateLocalTransporter(_buildingComponent.GetBuildingData()._workers[0]);
                     }
                 }
             }
