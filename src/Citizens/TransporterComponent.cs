@@ -44,14 +44,14 @@ namespace Ixmezo.Citizens
             Destroy(_storageProxyComponent);
 
             // An unfinished job gives back its pending reservation: 1 unit if the cart is empty,
-            // or else the carried amount.
+            // or else the carried amount when it is bound for planet storage.
             if (_currentTransportJob != null && _currentTransportJob._isDone == false)
             {
                 if (ResourceUtilities.IsStorageEmpty(_storageProxyComponent) == true)
                 {
                     _citizenComponent.GetCurrentPlanet().RemovePendingResources(_currentTransportJob._resourceType, 1);
                 }
-                else
+                else if (_currentTransportJob._destinationStorageBuilding.GetIsPlanetStorage() == true)
                 {
                     var currentResourceAmounts = _storageProxyComponent.GetStoredResources();
 
