@@ -159,7 +159,7 @@ namespace Ixmezo
                 float axisDirection = Mathf.Sign(_rotationAroundGroundTargetDeltaTarget);
                 float actualDelta = axisDirection * deltaToApply;
                 _rotationAroundGroundTargetDeltaTarget -= actualDelta;
-                transform.Rotate(transform.right, actualDelta);
+                transform.Rotate(Vector3.right, actualDelta);
                 // This tracks the accumulated tilt about the local right axis, so it can be saved
                 // and restored in CameraSettings.
                 _xRotationComponent += actualDelta;
@@ -193,7 +193,7 @@ namespace Ixmezo
                 float direction = Mathf.Sign(_rotationAroundTargetDeltaXTarget);
                 float actualDelta = direction * deltaToApply;
                 _rotationAroundTargetDeltaXTarget -= actualDelta;
-                transform.Rotate(transform.up, actualDelta);
+                transform.Rotate(Vector3.up, actualDelta);
             }
 
             _rotationAroundTargetDeltaYTarget += -deltaMousePosition.y * cameraPanZoomLevelRatio;
@@ -207,7 +207,7 @@ namespace Ixmezo
                 
                 // Vertical mouse movement rotates about the forward axis, because the rig looks
                 // along local X.
-                transform.Rotate(transform.forward, actualDelta);
+                transform.Rotate(Vector3.forward, actualDelta);
             }
 
             result = Mouse.current.position.ReadValue();
