@@ -433,6 +433,15 @@ namespace Ixmezo.Managers
         {
             _generalMusicChannel.StopPlaying();
 
+            if (_generalTrackSequence != null)
+            {
+                _generalTrackSequence.Kill();
+                _generalTrackSequence = null;
+            }
+
+            _doesPlayMusicOnGeneralChannel = false;
+            _canGeneralChannelBeInterrupted = false;
+
             foreach (KeyValuePair<string, MusicChannel> pair in _namedMusicChannels)
             {
                 pair.Value.ResetChannel();
