@@ -356,11 +356,11 @@ namespace Ixmezo.Managers
                                 {
                                     // Uses unscaled time so rotation keeps working when the game
                                     // time scale is changed.
-                                    currentRotationNodeTransform.Rotate(currentSelectionTransform.up, -Config.BUILDING_ROTATION_SPEED * Time.unscaledDeltaTime);
+                                    currentRotationNodeTransform.Rotate(currentSelectionTransform.up, -Config.BUILDING_ROTATION_SPEED * Time.unscaledDeltaTime, Space.World);
                                 }
                                 else if (_inputManager.GetPlayerActions().RotateBuildingClockwise.IsPressed())
                                 {
-                                    currentRotationNodeTransform.Rotate(currentSelectionTransform.up, Config.BUILDING_ROTATION_SPEED * Time.unscaledDeltaTime);
+                                    currentRotationNodeTransform.Rotate(currentSelectionTransform.up, Config.BUILDING_ROTATION_SPEED * Time.unscaledDeltaTime, Space.World);
                                 }
 
                                 // Keeps locked buildings snapped to the hovered resource location
