@@ -244,6 +244,12 @@ namespace Ixmezo.Managers
             while (!RequestMoveToken(citizenComponent))
             {
                 yield return null;
+                // The walker may have been removed while waiting, for example when its resident
+                // became a transporter.
+                if (citizenComponent == null)
+                {
+                    yield break;
+                }
             }
 
             citizenData._destination = destinationLocation;
@@ -412,9 +418,9 @@ namespace Ixmezo.Managers
         {
             int count = _requestedPaths.Count;
             // Returns 1000 divided by the pending count, or the count itself once it is larger.
-            // For example, 10 pending gives 100 and 50 pending gives 50. With 0 pending, the
-            // division gives infinity before rounding.
-            return Mathf.Max(count, Mathf.RoundToInt(1000f / count));
+            // For example, 10 pending gives 100 and 50 pending gives 50. With 0 pending, it
+            // returns 1000.
+            return Mathf.Max(count, Mathf.RoundToInt(1000f / Mathf.Max(count, 1)));
         }
 
         private IEnumerator RequestPathCoroutine(Planet planet, RoadNode originNode, RoadNode destinationNode, bool isTransporter, System.Action<Planet.PathInfo> onPathComputed)
