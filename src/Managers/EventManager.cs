@@ -31,24 +31,32 @@ namespace Ixmezo.Managers
 
         public void TriggerEvent<TYPE_EVENT>(TYPE_EVENT gameEvent) where TYPE_EVENT : GameEvent
         {
+            Type eventType = gameEvent.GetType();
+
             // Trace event
-            if (!_notLoggedGameEvents.Contains(typeof(TYPE_EVENT)))
+            if (!_notLoggedGameEvents.Contains(eventType))
             {
-                Debug.Log($"EVENT TRIGGERED: <color=#ffa500ff>{typeof(TYPE_EVENT).Name}</color>: <size=10>{gameEvent}</size>");
+                Debug.Log($"EVENT TRIGGERED: <color=#ffa500ff>{eventType.Name}</color>: <size=10>{gameEvent}</size>");
             }
 
             // Trigger event
-            if (_eventListener.TryGetValue(typeof(TYPE_EVENT), out var functionList))
+            if (_eventListener.TryGetValue(eventType, out var functionList))
             {
                 // The nesting depth defers unregistration while listeners are running, because
                 // removing from the list mid-loop would shift indexes and skip a listener.
                 _triggerLevel++;
-                for (int index = 0; index < functionList.Count; ++index)
+                try
                 {
-                    Action<GameEvent> receiver = functionList[index];
-                    receiver.Invoke(gameEvent);
+                    for (int index = 0; index < functionList.Count; ++index)
+                    {
+                        Action<GameEvent> receiver = functionList[index];
+                        receiver.Invoke(gameEvent);
+                    }
                 }
-                _triggerLevel--;
+                finally
+                {
+                    _triggerLevel--;
+                }
             }
             // Removals queued during dispatch are applied once the outermost trigger has finished.
             TryToCleanUnregisterEvents();
