@@ -67,6 +67,10 @@ namespace Ixmezo.Managers
             // Log entries containing this tag are ignored.
             if (condition.Contains("<RI.Hid>")) return;
 
+            // Unsubscribing first shows the screen once and stops errors raised while saving or
+            // building the screen from repeating this handler.
+            Application.logMessageReceived -= ApplicationOnLogMessageReceived;
+
             SaveData emergencySaveData = null;
             
             // An emergency save is only possible while a GameManager exists in the scene; from the
@@ -82,10 +86,6 @@ namespace Ixmezo.Managers
             ErrorScreenLayout errorScreenLayout = Instantiate(_uiResourceManager.GetErrorScreenPrefab());
             errorScreenLayout.InitialiseDependencies(_eventManager, _saveManager);
             errorScreenLayout.SetError(condition, stacktrace, type, emergencySaveData);
-            
-            // Unsubscribing after the first error shows the screen once and stops errors raised
-            // while saving or building the screen from repeating this handler.
-            Application.logMessageReceived -= ApplicationOnLogMessageReceived;
         }
         
         private void OnExitGameEvent(GameEvent obj)
