@@ -62,9 +62,9 @@ namespace Ixmezo.Managers
             var cameraTransform           = _camera.transform;
             var cameraTransformPosition   = cameraTransform.position;
             var cameraFrustumPlanes       = GeometryUtility.CalculateFrustumPlanes(_camera);
-            // The box is 16 units on each side and is moved to each sphere centre in the loop
+            // The box is one sphere diameter on each side and is moved to each sphere centre in the loop
             // below.
-            var boundsArea                = new Bounds(planetTransformPosition, Vector3.one * _visibilitySpheresRadius);
+            var boundsArea                = new Bounds(planetTransformPosition, Vector3.one * (_visibilitySpheresRadius * 2f));
             
             UpdateMovingObjects();
             
