@@ -329,9 +329,9 @@ namespace Ixmezo.Managers
         public void Update()
         {
             Dictionary<int, int> oldPopulations = _populationInfo._populationLevels;
-            // GetPopulations returns the _populationLevels field, so the info object and this
-            // manager share one dictionary.
-            _populationInfo._populationLevels = GetPopulations();
+            // GetPopulations returns the _populationLevels field, so the info object keeps its own
+            // copy of this frame's counts to compare against next frame.
+            _populationInfo._populationLevels = new Dictionary<int, int>(GetPopulations());
 
             if (oldPopulations != null)
             {
