@@ -543,10 +543,9 @@ namespace Ixmezo.Managers
 				populationIconSprite = _populationIconsAtlas.GetSprite(key);
 				if (populationIconSprite == null)
 				{
-					// The fallback reads the cached level-1 icon, so level 1 must have been
-					// requested and found before any missing level is asked for, or this throws
-					// KeyNotFoundException.
-					populationIconSprite = _populationIconSprites[1];
+					// The fallback is the level-1 icon, or null when the level-1 icon itself is
+					// missing.
+					populationIconSprite = populationLevel != 1 ? GetPopulationIcon(1) : null;
 					string message = $"{key} not found in {_populationIconsAtlas}";
 					Debug.LogWarning(message);
 				}
@@ -579,9 +578,9 @@ namespace Ixmezo.Managers
 				populationIconSprite = _populationIconsAtlas.GetSprite(key);
 				if (populationIconSprite == null)
 				{
-					// The fallback ignores mood and level and depends on the level-1 icon already
-					// being cached by the single-argument overload.
-					populationIconSprite = _populationIconSprites[1];
+					// The fallback ignores mood and level and uses the level-1 icon from the
+					// single-argument overload.
+					populationIconSprite = GetPopulationIcon(1);
 					string message = $"{key} not found in {_populationIconsAtlas}";
 					Debug.LogWarning(message);
 				}
