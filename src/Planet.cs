@@ -1493,9 +1493,9 @@ namespace Ixmezo
 
             foreach (var treeSaveData in planetSaveData._orphanTrees)
             {
-                // Saved orphan trees are spawned from the serialized prefab field, not from
-                // GetTreePrefab, which can fall back to the resource manager.
-                var newTreeComponent = Instantiate(_treePrefab, _treesRoot);
+                // Saved orphan trees are spawned from GetTreePrefab, which can fall back to the
+                // resource manager.
+                var newTreeComponent = Instantiate(GetTreePrefab(), _treesRoot);
                 newTreeComponent.Load(treeSaveData);
                 var occlusionComponent = newTreeComponent.GetComponent<OcclusionComponent>();
                 _planetVisibilityManager.AddObject(occlusionComponent);
