@@ -25,6 +25,8 @@ namespace Ixmezo.States
 
         private Planet.PathInfo _requestedPath;
 
+        private int _pathRequestId;
+
         public override void Enter(CitizenComponent owner, EventManager eventManager)
         {
             Planet currentPlanet = owner.GetCurrentPlanet();
@@ -49,7 +51,15 @@ namespace Ixmezo.States
             {
                 doesWaitForPath = true;
 
-                currentPlanet.GetCitizenManager().RequestPath(owner, currentNode, _destinationNode, isTransporter, requestedPath => OnPathComputed(owner, requestedPath));
+                int requestId = ++_pathRequestId;
+                currentPlanet.GetCitizenManager().RequestPath(owner, currentNode, _destinationNode, isTransporter, requestedPath =>
+                {
+                    // Only the latest request of a still active state applies its path.
+                    if (requestId == _pathRequestId)
+                    {
+                        OnPathComputed(owner, requestedPath);
+                    }
+                });
             }
 
             if (isTransporter)
@@ -161,6 +171,8 @@ namespace Ixmezo.States
         public override void Exit(CitizenComponent owner, EventManager eventManager)
         {
             _roadNodePath = null;
+            _pathRequestId++;
+            doesWaitForPath = false;
             owner.SetCurrentPath(_roadNodePath);
             // The move token is returned on every exit, including culling and failed paths.
             owner.GetCurrentPlanet().GetCitizenManager().ReturnMoveToken(owner);
