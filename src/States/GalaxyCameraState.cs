@@ -110,7 +110,7 @@ namespace Ixmezo.States
                 }
 
                 // Zoom level check
-                if (selectedPlanet != null)
+                if (selectedVehicle == null)
                 {
                     if (currentZoomLevel < minimalZoomLevel)
                     {
