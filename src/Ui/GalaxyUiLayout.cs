@@ -136,15 +136,16 @@ namespace Ixmezo.Ui
                         int index2 = citizenCountData.Key - 1;
                         while (index2 >= _populationCountLayouts.Count)
                         {
+                            int rowLevel = _populationCountLayouts.Count + 1;
                             PopulationCountLayout populationCountLayout =
                                 Instantiate(_populationCountLayoutPrototype, _populationLevelsPanel);
                             Tooltipable tooltipable = populationCountLayout.GetComponent<Tooltipable>();
                             tooltipable.InitialiseDependencies(_ingameUiLayout);
                             tooltipable.SetTooltipText(new LocalizedString(
                                 LocalisationManager.KEYWORD_TEXTS_LOCALISATION_TABLE_REFERENCE,
-                                LocalisationManager.GetLocalisedPopulationLevelKey(citizenCountData.Key)));
+                                LocalisationManager.GetLocalisedPopulationLevelKey(rowLevel)));
                             populationCountLayout._populationIcon.sprite =
-                                _resourceManager.GetPopulationIcon(citizenCountData.Key);
+                                _resourceManager.GetPopulationIcon(rowLevel);
                             populationCountLayout.gameObject.SetActive(true);
                             _populationCountLayouts.Add(populationCountLayout);
                         }
