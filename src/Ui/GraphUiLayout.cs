@@ -110,9 +110,9 @@ namespace Ixmezo.Ui
                 }
             }
 
-            // With one sample, or all samples at the same time, this is zero and the width per
-            // unit becomes infinite.
-            int horizontalRange = samples[^1].Item1 - samples[0].Item1;
+            // With one sample, or all samples at the same time, the difference is zero, so the
+            // range is floored at 1 to keep the width per unit finite.
+            int horizontalRange = Mathf.Max(samples[^1].Item1 - samples[0].Item1, 1);
             Rect panelRect = _resourceGraphPanel.rect;
             // The floor keeps small values from filling the whole height, and keeps the scale from
             // dividing by zero when every sample is 0.
