@@ -64,6 +64,7 @@ namespace Ixmezo.Ui
             else if(_selectedBuilding.TryGetComponent(out LandingPadComponent landingPad))
             {
                 _stockProductionUiLayout.DisplayLandingPadOutputStockValue(landingPad, _resourceManager);
+                _outputStorageErrorTooltipText.gameObject.SetActive(false);
             }
         }
     }
