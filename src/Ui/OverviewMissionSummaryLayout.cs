@@ -49,6 +49,8 @@ namespace Ixmezo.Ui
         /// </summary>
         readonly List<StopoverSummaryLayout> _stopoverSummaryLayouts = new List<StopoverSummaryLayout>();
 
+        readonly List<Image> _flightIcons = new List<Image>();
+
         private SpaceRouteData _spaceRouteData;
         private GameManager _gameManager;
         private ResourceManager _resourceManager;
@@ -135,6 +137,11 @@ namespace Ixmezo.Ui
         public void Initialise(SpaceRouteData spaceRouteData)
         {
             _spaceRouteData = spaceRouteData;
+            foreach (Image oldFlightIcon in _flightIcons)
+            {
+                Destroy(oldFlightIcon.gameObject);
+            }
+            _flightIcons.Clear();
             int i = 0;
             for (var index = 0; index < spaceRouteData._stopovers.Count; index++)
             {
@@ -149,6 +156,7 @@ namespace Ixmezo.Ui
 
                 _stopoverSummaryLayouts[index].Initialise(stopover);
                 _stopoverSummaryLayouts[index].gameObject.SetActive(true);
+                _stopoverSummaryLayouts[index].transform.SetAsLastSibling();
                 Image stopoverImage = _stopoverSummaryLayouts[index].GetComponent<Image>();
 
                 // The current stopover is highlighted only while the ship is at it; during flight
@@ -169,8 +177,9 @@ namespace Ixmezo.Ui
                 // route loops, e.g. three stopovers give two icons, or three if looping.
                 if (index + 1 < spaceRouteData._stopovers.Count || spaceRouteData._doesLoop)
                 {
-                    // Flight icons are instantiated on every call and never reused or removed.
+                    // Flight icons are instantiated on every call; the previous ones are removed above.
                     Image flightIcon = Instantiate(_flightIconPrototype, _stopoverSummaryPanel);
+                    _flightIcons.Add(flightIcon);
                     if (index == _spaceRouteData._currentStopoverIndex && _spaceRouteData.GetStatus() == SpaceRouteData.StopoverStatus.IS_FLYING)
                     {
                         flightIcon.color = _activeColor;
