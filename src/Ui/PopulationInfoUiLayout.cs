@@ -133,7 +133,7 @@ namespace Ixmezo.Ui
                         while (index >= _populationCountLayouts.Count)
                         {
                             PopulationCountLayout populationCountLayout = Instantiate(_populationCountLayoutPrototype, _populationLevelsPanel);
-                            populationCountLayout.InitialiseDependencies(_resourceManager, _ingameUiLayout, keyValuePair.Key);
+                            populationCountLayout.InitialiseDependencies(_resourceManager, _ingameUiLayout, _populationCountLayouts.Count + 1);
                             _populationCountLayouts.Add(populationCountLayout);
                         }
 
