@@ -117,14 +117,19 @@ namespace Ixmezo.Ui
         }
 
         // Visibility is set only while the tooltip is inactive, and it depends on the pool size
-        // rather than this frame's count. Once elements exist, the panel is not hidden by later
-        // frames.
+        // rather than this frame's count. Once elements exist, the panel stays shown while a
+        // planet is displayed.
         var isTooltipActive = _resourcesTooltip.gameObject.activeSelf;
         if (!isTooltipActive)
         {
           _resourcesTooltip.gameObject.SetActive(_resourceElements.Count > 0);
           _resourcesPanel.gameObject.SetActive(_resourceElements.Count > 0);
         }
+      }
+      else
+      {
+        _resourcesTooltip.gameObject.SetActive(false);
+        _resourcesPanel.gameObject.SetActive(false);
       }
     }
 
