@@ -77,6 +77,7 @@ namespace Ixmezo.Ui.Screens {
         private EventManager _eventManager;
         private InputManager _inputManager;
         private SaveManager _saveManager;
+        private bool _ignoreEscapeRelease;
 
         public void InitialiseDependencies(EventManager eventManager, AudioManager audioManager, SaveManager saveManager,
             InputManager inputManager) {
@@ -184,10 +185,14 @@ namespace Ixmezo.Ui.Screens {
         }
 
         private void Update() {
-            // Escape acts as Back only on release, so the press that cancels a rebind does not
-            // also close the screen.
+            // Escape acts as Back only on release, and the release after a press that cancelled a
+            // rebind is skipped, so that press does not also close the screen.
             if (Keyboard.current[Key.Escape].wasReleasedThisFrame) {
-                OnBackButton();
+                if (_ignoreEscapeRelease) {
+                    _ignoreEscapeRelease = false;
+                } else {
+                    OnBackButton();
+                }
             }
         }
 
@@ -434,6 +439,7 @@ namespace Ixmezo.Ui.Screens {
                 .Start();
             _keyRebindingPopUp.gameObject.SetActive(true);
             performInteractiveRebinding.OnCancel(operation => {
+                _ignoreEscapeRelease = true;
                 performInteractiveRebinding.Dispose();
                 _keyRebindingPopUp.gameObject.SetActive(false);
                 performInteractiveRebinding.action.Enable();
