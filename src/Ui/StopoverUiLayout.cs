@@ -72,7 +72,8 @@ namespace Ixmezo.Ui
             _stopoverIndex = stopoverIndex;
             _tradeRoutePlanningLayout = tradeRoutePlanningLayout;
             // The listener reads the field, not the parameter, so a later SetStopoverIndex changes
-            // which stopover gets removed. Each call to Initialise adds another listener.
+            // which stopover gets removed. Each call to Initialise replaces the previous listener.
+            _cancelStopoverButton.onClick.RemoveAllListeners();
             _cancelStopoverButton.onClick.AddListener(() => tradeRoutePlanningLayout.RemoveStopover(_stopoverIndex));
             if (_stopoverIndex == 0)
             {
@@ -94,6 +95,12 @@ namespace Ixmezo.Ui
                 _loadedResourcesLayouts[loadedResourceLayoutIndex].Initialise(loadedResourceKvp.Value);
                 _loadedResourcesLayouts[loadedResourceLayoutIndex].SetSelectedResource(loadedResourceKvp.Key);
                 loadedResourceLayoutIndex++;
+            }
+
+            while (_loadedResourcesLayouts.Count > loadedResourceLayoutIndex)
+            {
+                _loadedResourcesLayouts[loadedResourceLayoutIndex].gameObject.SetActive(false);
+                _loadedResourcesLayouts.RemoveAt(loadedResourceLayoutIndex);
             }
 
             // Makes sure a stopover with nothing loaded still shows one empty bay to fill in.
@@ -125,6 +132,7 @@ namespace Ixmezo.Ui
             // Leftover unload rows from an earlier, longer list are hidden rather than destroyed.
             for (; unloadedResourceLayoutIndex < _unloadedResourcesLayouts.Count; unloadedResourceLayoutIndex++)
             {
+                _unloadedResourcesLayouts[unloadedResourceLayoutIndex].SetSelectedResource(ResourceType.NONE);
                 _unloadedResourcesLayouts[unloadedResourceLayoutIndex].gameObject.SetActive(false);
             }
 
