@@ -401,9 +401,9 @@ namespace Ixmezo.Ui
                     // from the last; e.g. with 3 stopovers, index 0 gives (0+3-1)%3 = 2. Adding
                     // Count before subtracting 1 keeps the operand non-negative.
                     StopoverUiLayout previousStopoverUiLayout = _stopoverUiLayouts[(stopoverIndex +
-                                                                                    _spaceRouteData._stopovers.Count -
+                                                                                    _stopoverUiLayouts.Count -
                                                                                     1) %
-                                                                                   _spaceRouteData._stopovers.Count];
+                                                                                   _stopoverUiLayouts.Count];
                     StopoverUiLayout currentStopoverUiLayout = _stopoverUiLayouts[stopoverIndex];
                     currentStopoverUiLayout.UpdateUnloadedResources(previousStopoverUiLayout);
                 }
