@@ -76,12 +76,16 @@ namespace Ixmezo.Ui
         private void OnEnable()
         {
             // Registrations are cleared before re-subscribing so repeated enables do not add
-            // duplicate handlers; this also drops the registrations made in
-            // InitialiseDependencies.
+            // duplicate handlers; the registrations made in InitialiseDependencies are added
+            // again here.
             if (_eventLifecycleManagerHelper != null)
             {
                 _eventLifecycleManagerHelper.Destroy();
                 _eventLifecycleManagerHelper.RegisterManagedEvent<SpaceRouteDataChangedEvent>(OnSpaceRouteDataChangedEvent);
+                _eventLifecycleManagerHelper.RegisterManagedEvent<DisplayTradeRoutePlanningScreenEvent>(
+                    OnDisplayTradeRoutePlanningScreen);
+                _eventLifecycleManagerHelper.RegisterManagedEvent<SpaceRouteEditionCompletedEvent>(OnSpaceRouteEditionCompleted);
+                _eventLifecycleManagerHelper.RegisterManagedEvent<LaunchSpaceshipEvent>(OnLaunchSpaceshipEvent);
             }
         }
 
@@ -206,8 +210,8 @@ namespace Ixmezo.Ui
         public void DragItem(MissionSummaryLayout missionSummaryLayout)
         {
             LayoutElement layoutElement = missionSummaryLayout.gameObject.AddComponent<LayoutElement>();
-            _dragAndDropPlaceholder.SetSiblingIndex(transform.GetSiblingIndex());
-            transform.SetAsLastSibling();
+            _dragAndDropPlaceholder.SetSiblingIndex(missionSummaryLayout.transform.GetSiblingIndex());
+            missionSummaryLayout.transform.SetAsLastSibling();
             // Ignoring layout lets the dragged summary move freely while the placeholder holds its
             // slot.
             layoutElement.ignoreLayout = true;
