@@ -575,7 +575,7 @@ namespace Ixmezo.Utilities {
                 List<RoadNode> pathFromOriginClosestNode = PathUtilities.GetRoadNodePath(newRoadOriginClosestNode._localPosition, destinationLocalPosition, roadGraph);
                 float pathDistanceUsingClosestNode = PathUtilities.ComputePathDistance(pathFromOriginClosestNode) + Vector3.Distance(originLocalPosition, newRoadOriginClosestNode._localPosition);
 
-                if (pathDistanceUsingClosestNode < Config.NEW_ROAD_CREATION_DISTANCE_MULTIPLIER_TOLERANCE * directDistance) {
+                if (pathFromOriginClosestNode.Count > 0 && pathDistanceUsingClosestNode < Config.NEW_ROAD_CREATION_DISTANCE_MULTIPLIER_TOLERANCE * directDistance) {
                     Debug.LogWarning($"CONNECTING TO CLOSEST NODE: {"pathDistanceUsingClosestNode"}: <color=yellow>{pathDistanceUsingClosestNode}</color> / {"directDistance"}: <color=yellow>{directDistance}</color>");
                     newRoad = new Tuple<Vector3, Vector3>(originLocalPosition, newRoadOriginClosestNode._localPosition);
                 }
