@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Ixmezo.Events;
 using Ixmezo.Managers;
 using Ixmezo.States;
 using Ixmezo.Ui;
@@ -11,7 +12,7 @@ using Xunit;
 
 namespace Ixmezo.Tests
 {
-    /// <summary>The jobs of a running game: pause and resume, quit to the menu or exit, game speed.</summary>
+    /// <summary>The jobs of a running game: pause and resume, quit to the menu or exit, game speed; the event dispatch they rest on.</summary>
     public class GameFlowTests : GameTest
     {
         private static GameStateManager States => Object.FindObjectOfType<LoadingManager>()._gameStateManager;
@@ -99,6 +100,20 @@ namespace Ixmezo.Tests
             Click(PressMenuKey(), "_exitGameButton");
             Assert.True(Application.HasQuit);
             AssertNoError();
+        }
+
+        /// <summary>A listener that throws leaves no dispatch open: a listener removed afterwards is no longer called.</summary>
+        [Fact]
+        public void AListenerRemovedAfterItThrewIsNoLongerCalled()
+        {
+            var events = new EventManager();
+            var listener = new EventManager.EventLifecycleManagerHelper(events);
+            int calls = 0;
+            listener.RegisterManagedEvent<ExitGameEvent>(e => { calls++; throw new System.InvalidOperationException(); });
+            Assert.Throws<System.InvalidOperationException>(() => events.TriggerEvent(new ExitGameEvent()));
+            listener.Destroy();
+            events.TriggerEvent(new ExitGameEvent());
+            Assert.Equal(1, calls);
         }
     }
 }

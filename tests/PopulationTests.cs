@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Ixmezo.Buildings;
 using Ixmezo.Data;
+using Ixmezo.Events;
 using Ixmezo.Managers;
 using Ixmezo.Types;
 using Ixmezo.Ui;
@@ -18,7 +20,7 @@ namespace Ixmezo.Tests
         /// <summary>
         /// Citizens come one at a time into the houses the city center reaches (2 each), take the jobs; the
         /// fisherman's food, carried to the planet's stock, is eaten, and once it is in stock for a while the
-        /// need is met and the houses fill up to their capacity.
+        /// need is met and the houses fill up to their capacity. The first citizens announce population level 1.
         /// </summary>
         [Fact]
         public void CitizensArriveMoveIntoHousesTakeJobsAndEatTheFishermansFood()
@@ -29,8 +31,13 @@ namespace Ixmezo.Tests
             BuildingComponent warehouse = GameScene.Place(gameManager, "WAREHOUSE", new Vector2(0, 120));
             BuildingComponent fisherman = GameScene.Place(gameManager, "FISHERMAN", new Vector2(0, -120));
             PopulationManager population = planet.GetPopulationManager();
+            var appeared = new List<int>();
+            var events = new EventManager.EventLifecycleManagerHelper(Object.FindObjectOfType<LoadingManager>()._eventManager);
+            events.RegisterManagedEvent<NewPopulationLevelAppearsEvent>(e => appeared.Add(((NewPopulationLevelAppearsEvent) e)._populationLevel));
 
             Town.RunUntil(() => population.GetPopulationCount() == 2, 60f);
+            Assert.Equal(new[] { 1 }, appeared); // announced once, when the first citizens arrive
+            events.Destroy();
             Assert.Equal(4, population.GetAvailablePopulationLimit()); // city center access alone: 2 a house
             Assert.Equal(new[] { 1, 1 }, houses.Select(h => h.GetInhabitantCount()));
             Assert.All(population.GetPopulation(), c => Assert.NotNull(c._houseBuilding));

@@ -43,7 +43,8 @@ namespace Ixmezo.Tests
 
         /// <summary>
         /// The planner's queue button opens the queue: a row dragged above another moves its route ahead, a route's
-        /// edit button reopens the planning screen on it, a cancel button takes the route out of the queue.
+        /// edit button reopens the planning screen on it (a stopover added in one edit is taken out in the next), a
+        /// cancel button takes the route out of the queue.
         /// </summary>
         [Fact]
         public void QueueScreenReordersEditsAndCancelsRoutes()
@@ -67,13 +68,23 @@ namespace Ixmezo.Tests
             secondRow.OnEndDrag(drag);
             Assert.Equal(new[] { second, wood }, planet.GetMissionQueue());
 
+            // A third stopover is added in one edit; the next edit opens on three stopovers and takes one out again
             Click(rows[1], "_editButton");
             Frames(0.1f);
             var planning = Object.FindObjectOfType<TradeRoutePlanningLayout>();
+            ((List<TextIconButtonLayout>) GameScene.Field(planning, "_planetButtons")).Single(b => b._text.text == "Green planet")._button.onClick.Invoke();
+            Click(planning, "_planMissionButton");
+            Frames(0.1f);
+            Assert.Equal(3, wood._stopovers.Count);
+            Click(rows[1], "_editButton");
+            Frames(0.1f);
+            planning = Object.FindObjectOfType<TradeRoutePlanningLayout>();
             var stopovers = (List<StopoverUiLayout>) GameScene.Field(planning, "_stopoverUiLayouts");
+            Click(stopovers[2], "_cancelStopoverButton");
             Click(((List<CargoBayLayout>) GameScene.Field(stopovers[0], "_loadedResourcesLayouts")).Single(), "_increaseQuantityButton");
             Click(planning, "_planMissionButton");
             Frames(0.1f);
+            Assert.Equal(new[] { GameScene.StartingPlanet, GameScene.OtherPlanet }, wood._stopovers.Select(s => s._planet.GetPlanetReference()));
             Assert.Equal(new Dictionary<ResourceType, int> { [ResourceType.WOOD] = 4 }, wood._stopovers[0]._loadedResources);
 
             Click(secondRow, "_cancelButton");
