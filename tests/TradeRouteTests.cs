@@ -95,7 +95,7 @@ namespace Ixmezo.Tests
         }
 
         /// <summary>
-        /// Issue 5. A route from the starting planet to the other one: the launch pad takes it, its worker brings the
+        /// A route from the starting planet to the other one: the launch pad takes it, its worker brings the
         /// ship and the cargo from the planet's stock, it counts down and launches the ship; the ship flies to the other
         /// planet and unloads the cargo there. With a landing pad there it lands and the (looping) route is queued
         /// again on that planet; without one it stays in orbit.
