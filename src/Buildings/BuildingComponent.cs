@@ -342,10 +342,10 @@ namespace Ixmezo.Buildings
 			// check if the building is on the ground
 			if (canBuild)
 			{
-				var oldInputRay = playerCamera.ScreenPointToRay(Mouse.current.position.ReadValue());
+				var mouseRay = playerCamera.ScreenPointToRay(Mouse.current.position.ReadValue());
 				// The ray reaches 1 unit past distanceToGround and only hits layers in
 				// navZoneMask; hitInfo stays empty when nothing is hit.
-				if (!Physics.Raycast(oldInputRay, out hitInfo, distanceToGround + 1, navZoneMask))
+				if (!Physics.Raycast(mouseRay, out hitInfo, distanceToGround + 1, navZoneMask))
 				{
 					canBuild = false;	
 				}

@@ -141,7 +141,7 @@ namespace Ixmezo.Buildings {
                     var buildingTransform = transform;
 
                     if ( serviceNeedData._serviceType == serviceType ) {
-                        var isNecessaryStatusNew = false;
+                        var isCoveredByProvider = false;
                         var previousNeedStatus = serviceNeedData._needStatus;
 
                         if ( _serviceProviders.TryGetValue(serviceType, out var serviceProviders) ) {
@@ -149,7 +149,7 @@ namespace Ixmezo.Buildings {
                                 // A provider at or above its maximum range covers the house at any
                                 // distance.
                                 if ( serviceProvider.GetServiceRange() >= serviceProvider.GetMaxServiceRange() ) {
-                                    isNecessaryStatusNew = true;
+                                    isCoveredByProvider = true;
                                 }
                                 else {
                                     var serviceTransform = serviceProvider.transform;
@@ -157,12 +157,12 @@ namespace Ixmezo.Buildings {
                                     // Local positions are compared, which assumes both objects
                                     // share the same parent space.
                                     if ( Vector3.Distance(buildingTransform.localPosition, serviceTransform.localPosition) <= serviceProvider.GetServiceRange() ) {
-                                        isNecessaryStatusNew = true;
+                                        isCoveredByProvider = true;
                                     }
                                 }
                             }
 
-                            if ( isNecessaryStatusNew ) {
+                            if ( isCoveredByProvider ) {
                                 serviceNeedData._needStatus = Types.NeedStatus.FULFILLED;
                                 serviceNeedData._needProgress = 1;
 

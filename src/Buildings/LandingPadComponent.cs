@@ -13,7 +13,7 @@ namespace Ixmezo.Buildings {
         private BuildingComponent _buildingComponent;
         private float _recoverProgressValue;
         private float _productionEachDay;
-        private float _rate;
+        private float _recoveryDuration;
 
         private void Awake() {
             // The output storage is created here, in Awake, so it exists before Load or any other
@@ -28,7 +28,7 @@ namespace Ixmezo.Buildings {
 
             // This is the number of effective seconds needed for one recovery. Progress grows by
             // deltaTime times efficiency, so at speed 1 one ship takes a game day.
-            _rate = Config.GAME_HOUR_DURATION * 24 / _recoveringSpeed;
+            _recoveryDuration = Config.GAME_HOUR_DURATION * 24 / _recoveringSpeed;
         }
 
         public void RecoverSpaceship(ResourceType resourceType) {
@@ -45,8 +45,8 @@ namespace Ixmezo.Buildings {
                             var efficiency = _buildingComponent.GetBuildingEfficiency();
                             _recoverProgressValue += Time.deltaTime * efficiency;
 
-                            if ( _recoverProgressValue >= _rate ) {
-                                // Progress resets to zero, so any overshoot past _rate is dropped.
+                            if ( _recoverProgressValue >= _recoveryDuration ) {
+                                // Progress resets to zero, so any overshoot past _recoveryDuration is dropped.
                                 _recoverProgressValue = 0;
 
                                 var items = new Dictionary<ResourceType, int> {
@@ -71,7 +71,7 @@ namespace Ixmezo.Buildings {
         }
 
         public float GetProductionProgression() {
-            return _recoverProgressValue / _rate;
+            return _recoverProgressValue / _recoveryDuration;
         }
 
         public StorageProxyComponent GetOutputStorage() {

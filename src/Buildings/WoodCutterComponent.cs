@@ -77,17 +77,17 @@ namespace Ixmezo.Buildings
                 {
                     if (!treeComponent.HasWoodcutter())
                     {
-                        Vector3 tf0 = nearbyTree.transform.position;
+                        Vector3 nearbyTreePosition = nearbyTree.transform.position;
                         float nearestTreeDistance = float.MaxValue;
                         TreeComponent nearestTreeData = null;
 
-                        foreach (TreeData treeData1 in _treeDatas)
+                        foreach (TreeData spotTreeData in _treeDatas)
                         {
-                            float treeDistance = Vector3.Distance(tf0, treeData1._treeComponent.transform.position);
+                            float treeDistance = Vector3.Distance(nearbyTreePosition, spotTreeData._treeComponent.transform.position);
                             if (treeDistance < nearestTreeDistance)
                             {
                                 nearestTreeDistance = treeDistance;
-                                nearestTreeData = treeData1._treeComponent;
+                                nearestTreeData = spotTreeData._treeComponent;
                             }
                         }
 
@@ -150,13 +150,13 @@ namespace Ixmezo.Buildings
                     Vector3 tileTransformLocalPosition = forwardTile * treeRingRadius;
                     // Drops the flat offset onto the sphere: the point is moved back so its
                     // distance from the planet centre equals planetRadius.
-                    Vector3 analog = tileTransformLocalPosition + Vector3.up * planetRadius;
-                    tileTransformLocalPosition -= analog - analog.normalized * planetRadius;
+                    Vector3 pointFromPlanetCentre = tileTransformLocalPosition + Vector3.up * planetRadius;
+                    tileTransformLocalPosition -= pointFromPlanetCentre - pointFromPlanetCentre.normalized * planetRadius;
 
                     TreeData newTreeData = new TreeData()
                     {
                         _localPosition = tileTransformLocalPosition,
-                        _rotation = Quaternion.LookRotation(tileTransformLocalPosition, analog),
+                        _rotation = Quaternion.LookRotation(tileTransformLocalPosition, pointFromPlanetCentre),
                     };
 
                     _treeDatas.Add(newTreeData);

@@ -39,10 +39,10 @@ namespace Ixmezo.Citizens
         {
             if (_transporterComponent != null)
             {
-                var newCitizenData = _transporterComponent.GetComponent<CitizenComponent>().GetCitizenData();
+                var transporterCitizenData = _transporterComponent.GetComponent<CitizenComponent>().GetCitizenData();
 
                 // Acts only when the fired worker is the one driving the transporter.
-                if (citizenData == newCitizenData)
+                if (citizenData == transporterCitizenData)
                 {
                     _buildingComponent.GetCurrentPlanet().GetCitizenManager().ReturnLocalTransporter(_transporterComponent);
                     _transporterComponent = null;
@@ -69,16 +69,16 @@ namespace Ixmezo.Citizens
                     // idle.
                     if (_transporterComponent.IsReady() == true)
                     {
-                        foreach (var useCaseJob in requestedJobs)
+                        foreach (var requestedJob in requestedJobs)
                         {
                             // Skips jobs that already have a transporter. A job with no origin yet
                             // is given the storage nearest the transporter that holds the
                             // resource.
-                            if (useCaseJob._transporterComponent == null)
+                            if (requestedJob._transporterComponent == null)
                             {
-                                if (useCaseJob._originStorageBuilding == null)
+                                if (requestedJob._originStorageBuilding == null)
                                 {
-                                    var originStorageBuildingPool = ResourceUtilities.GetResourceStorageBuilding(_buildingComponent.GetCurrentPlanet(), useCaseJob._resourceType);
+                                    var originStorageBuildingPool = ResourceUtilities.GetResourceStorageBuilding(_buildingComponent.GetCurrentPlanet(), requestedJob._resourceType);
 
                                     if (originStorageBuildingPool.Count > 0)
                                     {
@@ -86,17 +86,17 @@ namespace Ixmezo.Citizens
 
                                         if (closestOriginStorageBuilding != null)
                                         {
-                                            useCaseJob._originStorageBuilding = closestOriginStorageBuilding;
-                                            useCaseJob._originStorageBuildingLocalPosition = closestOriginStorageBuilding.transform.localPosition;
+                                            requestedJob._originStorageBuilding = closestOriginStorageBuilding;
+                                            requestedJob._originStorageBuildingLocalPosition = closestOriginStorageBuilding.transform.localPosition;
                                         }
                                     }
                                 }
 
                                 // Jobs with no storage holding the resource stay unassigned and
                                 // are tried again on a later frame.
-                                if (useCaseJob._originStorageBuilding != null)
+                                if (requestedJob._originStorageBuilding != null)
                                 {
-                                    _transporterComponent.AssignJob(useCaseJob);
+                                    _transporterComponent.AssignJob(requestedJob);
                                     break;
                                 }
                             }

@@ -121,7 +121,7 @@ namespace Ixmezo.Citizens
 
                             if (Vector3.Distance(destination, transform.position) <= Config.DESTINATION_REACHED_THRESHOLD)
                             {
-                                bool helpNoLongerNeeded = false;
+                                bool hasNothingToCarry = false;
 
                                 int availableAmount = _currentTransportJob._originStorageBuilding.GetStoredResources()[_currentTransportJob._resourceType];
 
@@ -184,18 +184,18 @@ namespace Ixmezo.Citizens
                                     }
                                     else
                                     {
-                                        helpNoLongerNeeded = true;
+                                        hasNothingToCarry = true;
                                     }
 
                                 }
                                 else
                                 {
-                                    helpNoLongerNeeded = true;
+                                    hasNothingToCarry = true;
                                 }
 
                                 // With nothing to carry, the job is dropped and this transporter
                                 // becomes free for new work.
-                                if(helpNoLongerNeeded == true)
+                                if(hasNothingToCarry == true)
                                 {
                                     _currentTransportJob._isDone     = true;
                                     _currentTransportJob._transporterComponent = null;
@@ -226,7 +226,7 @@ namespace Ixmezo.Citizens
 
                             // Copied so the transfer below does not change the dictionary it reads
                             // from.
-                            Dictionary<ResourceType, int> transportResource = new Dictionary<ResourceType, int>(transportedResource);
+                            Dictionary<ResourceType, int> transportedResourceCopy = new Dictionary<ResourceType, int>(transportedResource);
 
                             _currentTransportJob._isDone = true;
 
@@ -259,7 +259,7 @@ namespace Ixmezo.Citizens
                                 _citizenComponent.GetCurrentPlanet().RemovePendingResources(resourceType, resourceAmount);
                             }
 
-                            ResourceUtilities.TransferResources(_storageProxyComponent, _currentTransportJob._destinationStorageBuilding, transportResource);
+                            ResourceUtilities.TransferResources(_storageProxyComponent, _currentTransportJob._destinationStorageBuilding, transportedResourceCopy);
 
                             if (_transporterRenderComponent == null)
                             {
@@ -354,9 +354,9 @@ namespace Ixmezo.Citizens
             return transporterSaveData;
         }
 
-        public void Load(TransporterSaveData transporterSaveData, CitizenComponent townsfolk)
+        public void Load(TransporterSaveData transporterSaveData, CitizenComponent citizenComponent)
         {
-            _citizenComponent = townsfolk;
+            _citizenComponent = citizenComponent;
 
             if (_storageProxyComponent == null)
             {

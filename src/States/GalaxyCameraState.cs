@@ -86,10 +86,10 @@ namespace Ixmezo.States
                 owner.transform.position = currentPosition;
 
                 // Center offset
-                var value = Mathf.Lerp(0, Config.CAMERA_GALAXY_CENTER_OFFSET, zoomLevelRatio);
+                var centerOffset = Mathf.Lerp(0, Config.CAMERA_GALAXY_CENTER_OFFSET, zoomLevelRatio);
                 // The offset grows with zoom, so it is 0 at the close-up end and reaches the full
                 // offset at the galaxy end.
-                owner.GetSurfaceNode().transform.localPosition = new Vector3(value, -value, 0);
+                owner.GetSurfaceNode().transform.localPosition = new Vector3(centerOffset, -centerOffset, 0);
 
                 // Rotate around
                 if (Mouse.current.rightButton.wasPressedThisFrame)

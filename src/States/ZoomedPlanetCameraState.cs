@@ -72,11 +72,11 @@ namespace Ixmezo.States
             float zoomThresholdTheoritical = Config.CAMERA_CLOSE_ANGLE_ZOOM_THRESHOLD * selectedPlanet._radius;
 
             float denominator = zoomThresholdTheoritical - minZoomInTheoriticalClose;
-            float denominator2 = zoomThresholdTheoritical - targetZoom;
+            float zoomBelowThreshold = zoomThresholdTheoritical - targetZoom;
             // Close angle runs linearly from CAMERA_CLOSE_ANGLE at minimal zoom down to 0 at the
             // threshold. Past the threshold it goes negative, and the clamp below is skipped when
             // the delta is tiny.
-            float newCloseAngle = Config.CAMERA_CLOSE_ANGLE * (1 / denominator) * denominator2;
+            float newCloseAngle = Config.CAMERA_CLOSE_ANGLE * (1 / denominator) * zoomBelowThreshold;
 
             // Tilt steps only change at minimal zoom. Any zoom out drops the tilt back to level 0.
             if (targetZoom <= Config.CAMERA_MINIMAL_ZOOM_LEVEL * selectedPlanet._radius)

@@ -254,7 +254,7 @@ namespace Ixmezo.Utilities {
                 RoadNode currentDestinationRoadNode = currentConnexionRoad.Item2;
 
                 Vector3 currentRoadMiddle = (currentOriginRoadNode._localPosition + currentDestinationRoadNode._localPosition) / 2;
-                float minmax = Vector3.Distance(currentOriginRoadNode._localPosition, currentDestinationRoadNode._localPosition) / 2;
+                float currentRoadHalfLength = Vector3.Distance(currentOriginRoadNode._localPosition, currentDestinationRoadNode._localPosition) / 2;
 
                 List<Tuple<RoadNode, RoadNode>> newRoadsForConnexion = new List<Tuple<RoadNode, RoadNode>>();
                 List<Tuple<RoadNode, RoadNode>> newRoadsForConnexionCleaner = new List<Tuple<RoadNode, RoadNode>>();
@@ -267,10 +267,10 @@ namespace Ixmezo.Utilities {
                     // node and must not be split again.
                     if (!ReferenceEquals(currentOriginRoadNode, splittingOriginRoadNode) && !ReferenceEquals(currentOriginRoadNode, splittingDestinationRoadNode) && !ReferenceEquals(currentDestinationRoadNode, splittingOriginRoadNode) && !ReferenceEquals(currentDestinationRoadNode, splittingDestinationRoadNode)) {
                         Vector3 candidateMiddle = (splittingOriginRoadNode._localPosition + splittingDestinationRoadNode._localPosition) / 2;
-                        float candidateMinmax = Vector3.Distance(splittingOriginRoadNode._localPosition, splittingDestinationRoadNode._localPosition) / 2;
+                        float candidateHalfLength = Vector3.Distance(splittingOriginRoadNode._localPosition, splittingDestinationRoadNode._localPosition) / 2;
                         // Cheap bounding-sphere test: the two segments can only come close if
                         // their midpoints are within the sum of their half-lengths.
-                        if (Vector3.Distance(currentRoadMiddle, candidateMiddle) <= minmax + candidateMinmax) {
+                        if (Vector3.Distance(currentRoadMiddle, candidateMiddle) <= currentRoadHalfLength + candidateHalfLength) {
                             if (MathUtilities.ClosestPointsOnTwoLines(out Vector3 closestPointOnRoad, out Vector3 closestPointOnCandidate, currentOriginRoadNode._localPosition, currentDestinationRoadNode._localPosition, splittingOriginRoadNode._localPosition, splittingDestinationRoadNode._localPosition)) {
                                 float intersectionDistance = Vector3.Distance(closestPointOnRoad, closestPointOnCandidate);
 

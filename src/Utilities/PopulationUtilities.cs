@@ -345,13 +345,13 @@ namespace Ixmezo.Utilities
             
             for (int i = 0 ; i < serviceNeedDatas.Count ; i++)
             {
-                ServiceNeedData consumptionNeedData = serviceNeedDatas[i];
+                ServiceNeedData serviceNeedData = serviceNeedDatas[i];
 
-                if (consumptionNeedData._needStatus == NeedStatus.FULFILLED || inhabitantCount < consumptionNeedData._houseMaxFill)
+                if (serviceNeedData._needStatus == NeedStatus.FULFILLED || inhabitantCount < serviceNeedData._houseMaxFill)
                 {
                     continue;
                 }
-                unsatisfiedServices.Add(consumptionNeedData._serviceType);
+                unsatisfiedServices.Add(serviceNeedData._serviceType);
             }
         }
         
@@ -378,15 +378,15 @@ namespace Ixmezo.Utilities
             
             for (int i = 0 ; i < serviceNeedDatas.Count ; i++)
             {
-                PopulationNeedData consumptionNeedData = serviceNeedDatas[i];
+                PopulationNeedData serviceNeedData = serviceNeedDatas[i];
                 
-                if (consumptionNeedData._needStatus != NeedStatus.FULFILLED)
+                if (serviceNeedData._needStatus != NeedStatus.FULFILLED)
                 {
-                    fallbackMaxInhabitant = Mathf.Min(fallbackMaxInhabitant, consumptionNeedData._houseMaxFill - 1);
+                    fallbackMaxInhabitant = Mathf.Min(fallbackMaxInhabitant, serviceNeedData._houseMaxFill - 1);
                    
                     continue;
                 }
-                level = Mathf.Max(level, consumptionNeedData._houseMaxFill);
+                level = Mathf.Max(level, serviceNeedData._houseMaxFill);
             }
             
             // The fallback is clamped at 0, so an unmet need with a threshold of 0 gives 0 rather
@@ -605,15 +605,15 @@ namespace Ixmezo.Utilities
 
             // Houses in range are stored with the provider, so its removal can later unlink
             // exactly those houses.
-            HashSet<HouseComponent> housesWithinFormerServiceProviderMaxRange = new HashSet<HouseComponent>();
-            serviceProviders.Add(new Tuple<ServiceProviderComponent, HashSet<HouseComponent>>(builtServiceProvider, housesWithinFormerServiceProviderMaxRange));
+            HashSet<HouseComponent> housesWithinNewServiceProviderMaxRange = new HashSet<HouseComponent>();
+            serviceProviders.Add(new Tuple<ServiceProviderComponent, HashSet<HouseComponent>>(builtServiceProvider, housesWithinNewServiceProviderMaxRange));
 
             foreach (HouseComponent houseComponent in houseComponents)
             {
                 bool isWithinRange = Vector3.Distance(houseComponent.transform.localPosition, serviceProviderPosition) <= maxServiceRange;
                 if (isWithinRange)
                 {
-                    housesWithinFormerServiceProviderMaxRange.Add(houseComponent);
+                    housesWithinNewServiceProviderMaxRange.Add(houseComponent);
                     houseComponent.AddServiceProvider(builtServiceProvider);
                 }
             }

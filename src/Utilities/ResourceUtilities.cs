@@ -77,7 +77,7 @@ namespace Ixmezo.Utilities
 			int minHour = Mathf.RoundToInt(currentHour - timeRange);
 			// Holds the hour of the earliest point added so far. Samples at that same hour are
 			// skipped as duplicates.
-			int intervalStatus = currentHour;
+			int earliestAddedHour = currentHour;
 
 			// Handle when there's 0 or 1 sampled values
 			if (sampledValues.Count == 0)
@@ -104,29 +104,29 @@ namespace Ixmezo.Utilities
 					Tuple<int, int> sampledValue = sampledValues[i];
 					if (sampledValue.Item1 >= minHour)
 					{
-						if (sampledValue.Item1 != intervalStatus)
+						if (sampledValue.Item1 != earliestAddedHour)
 						{
 							// Add more samples to make the graph look more continuous
-							if (intervalStatus - 1 > sampledValue.Item1)
+							if (earliestAddedHour - 1 > sampledValue.Item1)
 							{
-								itemsInRange.Insert(0, new Tuple<int, int>(intervalStatus - 1, sampledValue.Item2));
+								itemsInRange.Insert(0, new Tuple<int, int>(earliestAddedHour - 1, sampledValue.Item2));
 							}
 
 							// Put the data sample at the end of the chart
 							itemsInRange.Insert(0, sampledValue);
-							intervalStatus = sampledValue.Item1;
+							earliestAddedHour = sampledValue.Item1;
 						}
 					}
 					else
 					{
 						// The first sample older than minHour supplies the value at the left edge,
 						// unless a sample already sits exactly on minHour.
-						if (intervalStatus != minHour)
+						if (earliestAddedHour != minHour)
 						{
 							// Add more samples to make the graph look more coherent
-							if (intervalStatus - 1 > sampledValue.Item1)
+							if (earliestAddedHour - 1 > sampledValue.Item1)
 							{
-								itemsInRange.Insert(0, new Tuple<int, int>(intervalStatus - 1, sampledValue.Item2));
+								itemsInRange.Insert(0, new Tuple<int, int>(earliestAddedHour - 1, sampledValue.Item2));
 							}
 
 							// Put the final sample of the history just outside the time range
@@ -305,9 +305,9 @@ namespace Ixmezo.Utilities
 		public static bool IsStorageEmpty(Dictionary<ResourceType, int> storage)
 		{
 			bool isEmpty = true;
-			foreach (KeyValuePair<ResourceType, int> resourceType in storage)
+			foreach (KeyValuePair<ResourceType, int> storedResource in storage)
 			{
-				if (resourceType.Value > 0)
+				if (storedResource.Value > 0)
 				{
 					isEmpty = false;
 					break;
@@ -325,9 +325,9 @@ namespace Ixmezo.Utilities
 		{
 			int storageCount = 0;
 			var storedResources = storageComponent.GetStoredResources();
-			foreach (var storedResourceType in storedResources)
+			foreach (var storedResource in storedResources)
 			{
-				storageCount += storedResourceType.Value;
+				storageCount += storedResource.Value;
 			}
 			return storageCount;
 		}

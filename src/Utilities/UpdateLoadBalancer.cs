@@ -53,9 +53,9 @@ namespace Ixmezo.Utilities
 			}
 		}
 
-		public void Add(OBJECT_TYPE gameObject)
+		public void Add(OBJECT_TYPE balanceable)
 		{
-			_fullData.Add(gameObject);
+			_fullData.Add(balanceable);
 			_timeSinceLastUpdate.Add(0);
 			_notYetUpdated.Add(_fullData.Count - 1);
 		}
@@ -64,9 +64,9 @@ namespace Ixmezo.Utilities
 		/// The object must be present. IndexOf returns -1 otherwise, and RemoveAt throws. Indexes
 		/// above the removed one are shifted down so they still point at the same objects.
 		/// </summary>
-		public void Remove(OBJECT_TYPE gameObject)
+		public void Remove(OBJECT_TYPE balanceable)
 		{
-			int indexOnData = _fullData.IndexOf(gameObject);
+			int indexOnData = _fullData.IndexOf(balanceable);
 			_timeSinceLastUpdate.RemoveAt(indexOnData);
 
 			// One data has been removed from the full data list, so the data indexes of our two update lists need to be updated
