@@ -48,21 +48,21 @@ namespace Ixmezo.Buildings
 		/// </summary>
 		public void InitialiseData(string[] buildingDataColumn)
 		{
-			int buildingOrderId = int.Parse(buildingDataColumn[0]);
-			var buildingType = (BuildingType)System.Enum.Parse(typeof(BuildingType), buildingDataColumn[5]);
-			int maxWorkerSlotCount = int.Parse(buildingDataColumn[2]);
-			string buildingCost = buildingDataColumn[3];
+			int buildingOrderId = int.Parse(buildingDataColumn[(int) BuildingDataColumnType.BUILDING_ID]);
+			var buildingType = (BuildingType)System.Enum.Parse(typeof(BuildingType), buildingDataColumn[(int) BuildingDataColumnType.BUILDING_TYPE]);
+			int maxWorkerSlotCount = int.Parse(buildingDataColumn[(int) BuildingDataColumnType.BUILDING_CAPACITY]);
+			string buildingCost = buildingDataColumn[(int) BuildingDataColumnType.BUILDING_COST];
 
-			var categoriesRaw = buildingDataColumn[4].Split(';');
+			var categoriesRaw = buildingDataColumn[(int) BuildingDataColumnType.BUILDING_CATEGORIES].Split(';');
 			List<BuildingCategoryType> buildingCategories = new List<BuildingCategoryType>();
 			foreach (var buildingCategoryRaw in categoriesRaw)
 			{
 				buildingCategories.Add((BuildingCategoryType)System.Enum.Parse(typeof(BuildingCategoryType), buildingCategoryRaw));
 			}
 
-			string buildingUpgradeReference = buildingDataColumn[6];
+			string buildingUpgradeReference = buildingDataColumn[(int) BuildingDataColumnType.BUILDING_UPGRADE_REFERENCE];
 
-			string buildingPollutionRate = buildingDataColumn[12];
+			string buildingPollutionRate = buildingDataColumn[(int) BuildingDataColumnType.POLLUTION];
 
 			_buildingOrderId = buildingOrderId;
 			_buildingData._buildingComponent = this;

@@ -18,7 +18,7 @@ namespace Ixmezo.Buildings
 		/// </summary>
 		public void InitialiseData(string[] buildingDataColumn)
 		{
-			float serviceRange = float.Parse(buildingDataColumn[11]);
+			float serviceRange = float.Parse(buildingDataColumn[(int) BuildingDataColumnType.SERVICE_RANGE]);
 			_serviceRange = serviceRange;
 
 			TransporterProviderComponent transporterProviderComponent;

@@ -1,4 +1,5 @@
 using Ixmezo.Managers;
+using Ixmezo.Types;
 using UnityEngine;
 
 namespace Ixmezo.Buildings
@@ -32,7 +33,7 @@ namespace Ixmezo.Buildings
         /// </summary>
         public void InitialiseData(string[] buildingDataColumn)
         {
-            string pollutionRate = buildingDataColumn[12];
+            string pollutionRate = buildingDataColumn[(int) BuildingDataColumnType.POLLUTION];
             _pollutionCleaningRate = string.IsNullOrEmpty(pollutionRate) ? 0f : -float.Parse(pollutionRate);
         }
 

@@ -22,8 +22,8 @@ namespace Ixmezo.Buildings
         /// </summary>
         public void InitialiseData(string[] buildingDataColumn)
         {
-            string requiredGroundResources = buildingDataColumn[13];
-            string doesRequireResourceLocation = buildingDataColumn[14];
+            string requiredGroundResources = buildingDataColumn[(int) BuildingDataColumnType.REQUIRED_GROUND_RESOURCES];
+            string doesRequireResourceLocation = buildingDataColumn[(int) BuildingDataColumnType.DOES_REQUIRE_RESOURCE_LOCATION];
 
             _specificResources = string.IsNullOrEmpty(requiredGroundResources)
                 ? new Dictionary<ResourceType, int>()

@@ -1,5 +1,6 @@
 using Ixmezo.Events;
 using Ixmezo.Managers;
+using Ixmezo.Structures;
 using UnityEngine;
 
 namespace Ixmezo.States
@@ -21,7 +22,7 @@ namespace Ixmezo.States
             _eventLifecycleManagerHelper.RegisterManagedEvent<QuitGameEvent>(gameEvent =>
                 OnQuitGameEvent(owner, gameEvent));
             // A speed of 0 and locked input keep the game still behind the end screen.
-            eventManager.TriggerEvent(new ChangeGameSpeedEvent(0));
+            eventManager.TriggerEvent(new ChangeGameSpeedEvent(TimeSpeed.PAUSED));
             eventManager.TriggerEvent(new LockGameInputEvent());
         }
 

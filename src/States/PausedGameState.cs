@@ -1,6 +1,7 @@
 using Ixmezo.Events;
 using Ixmezo.Events.Ui;
 using Ixmezo.Managers;
+using Ixmezo.Structures;
 using UnityEngine;
 using UnityEngine.InputSystem;
 
@@ -27,7 +28,7 @@ namespace Ixmezo.States
                 OnQuitGameEvent(owner, gameEvent));
 
             eventManager.TriggerEvent(new DisplayPauseMenuEvent());
-            eventManager.TriggerEvent(new ChangeGameSpeedEvent(0));
+            eventManager.TriggerEvent(new ChangeGameSpeedEvent(TimeSpeed.PAUSED));
             eventManager.TriggerEvent(new LockGameInputEvent());
             eventManager.TriggerEvent(new HideUiGameEvent());
         }

@@ -1,5 +1,6 @@
 using Ixmezo.Events;
 using Ixmezo.Managers;
+using Ixmezo.Structures;
 using UnityEngine;
 
 namespace Ixmezo.States
@@ -22,7 +23,7 @@ namespace Ixmezo.States
                 OnQuitGameEvent(owner, gameEvent));
             // Same freeze as the pause screen, but the input lock is lifted only by resume or
             // quit.
-            eventManager.TriggerEvent(new ChangeGameSpeedEvent(0));
+            eventManager.TriggerEvent(new ChangeGameSpeedEvent(TimeSpeed.PAUSED));
             eventManager.TriggerEvent(new LockGameInputEvent());
         }
 
