@@ -18,8 +18,7 @@ namespace Ixmezo.Buildings
 		/// </summary>
 		public void InitialiseData(string[] buildingDataColumn)
 		{
-			float serviceRange = float.Parse(buildingDataColumn[(int) BuildingDataColumnType.SERVICE_RANGE]);
-			_serviceRange = serviceRange;
+			_serviceRange = float.Parse(buildingDataColumn[(int) BuildingDataColumnType.SERVICE_RANGE]);
 
 			TransporterProviderComponent transporterProviderComponent;
 			if (TryGetComponent<TransporterProviderComponent>(out transporterProviderComponent))
