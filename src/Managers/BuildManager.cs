@@ -417,8 +417,8 @@ namespace Ixmezo.Managers
             // Costs are taken from the planet's stored resources before building; affordability is
             // expected to be part of CanBuildOnGround.
             Dictionary<ResourceType, int> resources = currentPlanet.GetStoredResources();
-            Dictionary<ResourceType, int> handCashCosts = _currentSelection.GetBuildingCosts();
-            ResourceUtilities.RemoveResources(resources, handCashCosts);
+            Dictionary<ResourceType, int> buildingCosts = _currentSelection.GetBuildingCosts();
+            ResourceUtilities.RemoveResources(resources, buildingCosts);
 
             Destroy(_currentSelection.GetComponent<Rigidbody>());
             _currentSelection._buildingOverlayLayout.EnableHighlight();

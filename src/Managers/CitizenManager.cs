@@ -99,18 +99,18 @@ namespace Ixmezo.Managers
             return citizenComponent;
         }
 
-        private void ReturnCitizen(CitizenComponent citizenComponentComponent)
+        private void ReturnCitizen(CitizenComponent citizenComponent)
         {
-            _planetVisibilityManager.RemoveMovingObject(citizenComponentComponent.GetComponent<OcclusionComponent>());
+            _planetVisibilityManager.RemoveMovingObject(citizenComponent.GetComponent<OcclusionComponent>());
             // The pool entry is removed before the selection event is fired, so a listener never
             // sees this citizen as still pooled.
-            _citizenPool.Remove(citizenComponentComponent.GetCitizenData());
-            if (_gameManager.GetSelectedCitizen() == citizenComponentComponent)
+            _citizenPool.Remove(citizenComponent.GetCitizenData());
+            if (_gameManager.GetSelectedCitizen() == citizenComponent)
             {
-                _eventManager.TriggerEvent(new CitizenSelectionEvent(citizenComponentComponent, SelectionStatusType.DESELECTED));
+                _eventManager.TriggerEvent(new CitizenSelectionEvent(citizenComponent, SelectionStatusType.DESELECTED));
             }
 
-            Object.Destroy(citizenComponentComponent.gameObject);
+            Object.Destroy(citizenComponent.gameObject);
         }
 
         /// <summary>
@@ -216,12 +216,12 @@ namespace Ixmezo.Managers
                                     // The job location is added to the list returned by the house,
                                     // so the destination is picked at random from the home spots
                                     // plus the workplace.
-                                    var locations2 = newCitizenData._houseBuilding.GetCitizenLocations();
+                                    var destinationLocations = newCitizenData._houseBuilding.GetCitizenLocations();
                                     if (newCitizenData._jobBuilding != null)
                                     {
-                                        locations2.Add(new CitizenLocation { _locationType = CitizenLocationType.JOB, _localPosition = _planet.transform.InverseTransformPoint(newCitizenData._jobBuilding.transform.position) });
+                                        destinationLocations.Add(new CitizenLocation { _locationType = CitizenLocationType.JOB, _localPosition = _planet.transform.InverseTransformPoint(newCitizenData._jobBuilding.transform.position) });
                                     }
-                                    CitizenLocation destinationLocation = locations2[Random.Range(0, locations2.Count)];
+                                    CitizenLocation destinationLocation = destinationLocations[Random.Range(0, destinationLocations.Count)];
                                     // A destination within the reach threshold would finish at
                                     // once, so no walk is started.
                                     if (Vector3.Distance(destinationLocation._localPosition, newCitizenData._currentLocation._localPosition) > Config.DESTINATION_REACHED_THRESHOLD )
@@ -288,13 +288,13 @@ namespace Ixmezo.Managers
                 // left at the origin.
                 while (citizenComponent != null && !citizenComponent.IsCulled())
                 {
-                    Vector3 playerLocalPosition = planetTransform.InverseTransformPoint(citizenComponent.transform.position);
-                    if (Vector3.Distance(destinationNode._localPosition, playerLocalPosition) > Config.DESTINATION_REACHED_THRESHOLD)
+                    Vector3 citizenLocalPosition = planetTransform.InverseTransformPoint(citizenComponent.transform.position);
+                    if (Vector3.Distance(destinationNode._localPosition, citizenLocalPosition) > Config.DESTINATION_REACHED_THRESHOLD)
                     {
                         if (currentRequestedPath != null && currentRequestedPath.path.Count > 0)
                         {
                             RoadNode nextWaypoint = currentRequestedPath.path[roadNodePathIndex];
-                            if (Vector3.Distance(nextWaypoint._localPosition, playerLocalPosition) <= Config.WAYPOINT_REACHED_THRESHOLD)
+                            if (Vector3.Distance(nextWaypoint._localPosition, citizenLocalPosition) <= Config.WAYPOINT_REACHED_THRESHOLD)
                             {
                                 // The last path node is expected to lie within the destination
                                 // threshold, so the index must never run past the end.
@@ -486,9 +486,9 @@ namespace Ixmezo.Managers
                             Planet.PathInfo pathToOriginCityCenter = null;
                             Assert.IsNull(_createConnexionCoroutine);
                             _createConnexionCoroutine = PathUtilities.GetPathOrCreateConnexionCoroutine(planet, planet.GetNavigationGraph(), originNode,
-                                originCityCenterNode, planet._radius, Config.NEW_ROAD_DISTANCE_MULTIPLIER_MALUS, (a) =>
+                                originCityCenterNode, planet._radius, Config.NEW_ROAD_DISTANCE_MULTIPLIER_MALUS, (computedPath) =>
                                 {
-                                    pathToOriginCityCenter = a;
+                                    pathToOriginCityCenter = computedPath;
                                     _createConnexionCoroutine = null;
                                 }
                             );
@@ -505,9 +505,9 @@ namespace Ixmezo.Managers
                             Assert.IsNull(_createConnexionCoroutine);
                             Planet.PathInfo pathBetweenCityCenters = null;
                             _createConnexionCoroutine = PathUtilities.GetPathOrCreateConnexionCoroutine(planet, planet.GetNavigationGraph(), originCityCenterNode,
-                                destinationCityCenterNode, planet._radius, Config.NEW_ROAD_DISTANCE_MULTIPLIER_MALUS, (a) =>
+                                destinationCityCenterNode, planet._radius, Config.NEW_ROAD_DISTANCE_MULTIPLIER_MALUS, (computedPath) =>
                                 {
-                                    pathBetweenCityCenters = a;
+                                    pathBetweenCityCenters = computedPath;
                                     _createConnexionCoroutine = null;
                                 }
                             );
@@ -520,9 +520,9 @@ namespace Ixmezo.Managers
                             Assert.IsNull(_createConnexionCoroutine);
                             Planet.PathInfo pathFromDestinationCityCenters = null;
                             _createConnexionCoroutine = PathUtilities.GetPathOrCreateConnexionCoroutine(planet, planet.GetNavigationGraph(), destinationNode,
-                                destinationCityCenterNode, planet._radius, Config.NEW_ROAD_DISTANCE_MULTIPLIER_MALUS, (a) =>
+                                destinationCityCenterNode, planet._radius, Config.NEW_ROAD_DISTANCE_MULTIPLIER_MALUS, (computedPath) =>
                                 {
-                                    pathFromDestinationCityCenters = a;
+                                    pathFromDestinationCityCenters = computedPath;
                                     _createConnexionCoroutine = null;
                                 }
                             );
@@ -558,9 +558,9 @@ namespace Ixmezo.Managers
                                 Planet.PathInfo directPathForTransporter = null;
 
                                 _createConnexionCoroutine = PathUtilities.GetPathOrCreateConnexionCoroutine(planet, planet.GetNavigationGraph(), originNode,
-                                    destinationNode, planet._radius, Config.NEW_ROAD_DISTANCE_MULTIPLIER_MALUS, (z) =>
+                                    destinationNode, planet._radius, Config.NEW_ROAD_DISTANCE_MULTIPLIER_MALUS, (computedPath) =>
                                     {
-                                        directPathForTransporter = z;
+                                        directPathForTransporter = computedPath;
                                         _createConnexionCoroutine = null;
                                     }
                                 );

@@ -982,9 +982,9 @@ public void SetSelectedResourceLocation(ResourceLocation selectedResourceLocatio
             // rounds to 0.
             int empirePop = 0;
 
-            foreach (var planetPop in GetEmpirePopulation())
+            foreach (var levelPopulation in GetEmpirePopulation())
             {
-                empirePop += planetPop.Value;
+                empirePop += levelPopulation.Value;
             }
 
             // With one citizen in total and quality level 0 the divider is (4 + 1)^2 = 25, so one

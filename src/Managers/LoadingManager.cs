@@ -88,7 +88,7 @@ namespace Ixmezo.Managers
             errorScreenLayout.SetError(condition, stacktrace, type, emergencySaveData);
         }
         
-        private void OnExitGameEvent(GameEvent obj)
+        private void OnExitGameEvent(GameEvent gameEvent)
         {
             Application.Quit();
         }

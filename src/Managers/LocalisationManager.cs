@@ -51,11 +51,11 @@ namespace Ixmezo.Managers
 
         public static LocalizedString GetBuildingDescriptionLocalisationString(string buildingReference)
         {
-            LocalizedString unlockableBuildingNameString = new LocalizedString();
-            unlockableBuildingNameString.TableReference = BUILDING_LOCALISATION_TABLE_REFERENCE;
+            LocalizedString buildingDescriptionString = new LocalizedString();
+            buildingDescriptionString.TableReference = BUILDING_LOCALISATION_TABLE_REFERENCE;
             // Built inline, but follows the same PREFIX_reference pattern as the name key.
-            unlockableBuildingNameString.TableEntryReference = BUILDING_DESCRIPTION_LOCALISATION_PREFIX + "_" + buildingReference;
-            return unlockableBuildingNameString;
+            buildingDescriptionString.TableEntryReference = BUILDING_DESCRIPTION_LOCALISATION_PREFIX + "_" + buildingReference;
+            return buildingDescriptionString;
         }
 
         public static TableEntryReference GetBuildingCategoryLocalisationKey(BuildingCategoryType buildingCategoryType)

@@ -83,9 +83,9 @@ namespace Ixmezo.Managers
                 boundsArea.center = spherePosition;
                 // True means the box lies inside the camera frustum, so only on-screen spheres get
                 // a spherecast.
-                var isClipped = GeometryUtility.TestPlanesAABB(cameraFrustumPlanes, boundsArea);
+                var isVisible = GeometryUtility.TestPlanesAABB(cameraFrustumPlanes, boundsArea);
                 
-                if (isClipped)
+                if (isVisible)
                 {
                     var direction    = (spherePosition - cameraTransformPosition);
                     var directionMag = direction.magnitude;
@@ -93,7 +93,7 @@ namespace Ixmezo.Managers
                     spherecastCommandNativeArray[sphereIndex] = new SpherecastCommand(cameraTransformPosition, _visibilitySpheresRadius, direction.normalized, directionMag, _groundLayerMask);
                 }
                 
-                clippedInfo.Add(new Tuple<bool, Vector3>(isClipped, spherePosition));
+                clippedInfo.Add(new Tuple<bool, Vector3>(isVisible, spherePosition));
             }
             
             JobHandle spherecastJobHandle = SpherecastCommand.ScheduleBatch(spherecastCommandNativeArray, raycastHitNativeArray, minCommandsPerJob: 1);
@@ -104,8 +104,8 @@ namespace Ixmezo.Managers
             {
                 var        visibilitySphere      = _visibilitySpheres[i];
                 Vector3 spherePosition = clippedInfo[i].Item2;
-                bool    isClipped      = clippedInfo[i].Item1;
-                if (isClipped)
+                bool    isVisible      = clippedInfo[i].Item1;
+                if (isVisible)
                 {
                     var direction    = (spherePosition - cameraTransformPosition);
                     var directionMag = direction.magnitude;
@@ -118,17 +118,15 @@ namespace Ixmezo.Managers
                             // The sphere counts as hidden when the hit object's transform is
                             // closer to the camera than the sphere, which means ground lies
                             // between them.
-                            if (isClipped && Vector3.Distance(cameraTransformPosition, hittedPoint) < directionMag)
+                            if (isVisible && Vector3.Distance(cameraTransformPosition, hittedPoint) < directionMag)
                             {
-                                isClipped = false;
+                                isVisible = false;
                             }
 
                     }
                 }
 
-                // In this method isClipped ends up true for visible spheres and false for hidden
-                // ones.
-                if (!isClipped)
+                if (!isVisible)
                 {
                     // Objects are only switched when the sphere's state changes, so unchanged
                     // spheres send no calls.
@@ -170,10 +168,10 @@ namespace Ixmezo.Managers
                 var tuple = _movingObjects[i];
                 OcclusionComponent   occlusionBoundsComponent = tuple.Item1;
                 VisibilitySphere visibilitySphere    = tuple.Item2;
-                var         sqrDistance     = Vector3.Distance(occlusionBoundsComponent.transform.localPosition, visibilitySphere._localPosition);
+                var         distance     = Vector3.Distance(occlusionBoundsComponent.transform.localPosition, visibilitySphere._localPosition);
                 // An object is moved to a new sphere only after it drifts more than one sphere
                 // radius from the centre, so objects near a border do not switch back and forth.
-                if (sqrDistance > _visibilitySpheresRadius)
+                if (distance > _visibilitySpheresRadius)
                 {
                     visibilitySphere._bucket.Remove(occlusionBoundsComponent);
                     _movingObjects.RemoveAt(i);
@@ -205,10 +203,10 @@ namespace Ixmezo.Managers
             for (int i = 1; i < _visibilitySpheres.Count; i++)
             {
                 VisibilitySphere visibilitySphere = _visibilitySpheres[i];
-                var         sqrDist         = Vector3.Distance(objectLocalPosition, visibilitySphere._localPosition);
-                if (sqrDist < closestDist)
+                var         distance         = Vector3.Distance(objectLocalPosition, visibilitySphere._localPosition);
+                if (distance < closestDist)
                 {
-                    closestDist = sqrDist;
+                    closestDist = distance;
                     closestId   = i;
                 }
             }
@@ -264,11 +262,11 @@ namespace Ixmezo.Managers
             for (var i = _movingObjects.Count - 1; i >= 0 ; i--)
             {
                 var tuple      = _movingObjects[i];
-                OcclusionComponent item1          = tuple.Item1;
-                if (item1 == occlusionComponent)
+                OcclusionComponent movingObject          = tuple.Item1;
+                if (movingObject == occlusionComponent)
                 {
-                    var item2          = tuple.Item2;
-                    item2._bucket.Remove(item1);
+                    var visibilitySphere          = tuple.Item2;
+                    visibilitySphere._bucket.Remove(movingObject);
                     _movingObjects.RemoveAt(i);
                 }
             }

@@ -122,10 +122,10 @@ namespace Ixmezo.Managers
 				args.ErrorContext.Handled = true;
 			};
 
-			string processingFilePath = $"{_saveDirectoryPath}/{SAVE_META_FILE_NAME}";
-			if(File.Exists(processingFilePath))
+			string metaFilePath = $"{_saveDirectoryPath}/{SAVE_META_FILE_NAME}";
+			if(File.Exists(metaFilePath))
 			{
-				var metaDatas = JsonConvert.DeserializeObject<List<SaveMetaData>>(File.ReadAllText(processingFilePath), settings);
+				var metaDatas = JsonConvert.DeserializeObject<List<SaveMetaData>>(File.ReadAllText(metaFilePath), settings);
 				if(metaDatas != null)
 				{
 					_saveMetaDatas.AddRange(metaDatas);
@@ -222,15 +222,15 @@ namespace Ixmezo.Managers
 			PlayerPrefs.Save();
 		}
 
-		public void LoadSettings(AudioManager _audioManager)
+		public void LoadSettings(AudioManager audioManager)
 		{
 			// Sound properties
 			float mainVolume = GetFloatValue(MASTER_VOLUME_PREFERENCE_ID, DEFAULT_MAIN_VOLUME);
 			float musicVolume = GetFloatValue(MUSIC_VOLUME_PREFERENCE_ID, DEFAULT_MUSIC_VOLUME);
 			float sfxVolume = GetFloatValue(SFX_VOLUME_PREFERENCE_ID, DEFAULT_SFX_VOLUME);
-			_audioManager.SetMasterVolume(mainVolume);
-			_audioManager.SetMusicVolume(musicVolume);
-			_audioManager.SetSfxVolume(sfxVolume);
+			audioManager.SetMasterVolume(mainVolume);
+			audioManager.SetMusicVolume(musicVolume);
+			audioManager.SetSfxVolume(sfxVolume);
 
 			//Graphics properties
 			int qualitySettings = GetIntValue(QUALITY_SETTINGS_PREFERENCE_ID, QualitySettings.GetQualityLevel());

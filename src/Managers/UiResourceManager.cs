@@ -196,13 +196,13 @@ namespace Ixmezo.Managers
 				_fadeScreen = Instantiate(_fadeScreenPrefab);
 				DontDestroyOnLoad(_fadeScreen.gameObject);
 			}
-			CanvasGroup _fadeScreenCanvas = _fadeScreen.GetComponentInChildren<CanvasGroup>();
+			CanvasGroup fadeScreenCanvas = _fadeScreen.GetComponentInChildren<CanvasGroup>();
 	
 			_fadeScreen.gameObject.SetActive(true);
-			_fadeScreenCanvas.alpha = fadeScreenEvent._initialAlphaValue;
+			fadeScreenCanvas.alpha = fadeScreenEvent._initialAlphaValue;
 
 			// Input is blocked for any fade that ends visible; a fade to 0 lets clicks through.
-			_fadeScreenCanvas.blocksRaycasts = !(fadeScreenEvent._finalAlphaValue == 0.0f);
+			fadeScreenCanvas.blocksRaycasts = !(fadeScreenEvent._finalAlphaValue == 0.0f);
 
 			if (_fadeScreenTween != null)
 			{
@@ -210,7 +210,7 @@ namespace Ixmezo.Managers
 				// screen afterwards.
 				_fadeScreenTween.Kill();
 			}
-			_fadeScreenTween = _fadeScreenCanvas.DOFade(fadeScreenEvent._finalAlphaValue, Config.SCENE_TRANSITION_DURATION);
+			_fadeScreenTween = fadeScreenCanvas.DOFade(fadeScreenEvent._finalAlphaValue, Config.SCENE_TRANSITION_DURATION);
 			_fadeScreenTween.onComplete += (() => {
 				// The overlay is deactivated only after fading fully out.
 				if(fadeScreenEvent._finalAlphaValue == 0.0f)
@@ -228,8 +228,8 @@ namespace Ixmezo.Managers
 
 		void OnDisplayPauseMenu(GameEvent gameEvent)
 		{
-			Ixmezo.Ui.Screens.PauseMenuScreenLayout _pauseMenuLayout = Instantiate(_pauseMenuScreenPrefab);
-			_pauseMenuLayout.InitialiseDependencies(_eventManager, _gameStateManager);
+			Ixmezo.Ui.Screens.PauseMenuScreenLayout pauseMenuLayout = Instantiate(_pauseMenuScreenPrefab);
+			pauseMenuLayout.InitialiseDependencies(_eventManager, _gameStateManager);
 		}
 
 		void OnDisplayTradeRoutePlanningScreen(GameEvent gameEvent)

@@ -117,7 +117,7 @@ namespace Ixmezo.Ui.Screens
             
             // The content embeds the condition and stack trace from SetError. If SetError was not
             // called, _log is null and this throws.
-            DiscordMessage messageDatas = new DiscordMessage()
+            DiscordMessage discordMessage = new DiscordMessage()
             {
                 avatar_url="",
                 content = $"v{Application.version} - isEditor: {Application.isEditor} - {Application.platform}\n{_log._condition}\n```{_log._stacktrace}```"
@@ -125,12 +125,12 @@ namespace Ixmezo.Ui.Screens
 
             if (!string.IsNullOrWhiteSpace(_playerPseudoInputField.text))
             {
-                messageDatas.username = _playerPseudoInputField.text;
+                discordMessage.username = _playerPseudoInputField.text;
             }
 
             if (!string.IsNullOrWhiteSpace(_playerInputField.text))
             {
-                messageDatas.embeds = new[] { new DiscordMessage.Embed() { description = _playerInputField.text } };
+                discordMessage.embeds = new[] { new DiscordMessage.Embed() { description = _playerInputField.text } };
             }
             
             // Null fields are dropped, so username is sent only when the player entered a name.
@@ -139,7 +139,7 @@ namespace Ixmezo.Ui.Screens
                 NullValueHandling = NullValueHandling.Ignore
             };
 
-            string json = JsonConvert.SerializeObject(messageDatas, Formatting.Indented, settings);
+            string json = JsonConvert.SerializeObject(discordMessage, Formatting.Indented, settings);
             forms.Add(new MultipartFormDataSection("payload_json", json));
 
             // Send request

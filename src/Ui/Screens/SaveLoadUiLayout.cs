@@ -21,7 +21,7 @@ namespace Ixmezo.Ui.Screens
 {
     /// <summary>
     /// Screen that lists saves for loading or for saving over, plus a named new-save flow. Lives
-    /// until ClosePlanningPanel destroys it; Initialise must run before any button is used.
+    /// until CloseScreen destroys it; Initialise must run before any button is used.
     /// </summary>
     public class SaveLoadUiLayout : MonoBehaviour
     {
@@ -84,7 +84,7 @@ namespace Ixmezo.Ui.Screens
                 _titleText.StringReference.TableEntryReference = "SAVE_LOAD_MENU_LOAD_GAME_TITLE_TEXT";
             }
 
-            // Pairs with the ShowPauseUiGameEvent sent by ClosePlanningPanel; every exit path must
+            // Pairs with the ShowPauseUiGameEvent sent by CloseScreen; every exit path must
             // go through that method or the pause UI stays hidden.
             _eventManager.TriggerEvent(new HidePauseUiGameEvent());
         }
@@ -184,14 +184,14 @@ namespace Ixmezo.Ui.Screens
             }
             else
             {
-                ClosePlanningPanel();
+                CloseScreen();
             }
         }
 
         /// <summary>
         /// Destroys this screen, so nothing may touch its fields after this call.
         /// </summary>
-        private void ClosePlanningPanel()
+        private void CloseScreen()
         {
             _eventManager.TriggerEvent(new DecreaseUiLayerIndex());
             _eventManager.TriggerEvent(new ShowPauseUiGameEvent());
@@ -242,7 +242,7 @@ namespace Ixmezo.Ui.Screens
                 _saveManager.SaveFileContent(saveData, saveName);
                 _saveNamePanel.gameObject.SetActive(false);
                 _confirmationPanel.gameObject.SetActive(false);
-                ClosePlanningPanel();
+                CloseScreen();
             }
         }
 
@@ -327,7 +327,7 @@ namespace Ixmezo.Ui.Screens
             // Writes under the name stored in the new SaveData, which was made from
             // savegame._saveName.
             _saveManager.SaveFileContent(saveData, saveData._saveName);
-            ClosePlanningPanel();
+            CloseScreen();
         }
 
         private void OnLoadingConfirmed(SaveMetaData savegame)
