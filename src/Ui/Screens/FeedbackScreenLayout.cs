@@ -6,6 +6,7 @@ using Newtonsoft.Json.Linq;
 using Ixmezo.Events;
 using Ixmezo.Events.Ui;
 using Ixmezo.Managers;
+using Ixmezo.Structures;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -43,7 +44,7 @@ namespace Ixmezo.Ui.Screens
         public void InitialiseDependencies(EventManager eventManager)
         {
             _eventManager = eventManager;
-            _eventManager.TriggerEvent<ChangeGameSpeedEvent>(new ChangeGameSpeedEvent(0));
+            _eventManager.TriggerEvent<ChangeGameSpeedEvent>(new ChangeGameSpeedEvent(TimeSpeed.PAUSED));
             _eventManager.TriggerEvent<LockGameInputEvent>(new LockGameInputEvent());
         }
 
