@@ -89,8 +89,7 @@ namespace Ixmezo.Managers
                 {
                     var direction    = (spherePosition - cameraTransformPosition);
                     var directionMag = direction.magnitude;
-                    int sphereIndex = i;
-                    spherecastCommandNativeArray[sphereIndex] = new SpherecastCommand(cameraTransformPosition, _visibilitySpheresRadius, direction.normalized, directionMag, _groundLayerMask);
+                    spherecastCommandNativeArray[i] = new SpherecastCommand(cameraTransformPosition, _visibilitySpheresRadius, direction.normalized, directionMag, _groundLayerMask);
                 }
                 
                 clippedInfo.Add(new Tuple<bool, Vector3>(isVisible, spherePosition));

@@ -285,7 +285,7 @@ namespace Ixmezo.Managers
 			// Only these two keys are handled; other tutorial keys are ignored here.
 			if (tutorialEvent._tutorialKey == "HELP_SHOW_UI_TUTORIAL")
 			{
-				UiTutorialScreenLayout uiTutorialLayout = Instantiate(_uiTutorialScreenPrefab);
+				Instantiate(_uiTutorialScreenPrefab);
 			}
 			else if (tutorialEvent._tutorialKey == TradeRoutePlanningLayout.HELP_PLANNING_TRADE_ROUTE_TUTORIAL_KEY)
 			{

@@ -225,9 +225,7 @@ namespace Ixmezo.Ui.Screens
             // on screen.
             _log = new Log() { _condition = condition, _stacktrace = stacktrace, _logType = type};
 
-            string shortErrorLog = $"{type}: {condition}\n{stacktrace}";
-
-            _text.SetText(shortErrorLog);
+            _text.SetText($"{type}: {condition}\n{stacktrace}");
             _emergencySaveData = saveData;
             _emergencySavegameText.gameObject.SetActive(saveData != null);
             if (saveData != null)
