@@ -176,7 +176,7 @@ namespace Ixmezo.Ui
 			// negative colour, fewer than the current slot count shows the median colour, equal to
 			// the maximum shows the positive colour, and anything else, such as a count between
 			// current and maximum slots, falls through to blue.
-			int missingWorkerCount = _selectedBuilding.GetWorkerCount();
+			int workerCount = _selectedBuilding.GetWorkerCount();
 			// The inhabitant panel is shown only for houses, and houses take the inhabitant branch
 			// below instead of the worker and pollution branch.
 			_inhabitantPanel.gameObject.SetActive(_selectedBuilding.GetBuildingType() == BuildingType.HOUSE);
@@ -184,15 +184,15 @@ namespace Ixmezo.Ui
 			if (_selectedBuilding.GetBuildingType() != BuildingType.HOUSE)
 			{
 				//Set colour of worker icon if present
-				if (missingWorkerCount <= 0)
+				if (workerCount <= 0)
 				{
 					SetIconColor(StatusIconType.WORKERS, _resourceManager.GetNegativeColor());
 				}
-				else if (missingWorkerCount < _selectedBuilding.GetCurrentWorkerSlotCount())
+				else if (workerCount < _selectedBuilding.GetCurrentWorkerSlotCount())
 				{
 					SetIconColor(StatusIconType.WORKERS, _resourceManager.GetMedianColor());
 				}
-				else if (missingWorkerCount == _selectedBuilding.GetMaxWorkerSlotCount())
+				else if (workerCount == _selectedBuilding.GetMaxWorkerSlotCount())
 				{
 					SetIconColor(StatusIconType.WORKERS, _resourceManager.GetPositiveColor());
 				}
@@ -431,9 +431,9 @@ namespace Ixmezo.Ui
 		private void HideAllIcons()
 		{
 			// Every icon in the map is hidden, including the three launch site icons.
-			foreach (KeyValuePair<StatusIconType, Image> _ in _statusIcons)
+			foreach (KeyValuePair<StatusIconType, Image> statusIcon in _statusIcons)
 			{
-				_.Value.gameObject.SetActive(false);
+				statusIcon.Value.gameObject.SetActive(false);
 			}
 		}
 		

@@ -562,14 +562,14 @@ namespace Ixmezo.Ui {
 								}
 							}
 						};
-						LocalizedString localizedNotEnoughSpaceText = new LocalizedString(LocalisationManager.UI_TEXT_LOCALISATION_TABLE_REFERENCE, "HOUSE_BUTTON_TOOLTIP_NEXT_LEVEL_LOCKED")
+						LocalizedString localizedNextLevelLockedText = new LocalizedString(LocalisationManager.UI_TEXT_LOCALISATION_TABLE_REFERENCE, "HOUSE_BUTTON_TOOLTIP_NEXT_LEVEL_LOCKED")
 						{
 							{
 								"_unlockConditionText",
 								localizedMilestoneInfo
 							}
 						};
-						sb.AppendLine($"<color=red>{localizedNotEnoughSpaceText.GetLocalizedString()}</color>");
+						sb.AppendLine($"<color=red>{localizedNextLevelLockedText.GetLocalizedString()}</color>");
 					}
 					
 					if (houseComponent.GetInhabitantCount() < houseData._maxInhabitantCount) {

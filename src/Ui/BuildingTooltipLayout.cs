@@ -179,7 +179,7 @@ namespace Ixmezo.Ui
             _doesShowBuildingCost = doesShowBuildingCost;
 
             int maxWorkerSlots = _buildingComponent.GetMaxWorkerSlotCount();
-            StringBuilder _tooltipBuilder = new StringBuilder();
+            StringBuilder tooltipBuilder = new StringBuilder();
 
             _buildingName.StringReference.TableEntryReference = LocalisationManager.GetBuildingLocalisationKey(_buildingComponent.GetBuildingReference());
             bool doesDisplayWorkerRequirements = maxWorkerSlots > 0 && _buildingComponent.GetBuildingType() != BuildingType.HOUSE;
@@ -258,7 +258,7 @@ namespace Ixmezo.Ui
             string buildingDescription = _buildingComponent.GetBuildingDescription();
             if (!string.IsNullOrEmpty(buildingDescription))
             {
-                _tooltipBuilder.Append(buildingDescription);
+                tooltipBuilder.Append(buildingDescription);
             }
 
             ResourceProducerComponent producer = _buildingComponent.GetComponent<ResourceProducerComponent>();
@@ -266,7 +266,7 @@ namespace Ixmezo.Ui
             // Called even when producer is null and the panel is hidden.
             _productionUiLayout.DisplayProducerMaxOutput(producer, _resourceManager);
 
-            _tooltipText.SetText(_tooltipBuilder);
+            _tooltipText.SetText(tooltipBuilder);
 
             if (_doesShowBuildingCost &&
                 _currentPlanet != null)

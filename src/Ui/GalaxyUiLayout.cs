@@ -133,8 +133,8 @@ namespace Ixmezo.Ui
                     {
                         // Levels start at 1, so level 1 uses row 0. Rows for skipped levels are
                         // created up to this one.
-                        int index2 = citizenCountData.Key - 1;
-                        while (index2 >= _populationCountLayouts.Count)
+                        int populationRowIndex = citizenCountData.Key - 1;
+                        while (populationRowIndex >= _populationCountLayouts.Count)
                         {
                             int rowLevel = _populationCountLayouts.Count + 1;
                             PopulationCountLayout populationCountLayout =
@@ -150,7 +150,7 @@ namespace Ixmezo.Ui
                             _populationCountLayouts.Add(populationCountLayout);
                         }
 
-                        _populationCountLayouts[index2]._countText.SetText(citizenCountData.Value.ToString());
+                        _populationCountLayouts[populationRowIndex]._countText.SetText(citizenCountData.Value.ToString());
                     }
                 }
 

@@ -70,17 +70,17 @@ namespace Ixmezo.Ui
         
         private void OnResourceLocationSelectionEvent(GameEvent gameEvent)
         {
-            ResourceLocationSelectionEvent buildingSelectionEvent = gameEvent as ResourceLocationSelectionEvent;
+            ResourceLocationSelectionEvent resourceLocationSelectionEvent = gameEvent as ResourceLocationSelectionEvent;
             
-            _resourceLocationInfoUiLayout.SelectResourceLocation(buildingSelectionEvent._resourceLocation, buildingSelectionEvent._selectionStatusType);
+            _resourceLocationInfoUiLayout.SelectResourceLocation(resourceLocationSelectionEvent._resourceLocation, resourceLocationSelectionEvent._selectionStatusType);
             _informationIcon.gameObject.SetActive(false);
         }
         
         private void OnCitizenSelectionEvent(GameEvent gameEvent)
         {
-            CitizenSelectionEvent buildingSelectionEvent = gameEvent as CitizenSelectionEvent;
+            CitizenSelectionEvent citizenSelectionEvent = gameEvent as CitizenSelectionEvent;
             
-            _citizenInfoUiLayout.SelectCitizen(buildingSelectionEvent._citizenComponent, buildingSelectionEvent._selectionStatusType);
+            _citizenInfoUiLayout.SelectCitizen(citizenSelectionEvent._citizenComponent, citizenSelectionEvent._selectionStatusType);
             _informationIcon.gameObject.SetActive(false);
         }
 

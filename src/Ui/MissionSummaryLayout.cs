@@ -107,7 +107,7 @@ namespace Ixmezo.Ui
 
             StringVariable destinationVariable = _missionSummaryText.StringReference["_destinationPlanetName"] as StringVariable;
             LocalizedString statusVariable = _missionSummaryText.StringReference["_routeStatus"] as LocalizedString;
-            LocalizedString resourcesVariable = _missionSummaryText.StringReference["_spaceshipType"] as LocalizedString;
+            LocalizedString spaceshipTypeVariable = _missionSummaryText.StringReference["_spaceshipType"] as LocalizedString;
 
             destinationVariable.Value = nextStopover._planet.GetPlanetName();
             statusVariable.TableReference = LocalisationManager.DATA_TEXT_LOCALISATION_TABLE_REFERENCE;
@@ -115,8 +115,8 @@ namespace Ixmezo.Ui
             // each status needs a table entry.
             statusVariable.TableEntryReference = $"STOPOVER_STATUS_{status}";
 
-            resourcesVariable.TableReference = LocalisationManager.RESOURCES_TEXT_LOCALISATION_TABLE_REFERENCE;
-            resourcesVariable.TableEntryReference = LocalisationManager.GetResourceLocalisationKey(_spaceRouteData._spaceshipType);
+            spaceshipTypeVariable.TableReference = LocalisationManager.RESOURCES_TEXT_LOCALISATION_TABLE_REFERENCE;
+            spaceshipTypeVariable.TableEntryReference = LocalisationManager.GetResourceLocalisationKey(_spaceRouteData._spaceshipType);
             
             // Only routes still planning or assigned can be cancelled or edited.
             _cancelButton.interactable = status == SpaceRouteData.StopoverStatus.PLANNING || status == SpaceRouteData.StopoverStatus.ASSIGNED;

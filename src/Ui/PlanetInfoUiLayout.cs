@@ -137,10 +137,10 @@ namespace Ixmezo.Ui
 
             // The tooltip sits on the storage text's parent object, which must carry a
             // Tooltipable.
-            Tooltipable storageCountText = _planetStorageText.transform.parent.GetComponent<Tooltipable>();
-            storageCountText.InitialiseDependencies(_ingameUiLayout);
+            Tooltipable storageTooltipable = _planetStorageText.transform.parent.GetComponent<Tooltipable>();
+            storageTooltipable.InitialiseDependencies(_ingameUiLayout);
             
-            storageCountText.SetTooltipText(new UnityEngine.Localization.LocalizedString(LocalisationManager.UI_TEXT_LOCALISATION_TABLE_REFERENCE, "PLANET_INFO_STORAGE_TOOLTIP_TEXT"));
+            storageTooltipable.SetTooltipText(new UnityEngine.Localization.LocalizedString(LocalisationManager.UI_TEXT_LOCALISATION_TABLE_REFERENCE, "PLANET_INFO_STORAGE_TOOLTIP_TEXT"));
 
             // The same handler serves both show and update so the tooltip figures stay current
             // while it stays open.

@@ -86,8 +86,8 @@ namespace Ixmezo.Ui
             Planet selectedPlanet = _gameManager.GetSelectedPlanet();
             // Values refresh only while a planet is selected and the camera is not in the galaxy
             // view; otherwise the last values stay on screen.
-            bool selectedPlanetIsNotNullAndIsUpsideState = selectedPlanet != null && !_gameManager.GetCameraController().IsCurrentState<GalaxyCameraState>();
-            if (selectedPlanetIsNotNullAndIsUpsideState)
+            bool isPlanetViewDisplayed = selectedPlanet != null && !_gameManager.GetCameraController().IsCurrentState<GalaxyCameraState>();
+            if (isPlanetViewDisplayed)
             {
                 int populationCount = selectedPlanet.GetPopulationManager().GetPopulationCount();
                 

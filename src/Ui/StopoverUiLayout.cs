@@ -165,7 +165,7 @@ namespace Ixmezo.Ui
         /// </summary>
         private void OnAddCargoBayButton(bool doesShowResourceSelectionPanel = false)
         {
-            var spaceshipTrait = _resourceManager.GetVehiclePrefab(_spaceRouteData._spaceshipType);
+            var spaceshipPrefab = _resourceManager.GetVehiclePrefab(_spaceRouteData._spaceshipType);
             var cumulativeShipPayload = 0;
             foreach (var cargoBayLayout in _loadedResourcesLayouts)
             {
@@ -180,7 +180,7 @@ namespace Ixmezo.Ui
             // the button stays last.
             instance.transform.SetSiblingIndex(_addResourceToLoadButton.transform.GetSiblingIndex());
             instance.InitialiseDependencies(_resourceManager, this, _tradeRoutePlanningLayout,_ingameUiLayout);
-            instance.Initialise(spaceshipTrait.GetCargoSize() - cumulativeShipPayload);
+            instance.Initialise(spaceshipPrefab.GetCargoSize() - cumulativeShipPayload);
             instance.gameObject.SetActive(true);
             _loadedResourcesLayouts.Add(instance);
             if (doesShowResourceSelectionPanel)
@@ -304,13 +304,13 @@ namespace Ixmezo.Ui
                 }
             }
 
-            var spaceshipTrait = _resourceManager.GetVehiclePrefab(_spaceRouteData._spaceshipType);
-            _shipPayloadText.SetText($"{cumulativeShipPayload}/{spaceshipTrait.GetCargoSize()}");
+            var spaceshipPrefab = _resourceManager.GetVehiclePrefab(_spaceRouteData._spaceshipType);
+            _shipPayloadText.SetText($"{cumulativeShipPayload}/{spaceshipPrefab.GetCargoSize()}");
 
             for (var index = 0; index < _loadedResourcesLayouts.Count; index++)
             {
                 var cargoBayLayout = _loadedResourcesLayouts[index];
-                cargoBayLayout.SetAvailablePayload(spaceshipTrait.GetCargoSize() - cumulativeShipPayload);
+                cargoBayLayout.SetAvailablePayload(spaceshipPrefab.GetCargoSize() - cumulativeShipPayload);
             }
         }
         
