@@ -8,6 +8,7 @@ using Ixmezo.Events;
 using Ixmezo.Events.Ui;
 using Ixmezo.Managers;
 using Ixmezo.States;
+using Ixmezo.Structures;
 using Ixmezo.Types;
 using Ixmezo.Utilities;
 using TMPro;
@@ -560,13 +561,13 @@ namespace Ixmezo.Ui
                     {
                         // The pause binding toggles. At speed index 0 the previous speed is
                         // restored through an event; otherwise the game speed is set to 0.
-                        if (_gameManager.GetSpeedIndex() == 0)
+                        if (_gameManager.GetSpeedIndex() == TimeSpeed.PAUSED)
                         {
                             _eventManager.TriggerEvent(new RestoreGameSpeedEvent());
                         }
                         else
                         {
-                            _eventManager.TriggerEvent(new ChangeGameSpeedEvent(0));
+                            _eventManager.TriggerEvent(new ChangeGameSpeedEvent(TimeSpeed.PAUSED));
                         }
                     }
                     else if (Keyboard.current[Key.Digit1].wasReleasedThisFrame)

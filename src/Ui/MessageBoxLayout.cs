@@ -1,6 +1,7 @@
 using System;
 using Ixmezo.Events;
 using Ixmezo.Managers;
+using Ixmezo.Structures;
 using UnityEngine;
 using UnityEngine.Localization.Components;
 using UnityEngine.UI;
@@ -59,7 +60,7 @@ namespace Ixmezo.Ui
             // Without dependencies the box still works but leaves game speed and input untouched.
             if (_eventManager != null)
             {
-                _eventManager.TriggerEvent(new ChangeGameSpeedEvent(0));
+                _eventManager.TriggerEvent(new ChangeGameSpeedEvent(TimeSpeed.PAUSED));
                 _eventManager.TriggerEvent(new LockGameInputEvent());
             }
 

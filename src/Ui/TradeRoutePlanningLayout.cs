@@ -4,6 +4,7 @@ using Ixmezo.Buildings;
 using Ixmezo.Events;
 using Ixmezo.Events.Ui;
 using Ixmezo.Managers;
+using Ixmezo.Structures;
 using Ixmezo.Types;
 using Ixmezo.Utilities;
 using TMPro;
@@ -82,7 +83,7 @@ namespace Ixmezo.Ui
             _nextDestinationPlanetButtonPrototype.gameObject.SetActive(false);
             // Opening this screen pauses the game and locks game input; ClosePlanningPanel
             // restores both, so every exit must go through it.
-            _eventManager.TriggerEvent(new ChangeGameSpeedEvent(0));
+            _eventManager.TriggerEvent(new ChangeGameSpeedEvent(TimeSpeed.PAUSED));
             _eventManager.TriggerEvent(new LockGameInputEvent());
 
             Tooltipable repeatToggleTooltipable = _repeatToggle.GetComponent<Tooltipable>();
