@@ -762,8 +762,7 @@ namespace Ixmezo.Ui
         /// </summary>
         public void UpdateRawTooltip(string rawString)
         {
-            var tmpro = _tooltip.GetComponentInChildren<TMP_Text>();
-            tmpro.SetText(rawString);
+            _tooltip.GetComponentInChildren<TMP_Text>().SetText(rawString);
         }
 
         /// <summary>

@@ -79,7 +79,6 @@ namespace Ixmezo.Ui
             Assert.IsNotNull(_ingameUiLayout,
                 $"{name} has a {nameof(Tooltipable)} component but {nameof(_ingameUiLayout)} is not initialised!");
             var tooltipRectTransform = (RectTransform)transform;
-            var tooltipTextGo = _tooltipText;
             if (_buildingTooltipAction != null)
             {
                 _ingameUiLayout.ShowBuildingTooltip(_buildingTooltipAction,
@@ -99,7 +98,7 @@ namespace Ixmezo.Ui
             }
             else
             {
-                _ingameUiLayout.ShowRawTooltip(tooltipTextGo,
+                _ingameUiLayout.ShowRawTooltip(_tooltipText,
                     tooltipRectTransform.TransformPoint(tooltipRectTransform.rect.center));
             }
         }

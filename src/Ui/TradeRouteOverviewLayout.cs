@@ -49,8 +49,7 @@ namespace Ixmezo.Ui
             var spaceships = _gameManager.GetSpaceships();
             foreach (var spaceship in spaceships)
             {
-                var data = spaceship.GetSpaceRoute();
-                InitialiseMissionLayout(ref missionLayoutIndex, data);
+                InitialiseMissionLayout(ref missionLayoutIndex, spaceship.GetSpaceRoute());
             }
             
             foreach (var planet in _gameManager.GetSolarSystem().GetPlanets())

@@ -12,9 +12,7 @@ namespace Ixmezo.Ui
         {
             // The displayed version is the player build version with a "v" prefix, such as
             // "v1.2.0".
-            string text = "v" + Application.version;
-
-            _versionText.SetText(text);
+            _versionText.SetText("v" + Application.version);
         }
 
         void Update()
