@@ -9,7 +9,7 @@ namespace Ixmezo
 {
     public class CitizenSelector : MonoBehaviour, IPointerEnterHandler, IPointerClickHandler, IPointerExitHandler
     {
-        private Citizens.CitizenComponent _citizenComponentComponent;
+        private Citizens.CitizenComponent _citizenComponent;
         
         /// <summary>
         /// Expects a CitizenComponent on the same GameObject. The handlers below use it without a
@@ -17,7 +17,7 @@ namespace Ixmezo
         /// </summary>
         void Start()
         {
-            _citizenComponentComponent = GetComponent<Citizens.CitizenComponent>();
+            _citizenComponent = GetComponent<Citizens.CitizenComponent>();
         }
 
         /// <summary>
@@ -26,7 +26,7 @@ namespace Ixmezo
         /// </summary>
         public void OnPointerEnter(PointerEventData eventData)
         {
-            _citizenComponentComponent.GetCurrentRender().ShowHighlight();
+            _citizenComponent.GetCurrentRender().ShowHighlight();
         }
 
         /// <summary>
@@ -34,12 +34,12 @@ namespace Ixmezo
         /// </summary>
         public void OnPointerClick(PointerEventData eventData)
         {
-            _citizenComponentComponent.Select();
+            _citizenComponent.Select();
         }
 
         public void OnPointerExit(PointerEventData eventData)
         {
-            _citizenComponentComponent.GetCurrentRender().HideHighlight();
+            _citizenComponent.GetCurrentRender().HideHighlight();
         }
     }
 }

@@ -511,11 +511,11 @@ namespace Ixmezo
             // RoadGraph NavMesh Update
             Physics.Simulate(1f);
             var buildingBoxTransform = buildingComponent._buildingOverlayLayout.transform;
-            var overlappingBoards = Physics.OverlapBox(buildingComponent.transform.position, buildingBoxTransform.lossyScale / 2f, buildingBoxTransform.rotation);
+            var overlappingColliders = Physics.OverlapBox(buildingComponent.transform.position, buildingBoxTransform.lossyScale / 2f, buildingBoxTransform.rotation);
 
-            foreach (var board in overlappingBoards)
+            foreach (var overlappingCollider in overlappingColliders)
             {
-                if (board.transform.TryGetComponent<TreeComponent>(out var treeOverlapping))
+                if (overlappingCollider.transform.TryGetComponent<TreeComponent>(out var treeOverlapping))
                 {
                     // Trees owned by a woodcutter survive overlap; only orphan trees are cleared
                     // under a new building.
@@ -755,7 +755,7 @@ namespace Ixmezo
         private void UpdateNavigationNodeGraphAfterAddingBuilding(BuildingComponent buildingComponent)
         {
             var newRoads = new List<Tuple<Vector3, Vector3>>();
-            var localPosition = buildingComponent.transform.position;
+            var buildingWorldPosition = buildingComponent.transform.position;
 
             var buildingBoxTransform = buildingComponent._buildingOverlayLayout.GetCollider().transform;
             // The box is padded by 0.1 units per side so roads keep clear of the building's edges.
@@ -764,29 +764,29 @@ namespace Ixmezo
 
             // Coordinates are going to be relative to the parent, which is the height markers node of the building box gameobject
             var buildingBoxParent = buildingBoxTransform.parent;
-            // Despite its name, this is the (+x, +z) corner; the four corners are walked in order
+            // This is the (+x, +z) corner; the four corners are walked in order
             // to close a loop of roads.
-            var buildingColliderCenterWS = localPosition + buildingBoxParent.TransformVector(new Vector3(buildingBoxExtents.x, 0, buildingBoxExtents.z));
-            var buildingColliderCornerPosition = localPosition + buildingBoxParent.TransformVector(new Vector3(buildingBoxExtents.x, 0, -buildingBoxExtents.z));
-            var buildingColliderCornerOppositePosition = localPosition + buildingBoxParent.TransformVector(new Vector3(-buildingBoxExtents.x, 0, -buildingBoxExtents.z));
-            var buildingColliderCornerOppositePosition2 = localPosition + buildingBoxParent.TransformVector(new Vector3(-buildingBoxExtents.x, 0, buildingBoxExtents.z));
+            var buildingColliderFirstCornerPosition = buildingWorldPosition + buildingBoxParent.TransformVector(new Vector3(buildingBoxExtents.x, 0, buildingBoxExtents.z));
+            var buildingColliderCornerPosition = buildingWorldPosition + buildingBoxParent.TransformVector(new Vector3(buildingBoxExtents.x, 0, -buildingBoxExtents.z));
+            var buildingColliderCornerOppositePosition = buildingWorldPosition + buildingBoxParent.TransformVector(new Vector3(-buildingBoxExtents.x, 0, -buildingBoxExtents.z));
+            var buildingColliderCornerOppositePosition2 = buildingWorldPosition + buildingBoxParent.TransformVector(new Vector3(-buildingBoxExtents.x, 0, buildingBoxExtents.z));
 
             // Each corner is projected onto the sphere surface. For example, a local point at (0,
             // 0, 101) with a radius of 100 becomes (0, 0, 100).
-            buildingColliderCenterWS = transform.InverseTransformPoint(buildingColliderCenterWS).normalized * _radius;
+            buildingColliderFirstCornerPosition = transform.InverseTransformPoint(buildingColliderFirstCornerPosition).normalized * _radius;
             buildingColliderCornerPosition = transform.InverseTransformPoint(buildingColliderCornerPosition).normalized * _radius;
             buildingColliderCornerOppositePosition = transform.InverseTransformPoint(buildingColliderCornerOppositePosition).normalized * _radius;
             buildingColliderCornerOppositePosition2 = transform.InverseTransformPoint(buildingColliderCornerOppositePosition2).normalized * _radius;
 
             // Creating new road nodes and connections between the building and the surface
-            var newRoad = new Tuple<Vector3, Vector3>(buildingColliderCenterWS, buildingComponent.transform.localPosition);
+            var newRoad = new Tuple<Vector3, Vector3>(buildingColliderFirstCornerPosition, buildingComponent.transform.localPosition);
             // The first road links a corner of the loop to the building's own position, so the
             // building connects to the network.
             PathUtilities.UpdateRoadGraph(ref _navigationGraph, newRoad, _radius, transform);
             newRoads.Add(newRoad);
 
             // Adding a new quad around the building's collider area to get around with always having a road
-            newRoad = new Tuple<Vector3, Vector3>(buildingColliderCenterWS, buildingColliderCornerPosition);
+            newRoad = new Tuple<Vector3, Vector3>(buildingColliderFirstCornerPosition, buildingColliderCornerPosition);
             PathUtilities.UpdateRoadGraph(ref _navigationGraph, newRoad, _radius, transform);
             newRoads.Add(newRoad);
 
@@ -798,7 +798,7 @@ namespace Ixmezo
             PathUtilities.UpdateRoadGraph(ref _navigationGraph, newRoad, _radius, transform);
             newRoads.Add(newRoad);
 
-            newRoad = new Tuple<Vector3, Vector3>(buildingColliderCornerOppositePosition2, buildingColliderCenterWS);
+            newRoad = new Tuple<Vector3, Vector3>(buildingColliderCornerOppositePosition2, buildingColliderFirstCornerPosition);
             PathUtilities.UpdateRoadGraph(ref _navigationGraph, newRoad, _radius, transform);
             newRoads.Add(newRoad);
 

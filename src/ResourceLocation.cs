@@ -85,13 +85,12 @@ namespace Ixmezo
         public void SetOccupier(BuildingComponent buildingComponent)
         {
             _occupierBuilding = buildingComponent;
-            // Despite the name, this is true when the location is being freed: colliders are
-            // switched on only for a free spot, so an occupied spot cannot be clicked.
-            bool isOccupied = buildingComponent == null;
+            // Colliders are switched on only for a free spot, so an occupied spot cannot be clicked.
+            bool isFree = buildingComponent == null;
 
             foreach (var collider in GetComponentsInChildren<Collider>())
             {
-                collider.enabled = isOccupied;
+                collider.enabled = isFree;
             }
         }
 

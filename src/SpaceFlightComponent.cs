@@ -85,11 +85,11 @@ namespace Ixmezo
             if (_isLaunched)
             {
                 Vector3 currentDestinationPosition = _currentDestination.transform.position;
-                Vector3 useToCurrentDestinationVector = currentDestinationPosition - transform.position;
+                Vector3 toCurrentDestinationVector = currentDestinationPosition - transform.position;
                 Vector3 currentDirection = transform.forward;
 
                 // A ship counts as arrived within 5 units of the destination's radius.
-                if (useToCurrentDestinationVector.magnitude > _currentDestination._radius + 5)
+                if (toCurrentDestinationVector.magnitude > _currentDestination._radius + 5)
                 {
                     Vector3 currentPosition = transform.position;
 
@@ -101,7 +101,7 @@ namespace Ixmezo
 
                         Vector3 idealNewPosition;
 
-                        Vector3 directionToDestination = useToCurrentDestinationVector.normalized;
+                        Vector3 directionToDestination = toCurrentDestinationVector.normalized;
                         float angle = Vector3.Angle(currentDirection, directionToDestination);
                         // Dividing the turn rate by the remaining angle caps turning at about 10
                         // degrees per second: with 40 degrees left, the Slerp fraction is 0.25 per
@@ -144,7 +144,7 @@ namespace Ixmezo
                     _gameManager.RemoveSpaceship(_vehicleComponent);
                     Destroy(this);
 
-                    bool spaceshipRecoverySucceeded = true;
+                    bool staysInOrbit = true;
                     
                     if (!_vehicleComponent.GetIsOneShotSpaceship())
                     {
@@ -203,10 +203,9 @@ namespace Ixmezo
 
                             _currentDestination.UpdateDisplayedResources();
 
-                            // Despite its name, this flag being false means the ship was handed to
-                            // a landing pad, so its game object is destroyed below. True means it
-                            // stays in orbit.
-                            spaceshipRecoverySucceeded = false;
+                            // The ship was handed to a landing pad, so its game object is destroyed
+                            // below instead of staying in orbit.
+                            staysInOrbit = false;
 
                             BuildingComponent tradeRoutePlannerBuildingComponent = _currentDestination.GetBuilding(BuildingType.TRADE_ROUTE_PLANNER);
                             if (!isCancelled)
@@ -270,7 +269,7 @@ namespace Ixmezo
                         _currentDestination.UpdateDisplayedResources();
                     }
                     
-                    if (spaceshipRecoverySucceeded)
+                    if (staysInOrbit)
                     {
                         _currentDestination.AddOrbitingSpaceships(_vehicleComponent);
                     }
