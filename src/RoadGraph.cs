@@ -292,9 +292,7 @@ namespace Ixmezo
       {
         zLayer.Add(zIndex, new List<RoadNode>());
       }
-      var selectedZLayer = zLayer[zIndex];
-
-      return selectedZLayer;
+      return zLayer[zIndex];
     }
 
     /// <summary>

@@ -143,13 +143,11 @@ namespace Ixmezo
 
 			List<SaveData.PlanetSaveData> planetSaveDatas = new List<SaveData.PlanetSaveData>();
 
-			SaveData.PlanetSaveData sunSaveData = _sun.Save();
-			solarSystemSaveData._sunSaveData = sunSaveData;
+			solarSystemSaveData._sunSaveData = _sun.Save();
 
 			foreach (Planet planet in _planets)
 			{
-				SaveData.PlanetSaveData planetSaveData = planet.Save();
-				planetSaveDatas.Add(planetSaveData);
+				planetSaveDatas.Add(planet.Save());
 			}
 
 			solarSystemSaveData._planetSaveDatas = planetSaveDatas;

@@ -7,8 +7,7 @@ namespace UnityEngine
     {
         public static GameObject Create(string name)
         {
-            var root = new GameObject(name) { _isAsset = true, _sceneName = null };
-            return root;
+            return new GameObject(name) { _isAsset = true, _sceneName = null };
         }
     }
 }
