@@ -23,7 +23,7 @@ namespace Ixmezo.Tests
             Frames(0.5f);
             Assert.True(camera.IsCurrentState<PlanetCameraState>());
             Assert.Same(planet.transform, camera.transform.parent);
-            Assert.Equal(GameScene.PlanetRadius * 1.2f, camera.GetTargetZoomLevel(), 3);
+            Assert.Equal(GameScene.PlanetRadius * Config.CAMERA_INITIAL_ZOOM_LEVEL, camera.GetTargetZoomLevel(), 3);
 
             Vector3 view = planet.transform.InverseTransformPoint(camera.GetCamera().transform.position); // as seen from the (orbiting) planet
             Keyboard.current[Key.A].SetPressed(true); // MoveCameraLeft
@@ -35,7 +35,7 @@ namespace Ixmezo.Tests
             Scroll(1, 3); // 24 → 12.3, below the close view threshold (0.7 × radius)
             Frames(1f);
             Assert.True(camera.IsCurrentState<ZoomedPlanetCameraState>());
-            Assert.True(camera.GetCurrentZoomLevel() < 0.7f * GameScene.PlanetRadius);
+            Assert.True(camera.GetCurrentZoomLevel() < Config.CAMERA_CLOSE_ANGLE_ZOOM_THRESHOLD * GameScene.PlanetRadius);
 
             Scroll(-1, 12); // past 4 × radius: the galaxy view
             Frames(1f);
@@ -51,7 +51,7 @@ namespace Ixmezo.Tests
             Assert.Same(other, gameManager.GetSelectedPlanet());
             Assert.True(camera.IsCurrentState<PlanetCameraState>());
             Assert.Same(other.transform, camera.transform.parent);
-            Assert.Equal(GameScene.PlanetRadius * 1.2f, camera.GetTargetZoomLevel(), 3);
+            Assert.Equal(GameScene.PlanetRadius * Config.CAMERA_INITIAL_ZOOM_LEVEL, camera.GetTargetZoomLevel(), 3);
             Assert.False(GalaxyUi().activeSelf);
             Assert.True(BuildUi().activeSelf);
             AssertNoError();

@@ -48,7 +48,7 @@ namespace Ixmezo.Tests
             PollutionManager pollution = planet.GetPollutionManager();
             float emitted = pollution.GetBuildingsPollutionRate() + pollution.GetHousesPollutionRate();
             Assert.Equal((1, 2f), (scrubber.GetWorkerCount(), pollution.GetScrubbersPollutionDissipationValue()));
-            Assert.Equal((emitted - 2f) / 2f * (1 - pollution.GetPollutionValue() / 100f), pollution.GetPollutionVariation(), 3);
+            Assert.Equal((emitted - 2f) / 2f * (1 - pollution.GetPollutionValue() / GameplayConfig.MAX_POLLUTION_VALUE), pollution.GetPollutionVariation(), 3);
             Assert.True(pollution.GetPollutionVariation() < emitted);
             AssertNoError();
         }
