@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Ixmezo.Events;
 using Ixmezo.Managers;
 using Ixmezo.States;
+using Ixmezo.Structures;
 using Ixmezo.Ui;
 using Ixmezo.Ui.Screens;
 using UnityEngine;
@@ -74,7 +75,7 @@ namespace Ixmezo.Tests
             // The pause speed key (Space by default) pauses, then brings back the speed it paused
             Keyboard.current[Key.Space].Tap();
             Frames(0.1f);
-            Assert.Equal((0, 0f), (gameManager.GetSpeedIndex(), Time.timeScale));
+            Assert.Equal((TimeSpeed.PAUSED, 0f), (gameManager.GetSpeedIndex(), Time.timeScale));
             Keyboard.current[Key.Space].Tap();
             Frames(0.1f);
             Assert.Equal((3, 9f), (gameManager.GetSpeedIndex(), Time.timeScale));

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Ixmezo.Host;
 using Ixmezo.Managers;
+using Ixmezo.Structures;
 using Ixmezo.Ui;
 using Ixmezo.Ui.Screens;
 using TMPro;
@@ -51,7 +52,7 @@ namespace Ixmezo.Tests
             Assert.Equal(LocalisationManager.HELP_TEXTS_LOCALISATION_TABLE_REFERENCE, text.StringReference.TableReference.TableCollectionName);
             Assert.Equal("HELP_POPULATION_LEVELS_CONTENT", text.StringReference.TableEntryReference.Key);
             Assert.False(((Button) GameScene.Field(box, "_cancelButton")).gameObject.activeSelf);
-            Assert.Equal(0, gameManager.GetSpeedIndex());
+            Assert.Equal(TimeSpeed.PAUSED, gameManager.GetSpeedIndex());
             Assert.True(input.AreGameInputLocked());
             ((Button) GameScene.Field(box, "_okButton")).onClick.Invoke();
             Frames(0.1f);
@@ -71,7 +72,7 @@ namespace Ixmezo.Tests
             var content = (LocalizeStringEvent) GameScene.Field(hub, "_selectedTutorialContent");
             Assert.Equal("HELP_POPULATION_LEVELS_CONTENT", content.StringReference.TableEntryReference.Key);
             Assert.False(ingameUi.gameObject.activeSelf);
-            Assert.Equal(0, gameManager.GetSpeedIndex());
+            Assert.Equal(TimeSpeed.PAUSED, gameManager.GetSpeedIndex());
             Assert.True(input.AreGameInputLocked());
 
             // The UI tour hides the hub, shows its panels one more at each "next", then gives the hub back

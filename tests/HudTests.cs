@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Ixmezo.Events;
 using Ixmezo.Managers;
+using Ixmezo.Structures;
 using Ixmezo.Types;
 using Ixmezo.Ui;
 using TMPro;
@@ -97,7 +98,7 @@ namespace Ixmezo.Tests
             IngameUiLayout hud = Object.FindObjectOfType<IngameUiLayout>();
             var toastPanel = (RectTransform) GameScene.Field(hud, "_toastTextPanel");
             var toast = (TMP_Text) GameScene.Field(hud, "_toastText");
-            gameManager.ChangeSpeed(0);
+            gameManager.ChangeSpeed(TimeSpeed.PAUSED);
 
             events.TriggerEvent(new MessageLogEvent(new LocalizedString(LocalisationManager.LOG_TEXTS_LOCALISATION_TABLE_REFERENCE, "LOG_GAME_SAVED")));
             events.TriggerEvent(new MessageLogEvent(new LocalizedString(LocalisationManager.LOG_TEXTS_LOCALISATION_TABLE_REFERENCE, "LOG_PASSING"), false));

@@ -9,6 +9,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using Ixmezo.Managers;
+using Ixmezo.Structures;
 using Ixmezo.Ui;
 using Ixmezo.Ui.Screens;
 using Newtonsoft.Json.Linq;
@@ -59,7 +60,7 @@ namespace Ixmezo.Tests
             Frames(0.1f);
             FeedbackScreenLayout screen = Object.FindObjectOfType<FeedbackScreenLayout>();
             Button send = Field<Button>(screen, "_sendButton");
-            Assert.Equal(0, gameManager.GetSpeedIndex());
+            Assert.Equal(TimeSpeed.PAUSED, gameManager.GetSpeedIndex());
             Assert.True(loadingManager._inputManager.AreGameInputLocked());
             Assert.False(send.interactable);
 

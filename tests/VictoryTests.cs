@@ -1,6 +1,7 @@
 using Ixmezo.Buildings;
 using Ixmezo.Managers;
 using Ixmezo.States;
+using Ixmezo.Structures;
 using Ixmezo.Types;
 using Ixmezo.Ui;
 using Ixmezo.Ui.Screens;
@@ -39,7 +40,7 @@ namespace Ixmezo.Tests
             Assert.True(states.IsCurrentState<VictoryGameState>());
             VictoryScreenLayout screen = Object.FindObjectOfType<VictoryScreenLayout>();
             Assert.NotNull(screen);
-            Assert.Equal(0, gameManager.GetSpeedIndex());
+            Assert.Equal(TimeSpeed.PAUSED, gameManager.GetSpeedIndex());
             Assert.Equal(0f, Time.timeScale);
             Assert.True(loadingManager._inputManager.AreGameInputLocked());
 
