@@ -64,6 +64,26 @@ namespace Ixmezo.Tests
         }
 
         /// <summary>
+        /// The inhabitants of a demolished house move into the room left: a new empty house takes the first and
+        /// still has room for the second, so nobody leaves the planet.
+        /// </summary>
+        [Fact]
+        public void TheInhabitantsOfADemolishedHouseMoveIntoTheRoomLeft()
+        {
+            GameManager gameManager = Town.Start();
+            HouseComponent[] houses = Town.Houses(gameManager);
+            PopulationManager population = gameManager.GetSelectedPlanet().GetPopulationManager();
+            Town.RunUntil(() => population.GetPopulationCount() == 4, 120f);
+            HouseComponent newHouse = GameScene.Place(gameManager, "WOODEN_HOUSE", new Vector2(0, 120)).GetComponent<HouseComponent>();
+
+            houses[0].GetComponent<BuildingComponent>().DestroyBuilding();
+
+            Assert.Equal(4, population.GetPopulationCount());
+            Assert.Equal(new[] { 2, 2 }, new[] { houses[1], newHouse }.Select(h => h.GetInhabitantCount()));
+            AssertNoError();
+        }
+
+        /// <summary>
         /// At 4 level-1 citizens the next table rows pass: level 2, its needs and buildings, and the help screen
         /// on population levels.
         /// </summary>

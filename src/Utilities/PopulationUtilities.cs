@@ -55,9 +55,8 @@ namespace Ixmezo.Utilities
             {
                 CitizenData outOfHomeInhabitant = outOfHomeInhabitants[j];
 
-                // Scans the keys from 0 upward and stops at the first key that has a bucket, even
-                // when that bucket is empty, so a later non-empty bucket is not reached in the
-                // same pass.
+                // Scans the keys from 0 upward and stops at the first bucket that still holds a
+                // house, so a bucket emptied earlier in this pass is skipped.
                 for (int i = 0; i < maxInhabitantCount + 1; i++)
                 {
                     if (compatibleHouses.TryGetValue(i, out List<HouseComponent> possibleHouses))
@@ -79,8 +78,8 @@ namespace Ixmezo.Utilities
                             // object in two lists.
                             TryAddToSortedHouse(possibleHouses[0], compatibleHouses, ref maxInhabitantCount);
                             possibleHouses.RemoveAt(0);
+                            break;
                         }
-                        break;
                     }
                 }
             }
@@ -120,8 +119,8 @@ namespace Ixmezo.Utilities
 
                             TryAddToSortedHouse(possibleHouses[0], compatibleHouses, ref maxInhabitantCount);
                             possibleHouses.RemoveAt(0);
+                            break;
                         }
-                        break;
                     }
                 }
             }
