@@ -19,7 +19,8 @@ namespace Ixmezo.Tests
     {
         /// <summary>
         /// An unlocked help screen shows its message box until OK; F1 opens the tutorial hub listing the tutorials;
-        /// its UI tour shows its panels one by one and gives the hub back; the hub's back button resumes the game.
+        /// its UI tour shows its panels one by one and gives the hub back, at once when it has none; the hub's back
+        /// button resumes the game.
         /// </summary>
         [Fact]
         public void HelpMessageTutorialHubAndUiTourOpenAndCloseAsThePlayerClicks()
@@ -87,6 +88,14 @@ namespace Ixmezo.Tests
             next.onClick.Invoke();
             Assert.Equal(new[] { true, true }, tourPanels.Select(p => p.gameObject.activeSelf));
             next.onClick.Invoke();
+            Frames(0.1f);
+            Assert.Null(Object.FindObjectOfType<UiTutorialScreenLayout>());
+            Assert.True(hub.gameObject.activeSelf);
+            Assert.False(ingameUi.gameObject.activeSelf);
+
+            // A tour with no panels closes at once and gives the hub back too
+            panels.Clear();
+            ((Button) GameScene.Field(hub.GetComponentInChildren<TriggerUiTutorialComponent>(), "_triggerButton")).onClick.Invoke();
             Frames(0.1f);
             Assert.Null(Object.FindObjectOfType<UiTutorialScreenLayout>());
             Assert.True(hub.gameObject.activeSelf);

@@ -34,9 +34,6 @@ namespace Ixmezo.Ui.Screens
             {
                 tutorialPanel.gameObject.SetActive(false);
             }
-            // Shows the first panel straight away and advances the index to 1. With an empty list
-            // the screen destroys itself at once.
-            OnNextButton();
 
             _tutorialHubScreenLayout = FindObjectOfType<TutorialHubScreenLayout>();
             if (_tutorialHubScreenLayout != null)
@@ -46,6 +43,10 @@ namespace Ixmezo.Ui.Screens
                 _eventManager.TriggerEvent(new ShowUiGameEvent());
                 _tutorialHubScreenLayout.gameObject.SetActive(false);
             }
+
+            // Shows the first panel straight away and advances the index to 1. With an empty list
+            // the screen destroys itself at once and gives the hub back.
+            OnNextButton();
         }
 
         private void OnNextButton()
