@@ -3,6 +3,7 @@ using System.Linq;
 using Ixmezo.Buildings;
 using Ixmezo.Citizens;
 using Ixmezo.Data;
+using Ixmezo.Events;
 using Ixmezo.Managers;
 using Ixmezo.Types;
 using Ixmezo.Ui;
@@ -175,9 +176,13 @@ namespace Ixmezo.Tests
             Assert.Equal(wood + 1, _planet.GetStoredResources()[ResourceType.WOOD]); // cost [WOOD:2]
             Assert.False(Ui<GameElementInfoUiLayout>().gameObject.activeSelf);
 
-            // Demolishing the only city centre takes its service away from the house
+            // Demolishing the only city centre takes its service away from the house, and says so
             var cityCenterAccess = buildings[0].GetComponent<HouseComponent>().GetHouseData()._serviceNeedDatas.OfType<ServiceNeedData>().Single(need => need._serviceType == ServiceType.CITY_CENTER_ACCESS);
             Assert.Equal(NeedStatus.FULFILLED, cityCenterAccess._needStatus);
+            var serviceEvents = new List<string>();
+            var events = new EventManager.EventLifecycleManagerHelper(Object.FindObjectOfType<LoadingManager>()._eventManager);
+            events.RegisterManagedEvent<NewSatisfiedServiceNeedEvent>(e => serviceEvents.Add("satisfied"));
+            events.RegisterManagedEvent<NewUnsatisfiedServiceNeedEvent>(e => serviceEvents.Add("unsatisfied"));
             Click(_planet.GetBuildings().Single(building => building.GetBuildingType() == BuildingType.CITY_CENTER));
             Frames(0.1f);
             Keyboard.current[Key.Delete].Tap();
@@ -185,6 +190,8 @@ namespace Ixmezo.Tests
             BoxButton("_okButton").onClick.Invoke();
             Frames(0.1f);
             Assert.Equal(NeedStatus.NOT_FULFILLED, cityCenterAccess._needStatus);
+            Assert.Equal(new[] { "unsatisfied" }, serviceEvents);
+            events.Destroy();
             Frames(2f);
             AssertNoError();
         }

@@ -175,10 +175,10 @@ namespace Ixmezo.Buildings {
                             // An event fires only when the status actually changes, so repeated
                             // updates do not raise duplicate events.
                             if ( previousNeedStatus != populationNeedData._needStatus ) {
-                                if ( populationNeedData._needStatus == Types.NeedStatus.NOT_FULFILLED ) {
+                                if ( populationNeedData._needStatus == Types.NeedStatus.FULFILLED ) {
                                     _eventManager.TriggerEvent(new NewSatisfiedServiceNeedEvent(_buildingComponent.GetCurrentPlanet()));
                                 }
-                                else if ( populationNeedData._needStatus == Types.NeedStatus.FULFILLED ) {
+                                else if ( populationNeedData._needStatus == Types.NeedStatus.NOT_FULFILLED ) {
                                     _eventManager.TriggerEvent(new NewUnsatisfiedServiceNeedEvent(_buildingComponent.GetCurrentPlanet()));
                                 }
                             }
