@@ -345,6 +345,12 @@ namespace Ixmezo.Buildings
                 }
                 else
                 {
+                    // A grown tree leaving the shown spots takes its count and dissipation with it.
+                    if (treeData._treeComponent.gameObject.activeSelf && treeData._treeComponent.IsAdult())
+                    {
+                        _grownTreeCount--;
+                        _buildingComponent.GetCurrentPlanet().GetPollutionManager().DecreaseDissipationLevel();
+                    }
                     treeData._treeComponent.gameObject.SetActive(false);
 
                     Debug.DrawLine(tilePosition,
