@@ -304,10 +304,8 @@ namespace Ixmezo.Citizens
             }
 
             _currentRender = Instantiate(_citizenRenders[0], _renderNode);
-            UpdateRenderDisplayStatus();
-            // Cleared after the display update, so that update still treats this citizen as a
-            // transporter for one last pass.
             _transporterComponent = null;
+            UpdateRenderDisplayStatus();
         }
 
         public void SelectTransporterRender()
